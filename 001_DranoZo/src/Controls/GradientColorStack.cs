@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+
+namespace DranoZo.Controls
+{
+    public class GradientColorStack : StackLayout
+    {
+        public GradientColorStack()
+        {
+        }
+
+        /// <summary>
+        /// Plain property, not bindable, so later changes raise no notification.
+        /// </summary>
+        public bool IsVerticalGradient { get; set; }
+    }
+}

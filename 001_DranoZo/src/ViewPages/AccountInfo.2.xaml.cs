@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using DranoZo.Models;
+
+namespace DranoZo.ViewPages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class AccountInfo : ContentPage
+    {
+        public AccountInfo()
+        {
+            // Named labels and buttons from the XAML stay null until this runs.
+            InitializeComponent();
+        }
+    }
+}

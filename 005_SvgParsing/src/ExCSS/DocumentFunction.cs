@@ -1,0 +1,9 @@
+namespace ExCSS{
+    public enum DocumentFunction
+    {
+        Url,
+        UrlPrefix,
+        Domain,
+        RegExp
+    }
+}
