@@ -183,7 +183,7 @@ namespace DranoZo.Controls
                 
                     // Only odd children receive data, in series order. The loop stops once the
                     // series runs out, leaving any later bar slots empty.
-                    foreach (View item in this.Children)
+                    foreach (Xamarin.Forms.View item in this.Children)
                     {
                         if (barGridPos % 2 != 0)
                         {
@@ -519,5 +519,6 @@ namespace DranoZo.Controls
         public double ColoumnHeightPercentage { get; set; }
         public string BarLabel { get; set; }
         public TodayEarnings ColoumnBindingData { get; set; }
+        public Color BarColor { get; set; }
     }
 }

@@ -8,6 +8,7 @@ using DranoZo.Helper;
 using DranoZo.Models;
 using DranoZo.ViewModels;
 using Xamarin.Forms.Maps;
+using Distance = Xamarin.Forms.Maps.Distance;
 
 namespace DranoZo.Controls
 {

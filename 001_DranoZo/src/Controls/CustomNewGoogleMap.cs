@@ -7,6 +7,8 @@ using System.Threading.Tasks;
 
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
+using Bounds = Xamarin.Forms.GoogleMaps.Bounds;
+using Distance = Xamarin.Forms.GoogleMaps.Distance;
 using DranoZo.Models;
 using DranoZo.View.Base;
 using DranoZo.ViewModels;

@@ -12,5 +12,7 @@ namespace DranoZo.Controls
         /// Plain property, not bindable, so later changes raise no notification.
         /// </summary>
         public bool IsVerticalGradient { get; set; }
+        public Color StartColor { get; set; }
+        public Color EndColor { get; set; }
     }
 }

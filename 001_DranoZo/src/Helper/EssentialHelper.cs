@@ -192,7 +192,7 @@ namespace DranoZo.Helper
                             ResponseViewModel<List<DriverOrders>> objNextResDriOrderVM = await RestService.Instance.GetNextDriverOrderByDriverNoAsync(
                                 App.CurrentDriver.DriverPhone, DranoZo.Helper.Common.Instance.GetDriverToken(), DranoZo.Helper.Common.Instance.LastOrderId());
 
-                            if (objNextResDriOrderVM != null && objNextResDriOrderVM.Status == "success" && objNextResDriOrderVM.Result != null)
+                            if (objNextResDriOrderVM != null && objNextResDriOrderVM.Status && objNextResDriOrderVM.Result != null)
                             {
                                 List<DriverOrders> listDriverOrdersViewModel = (List<DriverOrders>)objNextResDriOrderVM.Result;
                                 string jobRemainingTime = (listDriverOrdersViewModel.Any()) ? listDriverOrdersViewModel[0].JobStartsIn : "";
@@ -419,7 +419,7 @@ namespace DranoZo.Helper
 
                     ResponseViewModel<DriverPaymentReportCheckResViewModel> objResponseViewModel = await RestService.Instance.GetDriverInvoiceReportCheck(App.CurrentDriver.DriverPhone, Common.Instance.GetDriverToken());
 
-                    if (objResponseViewModel != null && objResponseViewModel.Status == "success" && objResponseViewModel.Result != null)
+                    if (objResponseViewModel != null && objResponseViewModel.Status && objResponseViewModel.Result != null)
                     {
                         DriverPaymentReportCheckResViewModel objDriverPaymentCheckResViewModel = (DriverPaymentReportCheckResViewModel)objResponseViewModel.Result;
 

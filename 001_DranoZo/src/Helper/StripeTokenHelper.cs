@@ -39,6 +39,7 @@ namespace DranoZo.Helper
                 // ApiKey is a process-wide static, so every later Stripe.net call in the app uses
                 // this key.
                 StripeConfiguration.ApiKey = App.AppConfigSetting.MobileStripeKey;
+                if (DranoZo.Services.RestService.ServerUrlSetting != null) StripeConfiguration.StripeClient = new StripeClient(App.AppConfigSetting.MobileStripeKey, apiBase: DranoZo.Services.RestService.ServerUrlSetting.TrimEnd('/'));
                 var options = new TokenCreateOptions
                 {
                     Account = new TokenAccountOptions()
@@ -126,6 +127,7 @@ namespace DranoZo.Helper
                     await Helper.Common.Instance.UpdateConfigSettingsVariableAsync();
                 }
                 StripeConfiguration.ApiKey = App.AppConfigSetting.MobileStripeKey;
+                if (DranoZo.Services.RestService.ServerUrlSetting != null) StripeConfiguration.StripeClient = new StripeClient(App.AppConfigSetting.MobileStripeKey, apiBase: DranoZo.Services.RestService.ServerUrlSetting.TrimEnd('/'));
 
                 var individualOptions = GetTokenPersonOptions(driver, firstname, lastname, last4SSN, fullSSN, address, dateOfBirth, city, state, postalcode, IsAddessChanged, IsDOBChanged, IsSSNChanged, IsNameChanged);
                 // GetTokenPersonOptions never returns null, so the request is sent even when every
@@ -231,6 +233,7 @@ namespace DranoZo.Helper
                     await Helper.Common.Instance.UpdateConfigSettingsVariableAsync();
                 }
                 StripeConfiguration.ApiKey = App.AppConfigSetting.MobileStripeKey;
+                if (DranoZo.Services.RestService.ServerUrlSetting != null) StripeConfiguration.StripeClient = new StripeClient(App.AppConfigSetting.MobileStripeKey, apiBase: DranoZo.Services.RestService.ServerUrlSetting.TrimEnd('/'));
                 var options = new TokenCreateOptions
                 {
                     BankAccount = new TokenBankAccountOptions()
@@ -284,13 +287,14 @@ namespace DranoZo.Helper
                     await Helper.Common.Instance.UpdateConfigSettingsVariableAsync();
                 }
                 StripeConfiguration.ApiKey = App.AppConfigSetting.MobileStripeKey;
+                if (DranoZo.Services.RestService.ServerUrlSetting != null) StripeConfiguration.StripeClient = new StripeClient(App.AppConfigSetting.MobileStripeKey, apiBase: DranoZo.Services.RestService.ServerUrlSetting.TrimEnd('/'));
                 var options = new TokenCreateOptions
                 {
                     Card = new TokenCardOptions()
                     {
                         Number = cardNumber,
-                        ExpYear = Convert.ToInt64(expYear),
-                        ExpMonth = Convert.ToInt64(expMonth),
+                        ExpYear = Convert.ToInt64(expYear).ToString(),
+                        ExpMonth = Convert.ToInt64(expMonth).ToString(),
                         Cvc = securityCode,
                         Currency = "usd"
                     }
@@ -336,6 +340,7 @@ namespace DranoZo.Helper
                     await Helper.Common.Instance.UpdateConfigSettingsVariableAsync();
                 }
                 StripeConfiguration.ApiKey = App.AppConfigSetting.MobileStripeKey;
+                if (DranoZo.Services.RestService.ServerUrlSetting != null) StripeConfiguration.StripeClient = new StripeClient(App.AppConfigSetting.MobileStripeKey, apiBase: DranoZo.Services.RestService.ServerUrlSetting.TrimEnd('/'));
                 var options = new TokenCreateOptions
                 {
                     Account = new TokenAccountOptions()

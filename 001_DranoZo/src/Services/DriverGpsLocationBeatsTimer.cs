@@ -1,6 +1,5 @@
 using DranoZo.Helper;
 using DranoZo.Helper.Geolocalisation;
-using DranoZo.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

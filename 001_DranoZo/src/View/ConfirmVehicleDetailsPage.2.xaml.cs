@@ -6,6 +6,15 @@ namespace DranoZo.View
 {
     public partial class ConfirmVehicleDetailsPage : ContentPage
     {
+        private Label LableTitle, LableMessage, VehicleTypeError, VehicleMakeError, VehicleModelError, VehicleColorError, VehicleLicensePlateNoError;
+        private Label labelVehicleType, labelVehicleMake, LabelVehicleModel, LabelVehicleColor, LabelVehicleLicensePlateNo;
+        private Label textVehicleType, textVehicleMake, textVehicleModel, textVehicleColor, textVehicleLicensePlateNo;
+        private Entry EntryVehicleMake, EntryVehicleModel, EntryVehicleLicensePlateNo;
+        private Picker pickerVehicleType, pickerVehicleColor;
+        private StackLayout line1, line2, line3, line4, line5;
+        private Button btnConfirm, btnEdit;
+        private FloatingButton ChatButton;
+
         /// <summary>
         /// Builds the layout in code: a header, five field rows and a button row inside a scroll
         /// view, with a hidden floating chat button layered over it in an absolute layout.

@@ -4,6 +4,14 @@ namespace DranoZo.View
 {
     public partial class HomePage : ContentPage
     {
+        private Grid mainGrid, navGrid;
+        private StackLayout navbottomlineStack, stackSwitch, jobselctionStatck, stackUserUnavailable;
+        private TapGestureRecognizer profileButton, notificationButton;
+        private Label textTitle, textUserStatus, textUserUnavailableMsg;
+        private Switch switchUserStatus;
+        private ListView joblist, oredrlist;
+        private Button StartJob;
+
         /// <summary>
         /// Builds the page in code; mainGrid rows split height 1:1:6.8:1.3.
         /// </summary>
@@ -334,6 +342,74 @@ namespace DranoZo.View
 
             pageStack.Children.Add(mainGrid);
             Content = pageStack;
+        }
+
+        /// <summary>
+        /// Job row template: pickup place, job number, pickup date and time, order count and the
+        /// accept button, which runs Accept_Clicked(sender) on the page.
+        /// </summary>
+        private sealed class dp
+        {
+            internal object[] parentValues;
+            internal HomePage root;
+
+            internal object LoadDataTemplate()
+            {
+                var grid = new Grid { Margin = new Thickness(0, 10, 0, 0) };
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(6, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(4, GridUnitType.Star) });
+                var left = new StackLayout { Margin = new Thickness(15, 0, 0, 0) };
+                left.Children.Add(new Label { Text = "PICKUP", TextColor = Color.FromHex("#1b75bc") });
+                left.Children.Add(BoundLabel("PickUpLocation"));
+                var right = new StackLayout();
+                foreach (var path in new[] { "JobId", "PickUpDate", "PickUpDay", "PickUpTime", "NOofOrders" })
+                    right.Children.Add(BoundLabel(path));
+                grid.Children.Add(left, 0, 0);
+                grid.Children.Add(right, 1, 0);
+                var accept = new Button { Text = "ACCEPT JOB", Margin = new Thickness(10, 0, 10, 0), Style = (Style)Application.Current.Resources["ButtonStyle"] };
+                accept.Clicked += (sender, e) => root.Accept_Clicked(sender);
+                grid.Children.Add(accept, 0, 2, 1, 2);
+                return new ViewCell { View = grid };
+            }
+        }
+
+        /// <summary>
+        /// Order row template: order number, meeting point, pickup place, the pickup tick box
+        /// (checkButton_Clicked), job number, pickup and drop times.
+        /// </summary>
+        private sealed class dq
+        {
+            internal object[] parentValues;
+            internal HomePage root;
+
+            internal object LoadDataTemplate()
+            {
+                var grid = new Grid { Margin = new Thickness(0, 10, 0, 0) };
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(6, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(4, GridUnitType.Star) });
+                var left = new StackLayout { Margin = new Thickness(15, 0, 0, 0) };
+                left.Children.Add(BoundLabel("OrderNo"));
+                left.Children.Add(BoundLabel("PickUpMeetName"));
+                left.Children.Add(BoundLabel("PickUpLocation"));
+                var imgCheck = new Image { Source = "uncheckbox.png", HorizontalOptions = LayoutOptions.Start };
+                var checkButton = new TapGestureRecognizer();
+                checkButton.Tapped += root.checkButton_Clicked;
+                imgCheck.GestureRecognizers.Add(checkButton);
+                left.Children.Add(imgCheck);
+                var right = new StackLayout();
+                foreach (var path in new[] { "JobId", "PickUpTime", "DropTime" })
+                    right.Children.Add(BoundLabel(path));
+                grid.Children.Add(left, 0, 0);
+                grid.Children.Add(right, 1, 0);
+                return new ViewCell { View = grid };
+            }
+        }
+
+        private static Label BoundLabel(string path)
+        {
+            var label = new Label();
+            label.SetBinding(Label.TextProperty, path);
+            return label;
         }
     }
 }

@@ -16,7 +16,6 @@ using DranoZo.Resx;
 using DranoZo.ServiceMessages;
 using DranoZo.Services;
 using DranoZo.ViewModels;
-using DranoZo.ViewModels.Interface;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,7 +1,4 @@
 using System;
-using DranoZo.Helpers;
-using DranoZo.Interfaces;
-using DranoZo.Model;
 using DranoZo.ServiceMessages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -4,6 +4,10 @@ namespace DranoZo.View {
     using Xamarin.Forms;
 
     public partial class MenuPageMaster : ContentPage {
+        private Label textTitle, lblDriverName, lblProfile, lblEarnings, lblPayment, lblSupport, lblChnagePassword, lblSettings, lblLogOut, lblUpdateApp, textAppVersion;
+        private StackLayout StkDriverName, stkProfile, stkEarnings, stkPayment, stkSupport, stkChangePassword, stkSettings, stkLogout, stkUpdateApp;
+        private Image iconAllSet;
+
         /// <summary>
         /// Builds the menu in code; every style key must exist in application resources.
         /// </summary>

@@ -257,7 +257,7 @@ namespace DranoZo.View
                     {
                         // This flag is set only when the sign-in returned a driver.
                         App.IsFountainRegisterDriver = true;
-                        pg = new NavigationPage(new Menu.MenuPage());
+                        pg = new NavigationPage(new MenuPage());
                     }
                     else
                     {

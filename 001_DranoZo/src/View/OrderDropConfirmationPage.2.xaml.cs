@@ -103,7 +103,7 @@ namespace DranoZo.View
             {
                 if (eventResponse.Status)
                 {
-                    await DeliveryDeliveredEventSuccessResponseAction(eventResponse, _jobViewModel);
+                    await Slide_CompleteOrder(_jobViewModel, eventResponse);
 
                 }
                 else
@@ -140,7 +140,7 @@ namespace DranoZo.View
                         // same way as a successful response.
                         if (OrderResult.JobStatus == "delivered")
                         {
-                            await DeliveryDeliveredEventSuccessResponseAction(eventResponse, _jobViewModel);
+                            await Slide_CompleteOrder(_jobViewModel, eventResponse);
                         }
                         else
                         {

@@ -5,10 +5,8 @@ using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Rg.Plugins.Popup.Services;
 using SignaturePad.Forms;
-using DranoZo.DataReceiver;
 using DranoZo.Helper;
 using DranoZo.Models;
-using DranoZo.PlacePicker;
 using DranoZo.Resx;
 using DranoZo.Services;
 using DranoZo.ViewModels;
@@ -20,7 +18,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DranoZo.View
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OrderDropConfirmationPage : ContentPage
     {
         #region Overridden Method  

@@ -397,7 +397,7 @@ namespace DranoZo.View
                 var orderList1 = jvm.ListOfOrders.Where(x => x.Status == "order_Ongoing" || x.Status == "confirmed" || x.Status == "out_for_delivery").ToList();
                 if (orderList1 != null && orderList1.Count > 0)
                 {
-                    await Application.Current.MainPage.Navigation.PushAsync(new OrderReturnReasonPage(jvm, jvm.ListOfOrders[0].OrderID));
+                    await Application.Current.MainPage.Navigation.PushAsync(new OrderReturnReasonPage(jvm, jvm.ListOfOrders[0].OrderID, false));
                 }
                 else
                 {

@@ -8,8 +8,19 @@ namespace DranoZo.View {
     using Xamarin.Forms.Xaml;
 
 
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OrderDropConfirmationPage : ContentPage {
+        private Label textCustomerName, textCustomerAddress, lblContactlessNote, textnote, textAgeVerificationInfo, textAgeVerificationDate, CountDownTime;
+        private Label LabelOrderReturnDisableMessage, label_SlideToCloseOrder, label_SlideToCompleteOrder, label_SlideToReturnOrder;
+        private StackLayout signaturepadStack, stackAlcoholCheck, stackCheckBox, TimerStack, TimerOrderReturnDisable;
+        private StackLayout SlideToCloseOrderButton, OrderCompleteSlideButton, OrderReturnSlideButton;
+        private SignaturePadView signaturepadView;
+        private Image SignImage, ImgDeliveryProof, CloseButton;
+        private Switch AgeSwitch;
+        private AbsoluteLayout ImgContainer;
+        private Button BtnTakePhoto;
+        private Grid CommentStack;
+        private Editor edtComment;
+
 
         private void InitializeComponent() {
             BackgroundColor = Color.FromHex("#F2F2F2");
@@ -366,7 +377,7 @@ namespace DranoZo.View {
                 HorizontalOptions = LayoutOptions.FillAndExpand
             };
             label_SlideToReturnOrder = new Label();
-            OrderReturnSlideButton.Children.Add(CreateSlideToActView(label_SlideToReturnOrder, SlideFor_OrderReturn));
+            OrderReturnSlideButton.Children.Add(CreateSlideToActView(label_SlideToReturnOrder, BtnReturnOrder_Clicked));
             slidersStack.Children.Add(OrderReturnSlideButton);
 
             mainStack.Children.Add(slidersStack);

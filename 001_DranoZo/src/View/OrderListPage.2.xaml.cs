@@ -16,16 +16,8 @@ namespace DranoZo.View
 {
     // Learn more about making custom code visible in the Xamarin.Forms previewer
     // by visiting https://aka.ms/xamarinforms-previewer
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OrderListPage : ContentPage
     {
-        ObservableCollection<Orders> order;
-        private JobViewModel _jobViewModel;
-        /// <summary>
-        /// Sent as the module name in action logs and exception mails.
-        /// </summary>
-        private readonly string _strModuleName = "OrderListPage"; // DO NOT CHANGE
-
 
         private async Task AcceptDeliveryNotSuccessCallback(bool TryAgain, string strLat, string strLong, JobViewModel jobvm)
         {
@@ -118,11 +110,11 @@ namespace DranoZo.View
                                 // the rest go straight to route guidance.
                                 if (App.CurrentDriver != null && App.CurrentDriver.IsAllowEditVehicleDetails)
                                 {
-                                    MovePage = new ConfirmVehicleDetailsPage(_jobViewModel, Address);
+                                    MovePage = new ConfirmVehicleDetailsPage(_jobViewModel, Address, false);
                                 }
                                 else
                                 {
-                                    MovePage = new StoreRoutePage(_jobViewModel, Address);
+                                    MovePage = new StoreRoutePage(_jobViewModel, Address, false);
                                 }
 
                                 await App.Current.MainPage.Navigation.PushAsync(MovePage);
@@ -242,10 +234,6 @@ namespace DranoZo.View
                 UserDialogs.Instance.HideLoading();
                 Common.Instance.SendExceptionMail(_strModuleName, ex, "", "D:\\Projects\\DranoZo\\View\\OrderListPage.xaml.cs", "AcceptDeliveryNotSuccessCallback", 675);
             }
-        }
-
-        void orderlst_Tapped(object sender, ItemTappedEventArgs e)
-        {
         }
     }
 }

@@ -2,22 +2,18 @@ using Acr.UserDialogs;
 using Plugin.Connectivity;
 using DranoZo.Controls;
 using DranoZo.Helper;
-using DranoZo.Model;
 using DranoZo.Resx;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration;
-using Order = DranoZo.Model.Order;
 using Xamarin.Essentials;
 using System.Collections.Generic;
-using DranoZo.Model.OrderSummary;
 using Rg.Plugins.Popup.Services;
 using Rg.Plugins.Popup.Extensions;
 
 namespace DranoZo.View
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OrderListPage : ContentPage
     {
         bool cancelTimer;
@@ -27,6 +23,7 @@ namespace DranoZo.View
         private ListView orderlist;
         private Button btnstartpickup;
 
+#if false // another app's constructor; the page is built by OrderListPage(JobViewModel, bool)
         public OrderListPage()
         {
 
@@ -52,6 +49,7 @@ namespace DranoZo.View
 
             Console.WriteLine($"You have new chats: {haveChats}");
         }
+#endif
 
         private void InitializeComponent()
         {
@@ -178,6 +176,7 @@ namespace DranoZo.View
             Content = rootGrid;
         }
 
+#if false // another app's handlers; OrderListPage.xaml.cs has this page's AcceptDelivery_Clicked, ChatIcon_Clicked, SupportIcon_Clicked and orderlst_Tapped
         void orderlst_Tapped(object sender, ItemTappedEventArgs ev)
         {
 
@@ -328,8 +327,10 @@ namespace DranoZo.View
             await Navigation.PushAsync(page);
 
         }
+#endif
     }
 
+#if false // another app's copies; JobListPage.xaml.cs holds the JobListBgColorConverter and PeakHourBonusRowConverter this app binds
     /// <summary>
     /// Maps a numeric range to a row colour: 50 or more is red, 20 up to 50 is orange, anything
     /// lower is white, and a non-double value gives transparent.
@@ -398,4 +399,5 @@ namespace DranoZo.View
             return result;
         }
     }
+#endif
 }

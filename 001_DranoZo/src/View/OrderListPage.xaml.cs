@@ -1,5 +1,4 @@
 using DranoZo.Helper;
-using DranoZo.Helper.Event;
 using DranoZo.Helper.Geolocalisation;
 using DranoZo.Models;
 using DranoZo.Resx;
@@ -339,9 +338,7 @@ namespace DranoZo.View
                                     App.CurrentDriver.Driverid,
                                     0,
                                     "", eventDateTime, App.CurrentDriver.DriverToken, strLat, strLong,
-                                    remarks: "",
-                                    actionTime: "",
-                                    eventUniqueKey: "",jobbaseViewModel: _jobViewModel);
+                                    "", "", "", null, _jobViewModel);
 
                                     if (eventResponse != null)
                                     {

@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DranoZo.View
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OrderReturnJourneyDetailsPage : ContentPage
     {
         private Grid DetailsGrid;

@@ -1,4 +1,3 @@
-using DranoZo.CustomControl;
 using DranoZo.Models;
 using DranoZo.ViewModels;
 using System;

@@ -3,7 +3,6 @@ using Plugin.Permissions.Abstractions;
 using DranoZo.Controls;
 using DranoZo.Helper;
 using DranoZo.Helper.Geolocalisation;
-using DranoZo.Interfaces.Device;
 using DranoZo.Resx;
 using DranoZo.Services;
 using DranoZo.ViewPages;

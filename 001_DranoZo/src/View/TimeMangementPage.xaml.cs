@@ -171,7 +171,7 @@ namespace DranoZo.View
                         _viewModel.CurrentSelectedArea = selectedArea;
                         if (selectedArea != null)
                         {
-                            var bookingDays = await _viewModel.FetchBookingDays(AreaId: selectedArea.Areaid);
+                            var bookingDays = await _viewModel.FetchBookingDays(selectedArea.Areaid);
                             if (bookingDays != null)
                             {
                                 if (bookingDays.Count > 0)

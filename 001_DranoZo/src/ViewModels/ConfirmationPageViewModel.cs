@@ -32,7 +32,7 @@ namespace DranoZo.ViewModels
                         return await Task.FromResult(ImageSource.FromFile(filePath));
                     }
 
-                    var imageResizeningResult = await DependencyService.Get<IImageResize>().ResizeImageByFile(filePath, 250f, 250f);
+                    var imageResizeningResult = await DependencyService.Get<IImageResize>().ResizeImageByFile(filePath, 250f, 250f, 70, 4);
                     byte[] imageBytes = imageResizeningResult;
                     if (imageBytes.Length == 0)
                     {

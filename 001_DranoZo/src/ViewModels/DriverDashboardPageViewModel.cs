@@ -5,7 +5,6 @@ using DranoZo.Models;
 using DranoZo.Services;
 using DranoZo.Validation;
 using Xamarin.Forms;
-using DranoZo.Pages;
 
 namespace DranoZo.ViewModels
 {

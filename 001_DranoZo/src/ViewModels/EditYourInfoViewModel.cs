@@ -10,6 +10,7 @@ using Xamarin.Forms;
 using DranoZo.Attributes;
 using DranoZo.Validation;
 using Stripe;
+using Application = Xamarin.Forms.Application;
 using DranoZo.ViewPages;
 using DranoZo.Services;
 using DranoZo.View;

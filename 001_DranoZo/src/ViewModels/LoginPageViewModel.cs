@@ -1,6 +1,5 @@
 using DranoZo.Database;
 using DranoZo.Helper;
-using DranoZo.Helper.Log;
 using DranoZo.Models;
 using DranoZo.Resx;
 using DranoZo.Services;
@@ -15,7 +14,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Acr.UserDialogs;
 using System.Windows.Input;
-using DranoZo.Views;
 using DranoZo.ServiceMessages;
 using Newtonsoft.Json;
 

@@ -183,7 +183,7 @@ namespace DranoZo.ViewModels
             }
             return OrderDetailsId;
         }
-        public Orders OrderVmToOrders(OrderViewModel orderDetails, int jobId, int orderSequenceNo)
+        public Orders OrderVmToOrders(OrderViewModel orderDetails, int jobId, int orderSequenceNo = 0)
         {
             Common.Instance.WriteDriverActionLog(_strModuleName, "OrderVmToOrders", "orderDetails : " + JsonConvert.SerializeObject(orderDetails) + "jobId:" + jobId + "orderSequenceNo :" + orderSequenceNo, "");
 

@@ -329,7 +329,7 @@ namespace DranoZo.ViewModels
                             {
                                 var lstSlots = dicResponse.Result;
 
-                                bool IsInsert = App.Database.Slot.InsertSlotsInLocalDB(lstSlots, BookingId).Result;
+                                bool IsInsert = App.Database.Slot.InsertSlotsInLocalDB(lstSlots, BookingId).Result > 0;
                                 // Every returned slot is saved under BookingId before this filter
                                 // runs, so the local store can hold slots that are not shown here.
                                 // Only slots starting on the booking day's own date are kept,

@@ -7,6 +7,7 @@ using DranoZo.Services;
 using DranoZo.ViewPages;
 using DranoZo.Validation;
 using Stripe;
+using Application = Xamarin.Forms.Application;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

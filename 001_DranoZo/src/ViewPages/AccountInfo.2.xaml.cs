@@ -4,7 +4,6 @@ using DranoZo.Models;
 
 namespace DranoZo.ViewPages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AccountInfo : ContentPage
     {
         public AccountInfo()

@@ -1,4 +1,3 @@
-using DranoZo.Models.Constants;
 using System;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms;

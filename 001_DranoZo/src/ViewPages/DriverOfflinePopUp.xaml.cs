@@ -1,9 +1,7 @@
 using Acr.UserDialogs;
 using Newtonsoft.Json;
-using DranoZo.Constant;
 using DranoZo.Helper;
 using DranoZo.Helper.Geolocalisation;
-using DranoZo.Interface;
 using DranoZo.Models;
 using DranoZo.Resx;
 using DranoZo.Services;

@@ -283,7 +283,7 @@ namespace DranoZo.ViewPages
                 WeekEarningBarGraphView.HorizontalOptions = LayoutOptions.FillAndExpand;
                 WeekEarningBarGraphView.VerticalOptions = LayoutOptions.StartAndExpand;
                 WeekEarningBarGraphView.Orientation = StackOrientation.Horizontal;
-                WeekEarningBarGraphView.OnColoumnClickHandler += OnColoumn_BarClick;
+                WeekEarningBarGraphView.OnColoumnClickHandler += SetBarColor;
                 WeekEarningBarGraphView.OnLabelClickHandler += OnColoumn_LabelClick;
                 BarChatLayout.Children.Add(WeekEarningBarGraphView);
                 WeekEarningBarGraphView.LoadUI();

@@ -7,8 +7,6 @@ using Xamarin.Forms.Xaml;
 
 
 using DranoZo.Helper;
-using DranoZo.DbModels;
-using DranoZo.Singleton;
 using DranoZo.ViewModels;
 using DranoZo.ServiceMessages;
 using DranoZo.Models;

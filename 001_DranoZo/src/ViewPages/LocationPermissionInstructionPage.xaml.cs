@@ -3,7 +3,6 @@ using System;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 
-using DranoZo.Analytics;
 using DranoZo.Resx;
 using DranoZo.ServiceMessages;
 

@@ -594,7 +594,7 @@ namespace DranoZo.Droid.Renderer
                     // still gets only the pipe, without "&waypoints=".
                     strTmpPonit = strTmpPonit + " | " + poni_2;
                 }
-                strDirectionURL = string.Format("https://maps.googleapis.com/maps/api/directions/json?origin={0}&destination={1}{2}&key={3}", source, destination, strTmpPonit, App.AppConfigSetting.GoogleApiKey);
+                strDirectionURL = DranoZo.Services.RestService.WithServerSetting(string.Format("https://maps.googleapis.com/maps/api/directions/json?origin={0}&destination={1}{2}&key={3}", source, destination, strTmpPonit, App.AppConfigSetting.GoogleApiKey));
             }
             catch (Exception ex)
             {

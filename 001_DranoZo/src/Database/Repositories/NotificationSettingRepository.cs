@@ -3,7 +3,6 @@ using SQLite;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using DranoZo.Models;
-using DranoZo.ViewModel;
 using System;
 
 namespace DranoZo.Database.Repositories

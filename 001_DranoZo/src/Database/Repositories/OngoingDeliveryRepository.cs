@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using System;
 using DranoZo.Models;
-using DranoZo.ViewModel;
 using DranoZo.Helper;
 
 namespace DranoZo.Database.Repositories

@@ -2,7 +2,6 @@ using SQLite;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using DranoZo.Models;
-using DranoZo.ViewModel;
 
 namespace DranoZo.Database.Repositories
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using DranoZo.Data;
 using DranoZo.Models;
 using DranoZo.Helper;
 using System.Linq;

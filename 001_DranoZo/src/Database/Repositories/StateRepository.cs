@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using DranoZo.Data;
 using DranoZo.Models;
 using System.Linq;
 using SQLite;

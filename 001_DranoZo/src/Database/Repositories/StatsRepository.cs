@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using DranoZo.Data;
 using DranoZo.Helper;
 using DranoZo.Models;
 using DranoZo.ViewModels;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using DranoZo.Models;
-using DranoZo.Data;
 using DranoZo.ViewModels;
 using DranoZo.Helper;
 using System.Linq;

@@ -1,0 +1,11 @@
+using SQLite;
+
+namespace DranoZo.Models
+{
+    [Table("BookingDay")]
+    public class BookingDay : BaseModel
+    {
+        [PrimaryKey]
+        public int BookingId { get; set; }
+    }
+}

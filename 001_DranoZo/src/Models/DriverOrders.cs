@@ -1,0 +1,7 @@
+namespace DranoZo.Models
+{
+    public class DriverOrders
+    {
+        public string JobStartsIn { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace DranoZo.Models
+{
+    public class EarningReportType
+    {
+        public List<EarningReport> Daily { get; set; }
+        public List<EarningReport> Weekly { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace DranoZo.Models
+{
+    public class Northeast
+    {
+    }
+}

@@ -1,0 +1,71 @@
+// Stand-in for Xamarin.Essentials' DeviceInfo, DevicePlatform and AppInfo: the platform is the one Xamarin.Forms runs
+// on (Device.RuntimePlatform), the device is this machine, and the app's version is that of the Forms application's assembly.
+using System;
+using System.Reflection;
+using Xamarin.Forms;
+
+namespace Xamarin.Essentials
+{
+    public readonly struct DevicePlatform : IEquatable<DevicePlatform>
+    {
+        readonly string _name;
+
+        DevicePlatform(string name)
+        {
+            _name = name;
+        }
+
+        public static DevicePlatform Android { get; } = new DevicePlatform("Android");
+        public static DevicePlatform iOS { get; } = new DevicePlatform("iOS");
+        public static DevicePlatform Unknown { get; } = new DevicePlatform("Unknown");
+
+        public static DevicePlatform Create(string platform) => new DevicePlatform(platform);
+
+        public bool Equals(DevicePlatform other) => string.Equals(_name, other._name, StringComparison.Ordinal);
+        public override bool Equals(object obj) => obj is DevicePlatform other && Equals(other);
+        public override int GetHashCode() => _name == null ? 0 : _name.GetHashCode();
+        public static bool operator ==(DevicePlatform left, DevicePlatform right) => left.Equals(right);
+        public static bool operator !=(DevicePlatform left, DevicePlatform right) => !left.Equals(right);
+        public override string ToString() => _name ?? string.Empty;
+    }
+
+    public static class DeviceInfo
+    {
+        public static string Model => Environment.MachineName;
+
+        public static string VersionString => Environment.OSVersion.Version.ToString();
+
+        public static DevicePlatform Platform
+        {
+            get
+            {
+                try
+                {
+                    return DevicePlatform.Create(Device.RuntimePlatform);
+                }
+                catch (InvalidOperationException)
+                {
+                    return DevicePlatform.Unknown;
+                }
+            }
+        }
+    }
+
+    public static class AppInfo
+    {
+        static Version AppVersion
+        {
+            get
+            {
+                Assembly app = Application.Current?.GetType().Assembly ?? Assembly.GetEntryAssembly();
+                return app?.GetName().Version ?? new Version(1, 0, 0, 0);
+            }
+        }
+
+        /// <summary>The app's version, "major.minor.build".</summary>
+        public static string VersionString => AppVersion.ToString(3);
+
+        /// <summary>The app's build number (the version's revision).</summary>
+        public static string BuildString => Math.Max(AppVersion.Revision, 0).ToString();
+    }
+}

@@ -1,0 +1,4 @@
+using Xunit;
+
+// Forms state (Application.Current, Device.PlatformServices, DependencyService) is global.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
