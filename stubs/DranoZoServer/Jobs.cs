@@ -365,9 +365,9 @@ public static partial class Program
         }));
 
         // the driver's next accepted job after a given order (feedback flow)
-        app.MapGet(A + "Driver/GetNextDriverOrder/{phone}/{lastOrderId}", (HttpRequest r, string phone, string lastOrderId) => Authed(r, db, d =>
+        app.MapGet(A + "Driver/GetNextDriverOrder", (HttpRequest r, string? phone, string? lastOrderId) => Authed(r, db, d =>
         {
-            var last = (int)Num(lastOrderId);
+            var last = (int)Num(lastOrderId ?? "");
             var next = db.Jobs.Where(j => j.DriverId == d.Driverid && j.JobStatus == "confirmed" && j.Orders.All(o => o.OrderId != last))
                 .OrderBy(j => j.JobStart).Select(j => new
                 {
@@ -389,7 +389,7 @@ public static partial class Program
             });
         });
         // the driver's acceptance record (payment deduction / restriction checks)
-        app.MapGet(A + "Driver/InvoiceReportCheck/{phone}", (HttpRequest r, string phone) => Authed(r, db, d =>
+        app.MapGet(A + "Driver/InvoiceReportCheck", (HttpRequest r, string? phone) => Authed(r, db, d =>
         {
             int offered = d.AcceptedCount + d.RejectedCount;
             double rate = offered == 0 ? 100 : Math.Round(100.0 * d.AcceptedCount / offered, 1);

@@ -405,6 +405,7 @@ namespace DranoZo.Database
 
                 return instance;
             }
+            set { instance = value; }
         }
     }
 }

@@ -9,9 +9,9 @@ namespace DranoZo.Models
         public DateTime DelStartTime { get; set; }
         public string DelMiles { get; set; }
         public string DelCurrency { get; set; }
-        public int DelAmount { get; set; }
+        public double DelAmount { get; set; }
         public double DelExtraAmount { get; set; }
-        public int DelTipAmount { get; set; }
-        public int DelTotalAmount { get; set; }
+        public double DelTipAmount { get; set; }
+        public double DelTotalAmount { get; set; }
     }
 }

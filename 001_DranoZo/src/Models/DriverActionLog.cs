@@ -8,5 +8,10 @@ namespace DranoZo.Models
         [PrimaryKey, AutoIncrement]
         public int ActionLogId { get; set; }
         public int DriverId { get; set; }
+        public string ModuleName { get; set; }
+        public string MethodName { get; set; }
+        public string Message { get; set; }
+        public string ExtraInfo { get; set; }
+        public string ActionDateTime { get; set; }
     }
 }

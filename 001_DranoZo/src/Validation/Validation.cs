@@ -33,7 +33,7 @@ namespace DranoZo.Validation
         {
             // A null on either side skips the update, so setting the errors to null leaves any
             // border as it is.
-            if (!(element is View view) || oldValue == null || newValue == null)
+            if (!(element is Xamarin.Forms.View view) || oldValue == null || newValue == null)
             {
                 return;
             }
