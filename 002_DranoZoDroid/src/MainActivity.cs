@@ -130,7 +130,7 @@ namespace DranoZo.Droid
                 string dbPath = FileHelper.GetLocalFilePath("DranoZo.sqlite");
                 ImageCircleRenderer.Init();
                 CarouselViewRenderer.Init();
-                Controls.Init();
+                Skor.Controls.Droid.Controls.Init();
                 UserDialogs.Init(this);
 
                 // Firebase is initialised before Crashlytics is registered through Fabric.

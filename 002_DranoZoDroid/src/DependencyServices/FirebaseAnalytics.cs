@@ -8,7 +8,7 @@ using DranoZo.DependencyServices;
 using Plugin.CurrentActivity;
 using DranoZo.Droid.DependencyServices;
 
-[assembly: Xamarin.Forms.Dependency(typeof(FirebaseAnalytics))]
+[assembly: Xamarin.Forms.Dependency(typeof(DranoZo.Droid.DependencyServices.FirebaseAnalytics))]
 namespace DranoZo.Droid.DependencyServices
 {
     public class FirebaseAnalytics: IFirebaseAnalytics

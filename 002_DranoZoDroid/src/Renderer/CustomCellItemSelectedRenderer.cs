@@ -4,10 +4,10 @@ using DranoZo.Controls;
 using DranoZo.Droid.Renderer;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using View = Android.Views.View;
 
 namespace DranoZo.Droid.Renderer
 {
+    using View = Android.Views.View;
     /// <summary>
     /// Every cell gets the same background drawable, which supplies the pressed and selected look
     /// in place of the default highlight.

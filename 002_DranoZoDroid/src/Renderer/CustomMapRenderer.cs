@@ -173,7 +173,7 @@ namespace DranoZo.Droid.Renderer
                     }
                     //Zoom to Current Location
                     if (App.UserCurrentLocation != null)
-                        formsMap.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(App.UserCurrentLocation.Latitude, App.UserCurrentLocation.Longitude), Distance.FromMiles(MoveToRegionFromMiles)));
+                        formsMap.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(App.UserCurrentLocation.Latitude, App.UserCurrentLocation.Longitude), Xamarin.Forms.Maps.Distance.FromMiles(MoveToRegionFromMiles)));
 
                     // OnMapReady follows this call; in dashboard mode it only clears the map and
                     // hooks taps, pins come through CreateMarker.
@@ -191,7 +191,7 @@ namespace DranoZo.Droid.Renderer
                     Control.GetMapAsync(this);
 
                     //Zoom to Current Location
-                    formsMap.MoveToRegion(MapSpan.FromCenterAndRadius(centerLocation, Distance.FromMiles(zoomLevel)));
+                    formsMap.MoveToRegion(MapSpan.FromCenterAndRadius(centerLocation, Xamarin.Forms.Maps.Distance.FromMiles(zoomLevel)));
                 }
 
 

@@ -1,0 +1,1 @@
+namespace Xamarin.Essentials { public static class DeviceDisplay { public static object MainDisplayInfo => null; } }
