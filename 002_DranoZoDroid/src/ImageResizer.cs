@@ -5,6 +5,7 @@ using Android.Media;
 using System.IO;
 using DranoZo.Helper;
 
+[assembly: Xamarin.Forms.Dependency(typeof(DranoZo.Droid.ImageResizer))]
 namespace DranoZo.Droid
 {
     /// <summary>

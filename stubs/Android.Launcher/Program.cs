@@ -8,7 +8,9 @@
 //   back              presses Back
 //   quit              ends
 // Options: --seconds N (stop after N seconds; end of input then does not stop it),
-//          --app ASSEMBLY (the Android head's assembly name, default DranoZo.Droid).
+//          --app ASSEMBLY (the Android head's assembly name, default DranoZo.Droid),
+//          --data DIR (the app's private storage: its database, settings and files; default
+//          DranoZo under the local application data folder), --fresh (empties it first: a fresh install).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,11 +30,25 @@ namespace Android.Launcher
         {
             double? seconds = null;
             string appName = "DranoZo.Droid";
+            string data = Xamarin.Essentials.FileSystem.AppDataDirectory;
+            bool fresh = false;
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--seconds" && i + 1 < args.Length) seconds = double.Parse(args[++i], System.Globalization.CultureInfo.InvariantCulture);
                 else if (args[i] == "--app" && i + 1 < args.Length) appName = args[++i];
+                else if (args[i] == "--data" && i + 1 < args.Length) data = args[++i];
+                else if (args[i] == "--fresh") fresh = true;
             }
+
+            // The app's private storage, as a device gives each app: its files (the database that
+            // FileHelper names by the Personal folder) and Essentials' settings live there.
+            data = System.IO.Path.GetFullPath(data);
+            if (fresh && System.IO.Directory.Exists(data)) System.IO.Directory.Delete(data, true);
+            System.IO.Directory.CreateDirectory(data);
+            System.IO.Directory.SetCurrentDirectory(data);
+            AndroidHost.DataDirectory = data;
+            Xamarin.Essentials.FileSystem.AppDataDirectory = data;
+            Console.WriteLine("data: " + data);
 
             var server = System.Environment.GetEnvironmentVariable("DRANOZO_SERVER_URL");
             Console.WriteLine("server: " + (string.IsNullOrEmpty(server) ? "(DRANOZO_SERVER_URL not set)" : server));

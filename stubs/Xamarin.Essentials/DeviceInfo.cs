@@ -69,3 +69,16 @@ namespace Xamarin.Essentials
         public static string BuildString => Math.Max(AppVersion.Revision, 0).ToString();
     }
 }
+
+namespace Xamarin.Essentials
+{
+    /// <summary>The screen a headless host has: none, so its metrics are empty.</summary>
+    public static class DeviceDisplay
+    {
+        public static DisplayInfo MainDisplayInfo => default(DisplayInfo);
+    }
+
+    public struct DisplayInfo
+    {
+    }
+}

@@ -3,6 +3,7 @@ using Android.Content;
 using Android.Gms.Common;
 using DranoZo.DependencyServices;
 
+[assembly: Xamarin.Forms.Dependency(typeof(DranoZo.Droid.DependencyServices.CloseApplication))]
 namespace DranoZo.Droid.DependencyServices
 {
     public class CloseApplication : ICloseApplication

@@ -1,1 +1,0 @@
-namespace Xamarin.Essentials { public static class DeviceDisplay { public static object MainDisplayInfo => null; } }

@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Android.App;
+using Android.OS;
+using Environment = System.Environment;
+using Xamarin.Forms;
+using Xunit;
+
+namespace DranoZo.Tests
+{
+    /// <summary>
+    /// The program as its user starts it: the backend stand-in on a free loopback port with its
+    /// seed, a fresh install's data folder, and the launcher activity started by the Android host.
+    /// </summary>
+    public sealed class Phone : IDisposable
+    {
+        public DranoZoServer.ServerHandle Server { get; }
+        public string DataDir { get; }
+
+        public Phone()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Server = DranoZoServer.Program.Start("http://127.0.0.1:" + port);
+            Environment.SetEnvironmentVariable("DRANOZO_SERVER_URL", Server.Url);
+
+            DataDir = Path.Combine(Path.GetTempPath(), "dranozo-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(DataDir);
+            // The app keeps its database in the Personal folder, which is the home folder here.
+            Environment.SetEnvironmentVariable("HOME", DataDir);
+            Directory.SetCurrentDirectory(DataDir);
+            AndroidHost.DataDirectory = DataDir;
+            Xamarin.Essentials.FileSystem.AppDataDirectory = DataDir;
+        }
+
+        /// <summary>Taps the app icon: SplashActivity, then MainActivity, then App.</summary>
+        public Phone Start()
+        {
+            AndroidHost.Reset();
+            if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count > 0) Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(false);
+            AndroidHost.Launch(typeof(DranoZo.Droid.SplashActivity).Assembly);
+            Looper.RunPending();
+            return this;
+        }
+
+        /// <summary>The top popup, else the top modal page, else the page the main page shows.</summary>
+        public Page Visible
+        {
+            get
+            {
+                var popup = Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.LastOrDefault();
+                if (popup != null) return popup;
+                var main = Xamarin.Forms.Application.Current?.MainPage;
+                Page page = main?.Navigation.ModalStack.LastOrDefault() ?? main;
+                while (true)
+                {
+                    Page next = page switch
+                    {
+                        NavigationPage nav => nav.CurrentPage,
+                        FlyoutPage flyout => flyout.Detail,
+                        _ => null,
+                    };
+                    if (next == null) return page;
+                    page = next;
+                }
+            }
+        }
+
+        /// <summary>Runs the main loop until a page of type T is shown.</summary>
+        public T WaitFor<T>(double seconds = 15) where T : Page
+        {
+            Looper.RunUntil(() => Visible is T, TimeSpan.FromSeconds(seconds));
+            return Assert.IsType<T>(Visible);
+        }
+
+        public void Dispose()
+        {
+            AndroidHost.Reset();
+            Server.Dispose();
+        }
+    }
+}
