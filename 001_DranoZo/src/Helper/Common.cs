@@ -634,7 +634,10 @@ namespace DranoZo.Helper
                     return;
                 var response = await RestService.Instance.GetTimeZoneListAsync();
                 if (response != null && response.Status && response.Result != null)
+                {
+                    await App.Database.TimeZone.DeleteTimeZoneRecord();
                     await App.Database.TimeZone.InsertAllAsync(response.Result);
+                }
             }
             catch (Exception ex)
             {
@@ -651,7 +654,10 @@ namespace DranoZo.Helper
                     return;
                 var response = await RestService.Instance.GetRegionListAsync();
                 if (response != null && response.Status && response.Result != null)
+                {
+                    await App.Database.Region.DeleteRegionRecord();
                     await App.Database.Region.InsertAllAsync(response.Result);
+                }
             }
             catch (Exception ex)
             {
@@ -671,6 +677,7 @@ namespace DranoZo.Helper
                     var response = await RestService.Instance.GetReturnReasonListAsync();
                     if (response != null && response.Status && response.Result != null)
                     {
+                        await App.Database.ReturnReason.DeleteReturnReasonRecord();
                         await App.Database.ReturnReason.InsertAllAsync(response.Result);
                         reasons = response.Result;
                     }

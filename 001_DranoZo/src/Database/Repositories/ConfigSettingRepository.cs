@@ -61,9 +61,9 @@ namespace DranoZo.Database.Repositories
         {
             lock (syncRoot)
             {
-                DeleteAreaRecord();
+                DeleteAreaRecord().Wait();
 
-                return _conn.InsertAllAsync(entityList);
+                return _conn.InsertAllAsync(entityList, "OR REPLACE");
             }
         }
 

@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Acr.UserDialogs;
+using DranoZo.View;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace DranoZo.Tests
+{
+    public class ProfileAndBackgroundJobTests
+    {
+        readonly ITestOutputHelper _out;
+        public ProfileAndBackgroundJobTests(ITestOutputHelper o) { _out = o; }
+
+        readonly List<string> _alerts = new List<string>();
+
+        /// <summary>Signs in on LoginPage as the seeded driver; Forms alerts are answered with OK and recorded.</summary>
+        /// <summary>
+        /// A phone whose Personal folder (HOME/Documents on .NET here) exists, so the app's database
+        /// is a file of this test's own and not the relative "DranoZo.sqlite" other tests share.
+        /// </summary>
+        static Phone NewPhone()
+        {
+            var phone = new Phone();
+            Directory.CreateDirectory(Path.Combine(phone.DataDir, "Documents"));
+            return phone;
+        }
+
+        MyDashboardPage SignIn(Phone phone, string email = "driver@dranozo.test")
+        {
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, "Xamarin.SendAlert", (p, a) => { _alerts.Add(a.Message); a.SetResult(true); });
+            var login = phone.Start().WaitFor<LoginPage>();
+            login.FindByName<Entry>("entryUsername").Text = email;
+            login.FindByName<Entry>("entryPassword").Text = "Passw0rd!";
+            login.FindByName<Button>("btnLogin").SendClicked();
+            return phone.WaitFor<MyDashboardPage>();
+        }
+
+        /// <summary>Taps the side-menu row that shows the given text.</summary>
+        static void TapMenu(string text)
+        {
+            var nav = (NavigationPage)Application.Current.MainPage;
+            var master = ((FlyoutPage)nav.RootPage).Flyout;
+            var row = master.Descendants().OfType<Layout>().First(l => l.GestureRecognizers.OfType<TapGestureRecognizer>().Any()
+                && l.Descendants().OfType<Label>().Any(x => x.Text == text));
+            row.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(row);
+        }
+
+        [Fact]
+        public void EditProfileSavesTheVehicleAndTheNewMobileNumberOnlyAfterItsCode()
+        {
+            using var phone = NewPhone();
+            SignIn(phone);
+            ((Plugin.Media.HeadlessMedia)Plugin.Media.CrossMedia.Current).CameraPicture = Path.Combine(AppContext.BaseDirectory, "Resources", "drawable", "bank.png");
+            TapMenu(DranoZo.Resx.AppResources.MenuEditProfile);
+            var page = phone.WaitFor<EditProfilePage>();
+            Android.OS.Looper.RunUntil(() => page.FindByName<Picker>("pickerVehicleColor").SelectedIndex > 0, TimeSpan.FromSeconds(5));
+            var img = page.FindByName<Image>("Imgprofile");
+            img.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(img);
+            Android.OS.Looper.RunUntil(() => img.Source is FileImageSource f && f.File.Contains("DriverProfile"), TimeSpan.FromSeconds(5));
+            var entries = page.Descendants().OfType<Entry>().ToList();
+            entries.Single(e => e.Text == "Toyota").Text = "Honda";
+            entries.Single(e => e.Keyboard == Keyboard.Telephone).Text = "(512) 555-0177";
+            page.FindByName<Button>("btnUpdate").SendClicked();
+
+            var verify = phone.WaitFor<VerifyPhoneNumberPage>();
+            var driver = phone.Server.Data.Drivers.Single(d => d.Driverid == 1);
+            Assert.Equal("Honda", driver.Vehicles[0].Make);
+            Assert.False(string.IsNullOrEmpty(driver.ProfileImage));
+            Assert.Equal("+15125550101", driver.MobileNo);
+            verify.FindByName<Entry>("entryAutoFillOTP").Text = phone.Server.LastOtp("1");
+            verify.FindByName<Button>("btnProceed").SendClicked();
+            phone.WaitFor<MyDashboardPage>();
+            Assert.Equal("5125550177", driver.MobileNo);
+        }
+    }
+}
