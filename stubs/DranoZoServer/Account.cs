@@ -308,7 +308,9 @@ public static partial class Program
             {
                 var n = db.Seed.NotificationSettings.FirstOrDefault(x => string.Equals(x.Key, S(b, "Key"), StringComparison.OrdinalIgnoreCase));
                 if (n == null) return Fail("settingnotfound", "Unknown notification setting.");
-                if (n.IsReadOnly) return Fail("settingreadonly", "This setting cannot be changed.");
+                // As the app reads the flag (SettingViewPage shows a row's switch only when IsReadOnly
+                // is true), a setting with IsReadOnly false is the fixed one the driver cannot change.
+                if (!n.IsReadOnly) return Fail("settingreadonly", "This setting cannot be changed.");
                 var on = S(b, "IsEnabled").Equals("true", StringComparison.OrdinalIgnoreCase);
                 d.Notifications[n.Key] = on;
                 return Ok(new { DriverId = d.Driverid.ToString(), n.Key, n.Title, n.Description, IsEnabled = on, n.IsReadOnly }, "Setting saved.");

@@ -77,5 +77,41 @@ namespace DranoZo.Tests
             phone.WaitFor<MyDashboardPage>();
             Assert.Equal("5125550177", driver.MobileNo);
         }
+
+        static Switch SwitchOfRow(SettingViewPage page, string title)
+        {
+            var list = page.FindByName<ListView>("lstViewNotification");
+            var items = ((System.Collections.IList)list.ItemsSource);
+            var templated = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            for (int i = 0; i < items.Count; i++)
+            {
+                var cell = (ViewCell)templated[i];
+                if (cell.View.Descendants().OfType<Label>().Any(l => l.Text == title))
+                    return cell.View.Descendants().OfType<Switch>().Single();
+            }
+            return null;
+        }
+
+        [Fact]
+        public void NotificationSettingsLoadFromTheServerAndAToggleIsSavedThere()
+        {
+            using var phone = NewPhone();
+            SignIn(phone);
+            TapMenu(DranoZo.Resx.AppResources.MenuSettings);
+            var page = phone.WaitFor<SettingViewPage>();
+            var peak = SwitchOfRow(page, "Peak hours");
+            Assert.True(peak.IsVisible && peak.IsToggled);
+            Assert.False(SwitchOfRow(page, "Banking").IsVisible);
+            Android.OS.Looper.RunFor(TimeSpan.FromSeconds(1.1));
+
+            peak.IsToggled = false;
+            var driver = phone.Server.Data.Drivers.Single(d => d.Driverid == 1);
+            Assert.True(Android.OS.Looper.RunUntil(() => !driver.Notifications["peekNotify"], TimeSpan.FromSeconds(5)));
+
+            Android.App.AndroidHost.PressBack();
+            phone.WaitFor<MyDashboardPage>();
+            TapMenu(DranoZo.Resx.AppResources.MenuSettings);
+            Assert.False(SwitchOfRow(phone.WaitFor<SettingViewPage>(), "Peak hours").IsToggled);
+        }
     }
 }
