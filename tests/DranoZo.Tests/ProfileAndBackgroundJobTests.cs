@@ -113,5 +113,22 @@ namespace DranoZo.Tests
             TapMenu(DranoZo.Resx.AppResources.MenuSettings);
             Assert.False(SwitchOfRow(phone.WaitFor<SettingViewPage>(), "Peak hours").IsToggled);
         }
+
+        [Fact]
+        public void ShiftSlotPushOpensTheBookingPageWithTheServersBookingDays()
+        {
+            using var phone = NewPhone();
+            SignIn(phone);
+            Firebase.Messaging.FirebaseMessaging.Deliver(new Firebase.Messaging.RemoteMessage(new Dictionary<string, string>
+            {
+                ["title"] = "Shifts", ["message"] = "Book your shifts", ["ncd"] = "NotifyDriver",
+            }));
+            Android.OS.Looper.RunPending();
+            Android.App.AndroidHost.NotificationManager.Tap(Android.App.AndroidHost.NotificationManager.Active.Keys.Last());
+            var page = phone.WaitFor<TimeMangementPage>();
+            Func<int> days = () => page.FindByName<StackLayout>("stkdateList").Descendants().OfType<StackLayout>()
+                .Count(x => x.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+            Assert.True(Android.OS.Looper.RunUntil(() => days() == 7, TimeSpan.FromSeconds(5)));
+        }
     }
 }

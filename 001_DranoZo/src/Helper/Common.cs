@@ -723,10 +723,15 @@ namespace DranoZo.Helper
             }
         }
 
-        /// <summary>The areas the driver chose (Area rows marked selected).</summary>
+        /// <summary>
+        /// The areas the driver chose (Area rows marked selected), else the areas stored on the
+        /// signed-in driver at login.
+        /// </summary>
         public List<AreaViewModel> GetDriverSelectedArea()
         {
             List<Area> areas = App.Database.Area.GetSelectedAreaAsync().Result ?? new List<Area>();
+            if (areas.Count == 0 && !string.IsNullOrEmpty(App.CurrentDriver?.SelectedAreasObject))
+                return GetObjFromString<List<AreaViewModel>>(App.CurrentDriver.SelectedAreasObject) ?? new List<AreaViewModel>();
             return areas.Select(a => new AreaViewModel { Areaid = a.AreaID.ToString(), AreaName = a.AreaName, Description = a.Description, Regionid = a.RegionId }).ToList();
         }
 
