@@ -7,15 +7,11 @@ using DranoZo.View;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace DranoZo.Tests
 {
     public class ProfileAndBackgroundJobTests
     {
-        readonly ITestOutputHelper _out;
-        public ProfileAndBackgroundJobTests(ITestOutputHelper o) { _out = o; }
-
         readonly List<string> _alerts = new List<string>();
 
         /// <summary>Signs in on LoginPage as the seeded driver; Forms alerts are answered with OK and recorded.</summary>
@@ -129,6 +125,19 @@ namespace DranoZo.Tests
             Func<int> days = () => page.FindByName<StackLayout>("stkdateList").Descendants().OfType<StackLayout>()
                 .Count(x => x.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
             Assert.True(Android.OS.Looper.RunUntil(() => days() == 7, TimeSpan.FromSeconds(5)));
+        }
+
+        [Fact]
+        public void ConfigAndLookupsFromTheServerFillTheLocalTables()
+        {
+            using var phone = NewPhone();
+            SignIn(phone);
+            var seed = phone.Server.Data.Seed;
+            Assert.True(Android.OS.Looper.RunUntil(() => App.Database.ReturnReason.GetDataAsync().Result.Count == seed.ReturnReasons.Count, TimeSpan.FromSeconds(5)));
+            Assert.Equal(seed.States.Count, App.Database.State.GetDataAsync().Result.Count);
+            Assert.Equal(seed.TimeZones.Count, App.Database.TimeZone.GetDataAsync().Result.Count);
+            Assert.Equal(seed.Regions.Count, App.Database.Region.GetDataAsync().Result.Count);
+            Assert.EndsWith("/pages/support", App.AppConfigSetting.SupportUrl);
         }
     }
 }
