@@ -634,7 +634,10 @@ namespace DranoZo.Helper
                     return;
                 var response = await RestService.Instance.GetTimeZoneListAsync();
                 if (response != null && response.Status && response.Result != null)
+                {
+                    await App.Database.TimeZone.DeleteTimeZoneRecord();
                     await App.Database.TimeZone.InsertAllAsync(response.Result);
+                }
             }
             catch (Exception ex)
             {
@@ -651,7 +654,10 @@ namespace DranoZo.Helper
                     return;
                 var response = await RestService.Instance.GetRegionListAsync();
                 if (response != null && response.Status && response.Result != null)
+                {
+                    await App.Database.Region.DeleteRegionRecord();
                     await App.Database.Region.InsertAllAsync(response.Result);
+                }
             }
             catch (Exception ex)
             {
@@ -671,6 +677,7 @@ namespace DranoZo.Helper
                     var response = await RestService.Instance.GetReturnReasonListAsync();
                     if (response != null && response.Status && response.Result != null)
                     {
+                        await App.Database.ReturnReason.DeleteReturnReasonRecord();
                         await App.Database.ReturnReason.InsertAllAsync(response.Result);
                         reasons = response.Result;
                     }
@@ -716,10 +723,15 @@ namespace DranoZo.Helper
             }
         }
 
-        /// <summary>The areas the driver chose (Area rows marked selected).</summary>
+        /// <summary>
+        /// The areas the driver chose (Area rows marked selected), else the areas stored on the
+        /// signed-in driver at login.
+        /// </summary>
         public List<AreaViewModel> GetDriverSelectedArea()
         {
             List<Area> areas = App.Database.Area.GetSelectedAreaAsync().Result ?? new List<Area>();
+            if (areas.Count == 0 && !string.IsNullOrEmpty(App.CurrentDriver?.SelectedAreasObject))
+                return GetObjFromString<List<AreaViewModel>>(App.CurrentDriver.SelectedAreasObject) ?? new List<AreaViewModel>();
             return areas.Select(a => new AreaViewModel { Areaid = a.AreaID.ToString(), AreaName = a.AreaName, Description = a.Description, Regionid = a.RegionId }).ToList();
         }
 
