@@ -30,8 +30,8 @@ namespace DranoZo.Tests
             Environment.SetEnvironmentVariable("DRANOZO_SERVER_URL", Server.Url);
 
             DataDir = Path.Combine(Path.GetTempPath(), "dranozo-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(DataDir);
-            // The app keeps its database in the Personal folder, which is the home folder here.
+            // The app keeps its database in the Personal folder: HOME/Documents here.
+            Directory.CreateDirectory(Path.Combine(DataDir, "Documents"));
             Environment.SetEnvironmentVariable("HOME", DataDir);
             Directory.SetCurrentDirectory(DataDir);
             AndroidHost.DataDirectory = DataDir;

@@ -12,23 +12,10 @@ namespace DranoZo.Tests
 {
     public class ProfileAndBackgroundJobTests
     {
-        readonly List<string> _alerts = new List<string>();
 
         /// <summary>Signs in on LoginPage as the seeded driver; Forms alerts are answered with OK and recorded.</summary>
-        /// <summary>
-        /// A phone whose Personal folder (HOME/Documents on .NET here) exists, so the app's database
-        /// is a file of this test's own and not the relative "DranoZo.sqlite" other tests share.
-        /// </summary>
-        static Phone NewPhone()
-        {
-            var phone = new Phone();
-            Directory.CreateDirectory(Path.Combine(phone.DataDir, "Documents"));
-            return phone;
-        }
-
         MyDashboardPage SignIn(Phone phone, string email = "driver@dranozo.test")
         {
-            MessagingCenter.Subscribe<Page, AlertArguments>(this, "Xamarin.SendAlert", (p, a) => { _alerts.Add(a.Message); a.SetResult(true); });
             var login = phone.Start().WaitFor<LoginPage>();
             login.FindByName<Entry>("entryUsername").Text = email;
             login.FindByName<Entry>("entryPassword").Text = "Passw0rd!";
@@ -49,7 +36,7 @@ namespace DranoZo.Tests
         [Fact]
         public void EditProfileSavesTheVehicleAndTheNewMobileNumberOnlyAfterItsCode()
         {
-            using var phone = NewPhone();
+            using var phone = new Phone();
             SignIn(phone);
             ((Plugin.Media.HeadlessMedia)Plugin.Media.CrossMedia.Current).CameraPicture = Path.Combine(AppContext.BaseDirectory, "Resources", "drawable", "bank.png");
             TapMenu(DranoZo.Resx.AppResources.MenuEditProfile);
@@ -91,7 +78,7 @@ namespace DranoZo.Tests
         [Fact]
         public void NotificationSettingsLoadFromTheServerAndAToggleIsSavedThere()
         {
-            using var phone = NewPhone();
+            using var phone = new Phone();
             SignIn(phone);
             TapMenu(DranoZo.Resx.AppResources.MenuSettings);
             var page = phone.WaitFor<SettingViewPage>();
@@ -113,14 +100,14 @@ namespace DranoZo.Tests
         [Fact]
         public void ShiftSlotPushOpensTheBookingPageWithTheServersBookingDays()
         {
-            using var phone = NewPhone();
+            using var phone = new Phone();
             SignIn(phone);
             Firebase.Messaging.FirebaseMessaging.Deliver(new Firebase.Messaging.RemoteMessage(new Dictionary<string, string>
             {
                 ["title"] = "Shifts", ["message"] = "Book your shifts", ["ncd"] = "NotifyDriver",
             }));
             Android.OS.Looper.RunPending();
-            Android.App.AndroidHost.NotificationManager.Tap(Android.App.AndroidHost.NotificationManager.Active.Keys.Last());
+            Android.App.AndroidHost.NotificationManager.Tap(Android.App.AndroidHost.NotificationManager.Active.Single(n => n.Value.Text == "Book your shifts").Key);
             var page = phone.WaitFor<TimeMangementPage>();
             Func<int> days = () => page.FindByName<StackLayout>("stkdateList").Descendants().OfType<StackLayout>()
                 .Count(x => x.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
@@ -130,13 +117,14 @@ namespace DranoZo.Tests
         [Fact]
         public void ConfigAndLookupsFromTheServerFillTheLocalTables()
         {
-            using var phone = NewPhone();
+            using var phone = new Phone();
             SignIn(phone);
             var seed = phone.Server.Data.Seed;
             Assert.True(Android.OS.Looper.RunUntil(() => App.Database.ReturnReason.GetDataAsync().Result.Count == seed.ReturnReasons.Count, TimeSpan.FromSeconds(5)));
             Assert.Equal(seed.States.Count, App.Database.State.GetDataAsync().Result.Count);
             Assert.Equal(seed.TimeZones.Count, App.Database.TimeZone.GetDataAsync().Result.Count);
             Assert.Equal(seed.Regions.Count, App.Database.Region.GetDataAsync().Result.Count);
+            Assert.True(Android.OS.Looper.RunUntil(() => App.AppConfigSetting != null, TimeSpan.FromSeconds(5)));
             Assert.EndsWith("/pages/support", App.AppConfigSetting.SupportUrl);
         }
     }

@@ -50,6 +50,7 @@ namespace Xamarin.Forms
             Device.SetFlowDirection(FlowDirection.LeftToRight);
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute), typeof(ExportCellAttribute), typeof(ExportImageSourceHandlerAttribute) });
             DependencyService.Register<ISystemResourcesProvider, HeadlessSystemResourcesProvider>();
+            Xamarin.Forms.Platform.Android.PageAlerts.Listen();
             IsInitialized = true;
         }
 
