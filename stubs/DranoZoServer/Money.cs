@@ -136,7 +136,7 @@ public static partial class Program
         return new
         {
             StripeAccountId = p.StripeAccountId, CardId = p.CardId, VerificationStatus = p.VerificationStatus,
-            CashOutEnable = !string.IsNullOrEmpty(p.CardId) && Unpaid(db, d) > 0,
+            CashOutEnable = db.Config("CashOutEnable", "true") == "true",   // cash-out offered to drivers (a setting)
             StripeAccountDetails = string.IsNullOrEmpty(p.StripeAccountId) ? null : new
             {
                 FirstName = p.FirstName, LastName = p.LastName, SSNLast4 = p.SSNLast4, AddressLine1 = p.AddressLine1, AddressLine2 = p.AddressLine2,
@@ -195,8 +195,8 @@ public static partial class Program
                     DelTotalMiles = inWeek.Sum(x => x.Miles).ToString("0.0", CultureInfo.InvariantCulture), DelCurrency = "$",
                     DelTotalAmount = fee + tip + extra, DelUnPaidAmount = unpaid,
                     StrDelAmount = Money(fee), StrDelTipAmount = Money(tip), StrDelTotalTipAmount = Money(tip), StrDelExtraAmount = Money(extra),
-                    StrDelTotalAmount = Money(fee + tip + extra), StrDelUnPaidAmount = Money(unpaid),
-                    CashOutEnable = !string.IsNullOrEmpty(p.CardId) && unpaid > 0, StripePayoutEnable = !string.IsNullOrEmpty(p.StripeAccountId),
+                    StrDelTotalAmount = Money(fee + tip + extra), StrDelUnPaidAmount = unpaid.ToString("0.00", CultureInfo.InvariantCulture),   // the app puts DelCurrency before it
+                    CashOutEnable = db.Config("CashOutEnable", "true") == "true", StripePayoutEnable = !string.IsNullOrEmpty(p.StripeAccountId),
                     SetupPaymentDone = !string.IsNullOrEmpty(p.StripeAccountId) && (!string.IsNullOrEmpty(p.BankId) || !string.IsNullOrEmpty(p.CardId)),
                     PayoutList = d.Payouts.Where(x => x.PayOutDateTime.ToLocalTime().Date >= from && x.PayOutDateTime.ToLocalTime().Date <= to).Select(PayoutJson).ToList(),
                     Deliveries = days,

@@ -162,8 +162,9 @@ namespace DranoZo.ViewPages
             // Unsubscribing first keeps repeated calls from registering the same handler twice.
             UnsubscribeMessage();
 
-            MessagingCenter.Subscribe<IntentMessage>(this, "CashOutProcessResponse", async (message) =>
+            MessagingCenter.Subscribe<IntentMessage>(this, "CashOutProcessResponse", (message) =>
             {
+                SubscribeMessage(message);
             });
         }
 
