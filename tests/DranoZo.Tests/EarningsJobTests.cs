@@ -20,6 +20,10 @@ namespace DranoZo.Tests
 
         public EarningsJobTests()
         {
+            // The app opens "DranoZo.sqlite" in the current folder (the Personal folder is empty
+            // here) and sqlite-net pools connections by that name: a fresh install must not get
+            // an earlier phone's database.
+            SQLite.SQLiteAsyncConnection.ResetPool();
             phone = new Phone();
             // The Android platform shows each DisplayAlert as a dialog; here the user reads it and
             // presses its accept button (see Shown<T> for why pages are marked as rendered).
@@ -35,6 +39,7 @@ namespace DranoZo.Tests
         {
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, "Xamarin.SendAlert");
             phone.Dispose();
+            SQLite.SQLiteAsyncConnection.ResetPool();
         }
 
         static readonly PropertyInfo PlatformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
@@ -112,6 +117,168 @@ namespace DranoZo.Tests
             Assert.Contains("$29.00", alerts.Single());
             Assert.True(page.FindByName<StackLayout>("listStack_StripePayouts").IsVisible);
             Assert.IsType<EarningsPage>(phone.Visible);
+        }
+
+        static Button ButtonText(Page page, string text) => Views(page is ContentPage cp ? cp.Content : ((Rg.Plugins.Popup.Pages.PopupPage)page).Content).OfType<Button>().First(b => b.Text == text);
+
+        [Fact]
+        public void PayoutSetUpSendsStripeTokensToTheServerAndEditsBoth()
+        {
+            TapMenu(AppResources.MenuPayment);
+            var setup = Shown<PaymentSetUpPage>();
+            setup.FindByName<Button>("btnSetUpBankAccount").SendClicked();
+            var info = Shown<YourBankInfo>();
+            info.FindByName<Entry>("entFirstName").Text = "Dana";
+            info.FindByName<Entry>("entLastName").Text = "Reyes";
+            info.FindByName<Entry>("entSSN").Text = "123456789";
+            info.FindByName<Entry>("entAddress").Text = "700 Lavaca St";
+            info.FindByName<Entry>("entCity").Text = "Austin";
+            info.FindByName<Entry>("entPostalCode").Text = "78701";
+            var state = info.FindByName<Picker>("pkrState");
+            Looper.RunUntil(() => state.ItemsSource?.Count > 0, TimeSpan.FromSeconds(5));
+            state.SelectedIndex = 0;
+            Tap((Xamarin.Forms.View)info.FindByName<Label>("lblDOB").Parent);
+            var date = Shown<DateDropDownPickerPopUp>();
+            date.FindByName<Picker>("YearPicker").SelectedItem = "1990";
+            ButtonText(date, "Set").SendClicked();
+            Looper.RunPending();
+            Tap(info.FindByName<Image>("imgTermsAndCondition"));
+            info.FindByName<Button>("btnNext").SendClicked();
+            var bank = Shown<AddBankAccountPage>();
+            bank.FindByName<Entry>("entName").Text = "Dana Reyes";
+            bank.FindByName<Entry>("entRoutingNumber").Text = "110000000";
+            bank.FindByName<Entry>("entAccountNumber").Text = "000123456789";
+            bank.FindByName<Entry>("entCnfrmAccountNumber").Text = "000123456789";
+            bank.FindByName<Button>("btnSubmit").SendClicked();
+            setup = Shown<PaymentSetUpPage>();
+            var payout = phone.Server.Data.Driver(1).Payout;
+            Assert.StartsWith("acct_", payout.StripeAccountId);
+            Assert.Equal("6789", payout.BankLast4);
+            Assert.True(phone.Server.Data.StripeTokens[payout.AccountToken].Used);
+            Assert.True(phone.Server.Data.StripeTokens[payout.BankToken].Used);
+            Assert.Equal("6789", payout.SSNLast4);
+            Assert.True(setup.FindByName<Button>("btnEditBankAccount").IsVisible);
+
+            setup.FindByName<Button>("btnEditBankAccount").SendClicked();
+            var account = Shown<AccountInfo>();
+            Assert.Equal("Austin", Text(account, "txtCity"));
+            account.FindByName<Button>("btnEditInfo").SendClicked();
+            var edit = Shown<EditYourInfo>();
+            edit.FindByName<Entry>("entCity").Text = "Round Rock";
+            var editState = edit.FindByName<Picker>("pkrState");
+            Looper.RunUntil(() => editState.ItemsSource?.Count > 0, TimeSpan.FromSeconds(5));
+            editState.SelectedIndex = 0;
+            edit.FindByName<Button>("btnNext").SendClicked();
+            account = Shown<AccountInfo>();
+            account.FindByName<Button>("btnEditBank").SendClicked();
+            var editBank = Shown<EditBankAccountInfo>();
+            editBank.FindByName<Entry>("entAccountNumber").Text = "000999888777";
+            editBank.FindByName<Entry>("entCnfrmAccountNumber").Text = "000999888777";
+            editBank.FindByName<Button>("btnSubmit").SendClicked();
+            Shown<AccountInfo>();
+            Assert.Equal("Round Rock", payout.City);
+            Assert.Equal("8777", payout.BankLast4);
+        }
+
+        AddDebitDetailsPage OpenAddDebitCard()
+        {
+            phone.Server.Data.Driver(1).Payout.StripeAccountId = "acct_1";   // bank payout set up before
+            TapMenu(AppResources.MenuPayment);
+            Shown<PaymentSetUpPage>().FindByName<Button>("btnSetUpInstantPay").SendClicked();
+            return Shown<AddDebitDetailsPage>();
+        }
+
+        void EnterCard(AddDebitDetailsPage page, string number, string month, string year)
+        {
+            page.FindByName<Entry>("entNameOnCard").Text = "Dana Reyes";
+            page.FindByName<Entry>("entCardNumber").Text = number;
+            page.FindByName<Entry>("entMonth").Text = month;
+            page.FindByName<Entry>("entYear").Text = year;
+            page.FindByName<Entry>("entSecurityCode").Text = "123";
+            page.FindByName<Button>("btnSubmit").SendClicked();
+            Looper.RunFor(TimeSpan.FromMilliseconds(300));
+        }
+
+        [Fact]
+        public void InstantPayDebitCardIsSavedAndACreditCardShowsInvalidCard()
+        {
+            var page = OpenAddDebitCard();
+            var nextYear = (DateTime.Today.Year + 1) % 100;
+
+            EnterCard(page, "5555555555554444", "12", nextYear.ToString("00"));   // a credit card
+            var invalid = Shown<InvalidCardPopUp>();
+            Assert.Contains("debit card", Text(invalid, "lblInfo"));
+            Assert.Equal("", phone.Server.Data.Driver(1).Payout.CardId);
+            invalid.FindByName<Button>("btnDissmiss").SendClicked();
+            Looper.RunPending();
+
+            EnterCard(page, "4000056655665556", "12", nextYear.ToString("00"));
+            var setup = Shown<PaymentSetUpPage>();
+            var payout = phone.Server.Data.Driver(1).Payout;
+            Assert.Equal("5556", payout.CardLast4);
+            Assert.Equal("12", payout.CardMonth);
+            Assert.True(setup.FindByName<Button>("btnEditInstantPay").IsVisible);
+        }
+
+        [Fact]
+        public void DebitCardWithABadMonthPastExpiryOrMaskedNumberIsRefusedBeforeStripe()
+        {
+            var page = OpenAddDebitCard();
+            EnterCard(page, "4000056655665556", "13", "40");
+            EnterCard(page, "4000056655665556", "01", DateTime.Today.AddYears(-1).ToString("yy"));
+            EnterCard(page, "XXXX XXXX XXXX 5556", "12", "40");
+            Assert.Equal(new[] { AppResources.ValidMonthError, AppResources.ExpirationDateError, AppResources.EnterCorrectValueError }, alerts);
+            Assert.Empty(phone.Server.Data.StripeTokens);
+        }
+
+        [Fact]
+        public void IdentityDocumentFromTheCameraIsUploadedAndTheMenuShows()
+        {
+            var payout = phone.Server.Data.Driver(1).Payout;
+            payout.StripeAccountId = "acct_1"; payout.VerificationStatus = "unverified";
+            ((Plugin.Media.HeadlessMedia)Plugin.Media.CrossMedia.Current).CameraPicture =
+                System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "drawable", "drivers_license.png");
+
+            TapMenu(AppResources.MenuPayment);
+            Shown<VerifyBankingPopup>().FindByName<Button>("btnScanCard").SendClicked();
+            var proof = Shown<StripeVerificationProofPage>();
+            Looper.RunUntil(() => proof.FindByName<Image>("ImgDriversLicense").Source != null, TimeSpan.FromSeconds(5));
+            proof.FindByName<Button>("btnSubmit").SendClicked();
+            Shown<MyDashboardPage>();
+
+            Assert.True(payout.HasDocument);
+            Assert.Equal("verified", payout.VerificationStatus);
+            Assert.Single(phone.Server.Data.Images.Keys, k => k.Contains("document"));
+            Assert.Equal(new[] { "Your document has been uploaded." }, alerts);
+        }
+
+        [Fact]
+        public void PersonalInfoNeedsANineDigitSsnADateOfBirthAStateAndTheTermsBeforeStripe()
+        {
+            TapMenu(AppResources.MenuPayment);
+            Shown<PaymentSetUpPage>().FindByName<Button>("btnSetUpBankAccount").SendClicked();
+            var info = Shown<YourBankInfo>();
+            foreach (var (name, text) in new[] { ("entFirstName", "Dana"), ("entLastName", "Reyes"), ("entSSN", "12345678"), ("entAddress", "700 Lavaca St"), ("entCity", "Austin"), ("entPostalCode", "78701") })
+                info.FindByName<Entry>(name).Text = text;
+            var next = info.FindByName<Button>("btnNext");
+            next.SendClicked();
+            info.FindByName<Entry>("entSSN").Text = "123456789";
+            next.SendClicked();
+            Tap((Xamarin.Forms.View)info.FindByName<Label>("lblDOB").Parent);
+            var date = Shown<DateDropDownPickerPopUp>();
+            date.FindByName<Picker>("YearPicker").SelectedItem = "1990";
+            ButtonText(date, "Set").SendClicked();
+            Looper.RunPending();
+            next.SendClicked();
+            var state = info.FindByName<Picker>("pkrState");
+            Looper.RunUntil(() => state.ItemsSource?.Count > 0, TimeSpan.FromSeconds(5));
+            state.SelectedIndex = 0;
+            next.SendClicked();
+            Looper.RunPending();
+
+            Assert.Equal(new[] { AppResources.SSNError, AppResources.DateOfBirthError, AppResources.SelectedStateError, AppResources.AcceptTermsAndConditionsError }, alerts);
+            Assert.Empty(phone.Server.Data.StripeTokens);
+            Assert.Equal("", phone.Server.Data.Driver(1).Payout.StripeAccountId);
         }
     }
 }
