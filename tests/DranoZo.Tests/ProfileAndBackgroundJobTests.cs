@@ -97,8 +97,10 @@ namespace DranoZo.Tests
             Assert.False(SwitchOfRow(phone.WaitFor<SettingViewPage>(), "Peak hours").IsToggled);
         }
 
+        static void Tap(Xamarin.Forms.View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
+
         [Fact]
-        public void ShiftSlotPushOpensTheBookingPageWithTheServersBookingDays()
+        public void ShiftSlotPushOpensTheBookingPageWhereSlotsAreBookedAndCancelledWithinTheDailyMaximum()
         {
             using var phone = new Phone();
             SignIn(phone);
@@ -109,9 +111,32 @@ namespace DranoZo.Tests
             Android.OS.Looper.RunPending();
             Android.App.AndroidHost.NotificationManager.Tap(Android.App.AndroidHost.NotificationManager.Active.Single(n => n.Value.Text == "Book your shifts").Key);
             var page = phone.WaitFor<TimeMangementPage>();
-            Func<int> days = () => page.FindByName<StackLayout>("stkdateList").Descendants().OfType<StackLayout>()
-                .Count(x => x.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
-            Assert.True(Android.OS.Looper.RunUntil(() => days() == 7, TimeSpan.FromSeconds(5)));
+            Func<List<StackLayout>> days = () => page.FindByName<StackLayout>("stkdateList").Descendants().OfType<StackLayout>()
+                .Where(x => x.GestureRecognizers.OfType<TapGestureRecognizer>().Any()).ToList();
+            Assert.True(Android.OS.Looper.RunUntil(() => days().Count == 7, TimeSpan.FromSeconds(5)));
+
+            // Tomorrow: three slots in the driver's first area; the server allows two a day.
+            Tap(days()[1]);
+            var list = page.FindByName<ListView>("ListViewTimeSlot");
+            var tomorrow = DateTime.Today.AddDays(1);
+            Func<int, ViewCell> row = i => (ViewCell)((ITemplatedItemsView<Cell>)list).TemplatedItems[i];
+            Func<int, string> status = i => row(i).View.FindByName<Label>("textTime").Text;
+            Assert.True(Android.OS.Looper.RunUntil(() => list.ItemsSource is System.Collections.IList l && l.Count == 3
+                && ((DranoZo.Models.Slot)l[0]).StartDateTime.Date == tomorrow, TimeSpan.FromSeconds(5)));
+            var mine = phone.Server.Data.Slots.Where(x => x.Date == tomorrow && x.AreaId == 101).OrderBy(x => x.Start).ToList();
+            for (int i = 0; i < 3; i++)
+            {
+                Tap(row(i).View.FindByName<StackLayout>("StackAction"));
+                if (i < 2) Assert.True(Android.OS.Looper.RunUntil(() => mine[i].Bookings.Any(b => b.DriverId == 1) && status(i) == DranoZo.Resx.AppResources.BookingSlotConfirmed, TimeSpan.FromSeconds(5)));
+            }
+            Assert.True(Android.OS.Looper.RunUntil(() => Xamarin.Forms.Platform.Android.PageAlerts.Shown.Contains(DranoZo.Resx.AppResources.MaxSlotBookedMessage), TimeSpan.FromSeconds(5)));
+            Assert.Empty(mine[2].Bookings);
+
+            var delete = row(0).View.FindByName<Image>("iconDelete");
+            Assert.True(delete.IsVisible);
+            Tap(delete);
+            Assert.True(Android.OS.Looper.RunUntil(() => mine[0].Bookings.Count == 0 && status(0) == DranoZo.Resx.AppResources.BookingSlotAvailable, TimeSpan.FromSeconds(5)));
+            Assert.Single(mine[1].Bookings);
         }
 
         [Fact]

@@ -47,8 +47,10 @@ namespace DranoZo.View
                 stkSlotList.IsVisible = true;
                 msgStack.IsVisible = false;
                 // DateBgColor drives the orange highlight of a day cell through
-                // CurrentDateBgColorConverter, so the first day starts highlighted.
+                // CurrentDateBgColorConverter, so the first day starts highlighted; the first
+                // area likewise through IsSelectedBgColor.
                 _viewModel.BookingDays[0].DateBgColor = true;
+                _viewModel.RegisterAreas[0].IsSelectedBgColor = true;
                 _viewModel.CurrentSelectedArea = _viewModel.RegisterAreas[0];
                 _viewModel.CurrentSelectedDay = _viewModel.BookingDays[0];
             }
@@ -71,9 +73,8 @@ namespace DranoZo.View
             labelMessage.Text = AppResources.TimeManagementBookingSlotsNotAvailable;
             if (_viewModel.RegisterAreas != null && _viewModel.RegisterAreas.Count > 0)
             {
-                // This overrides the first-area choice made above with the area already flagged
-                // IsSelectedBgColor. If no area carries the flag, CurrentSelectedArea ends up
-                // null.
+                // The selected area is the one flagged IsSelectedBgColor (the first one, above).
+                // If no area carries the flag, CurrentSelectedArea ends up null.
                 _viewModel.CurrentSelectedArea = _viewModel.RegisterAreas.Where(x => x.IsSelectedBgColor).FirstOrDefault(); 
             }
             BindingContext = _viewModel;

@@ -1,6 +1,8 @@
 // Stand-in for what Xamarin.Forms' Android page renderers do when a page's view is attached to or
 // detached from the window: the page the user now sees gets Appearing, the one that left gets
-// Disappearing (main page set, navigation push/pop, modal push/pop, flyout detail change).
+// Disappearing (main page set, navigation push/pop, modal push/pop, flyout detail change). Pages
+// that have a renderer are platform-enabled, as the renderers make them (Page.DisplayAlert waits
+// for that).
 using System.Linq;
 using Xamarin.Forms;
 
@@ -14,6 +16,7 @@ namespace Xamarin.Forms.Platform.Android
             Page shown = null;
             void Update()
             {
+                EnablePlatform(app);
                 var now = Shown(app);
                 if (now == shown) return;
                 var left = shown;
@@ -28,6 +31,14 @@ namespace Xamarin.Forms.Platform.Android
             app.ModalPopped += (s, e) => Later();
             app.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) Later(); };
             Update();
+        }
+
+        static void EnablePlatform(Application app)
+        {
+            if (app.MainPage == null) return;
+            foreach (var root in new[] { app.MainPage }.Concat(app.MainPage.Navigation.ModalStack))
+                foreach (var page in root.Descendants().OfType<Page>().Prepend(root).Where(p => !p.IsPlatformEnabled).ToList())
+                    page.IsPlatformEnabled = true;
         }
 
         static Page Shown(Application app)
