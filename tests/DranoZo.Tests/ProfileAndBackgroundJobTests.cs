@@ -152,5 +152,34 @@ namespace DranoZo.Tests
             Assert.True(Android.OS.Looper.RunUntil(() => App.AppConfigSetting != null, TimeSpan.FromSeconds(5)));
             Assert.EndsWith("/pages/support", App.AppConfigSetting.SupportUrl);
         }
+
+        [Fact]
+        public void TheActionLogAndExceptionReportsReachTheServer()
+        {
+            using var phone = new Phone();
+            SignIn(phone);
+            var server = phone.Server.Data;
+            Assert.True(Android.OS.Looper.RunUntil(() => server.MobileLogs.Any(l => l.Contains("LoginPageViewModel")), TimeSpan.FromSeconds(5)));
+
+            // A push whose order list is not JSON.
+            Firebase.Messaging.FirebaseMessaging.Deliver(new Firebase.Messaging.RemoteMessage(new Dictionary<string, string>
+            {
+                ["title"] = "Orders", ["message"] = "New orders", ["ordr"] = "[{not json",
+            }));
+            Assert.True(Android.OS.Looper.RunUntil(() => server.Exceptions.Any(x => x.Contains("PushNotificationUtility")), TimeSpan.FromSeconds(5)));
+        }
+
+        [Fact]
+        public void HelpOnTheDashboardAndSupportInTheMenuOpenTheSupportSite()
+        {
+            using var phone = new Phone();
+            var dashboard = SignIn(phone);
+            Xamarin.Essentials.Launcher.ClearOpened();
+            Android.OS.Looper.RunUntil(() => App.AppConfigSetting != null, TimeSpan.FromSeconds(5));
+            dashboard.Descendants().OfType<Button>().Single(b => b.ClassId == "Help").SendClicked();
+            TapMenu(DranoZo.Resx.AppResources.MenuSupport);
+            var support = new Uri(new Uri(phone.Server.Url), "pages/support");
+            Assert.Equal(new[] { support, support }, Xamarin.Essentials.Launcher.Opened);
+        }
     }
 }

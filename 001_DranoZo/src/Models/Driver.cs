@@ -72,7 +72,9 @@ namespace DranoZo.Models
         public bool IsAllowEditVehicleDetails { get; set; }
         public bool IsAllowInstructionPage { get; set; }
         public bool IsShowPermissionAlert { get; set; }
-        public bool IsTrackDriverLog { get; set; }
+        /// <summary>The driver's action log is uploaded: the server's LogsEnabled.</summary>
+        [Ignore]
+        public bool IsTrackDriverLog { get => LogsEnabled; set => LogsEnabled = value; }
         public bool LogsEnabled { get; set; }
         public string CreatedBy { get; set; }
         public string CreatedOn { get; set; }
