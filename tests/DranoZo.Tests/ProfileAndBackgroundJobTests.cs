@@ -181,5 +181,44 @@ namespace DranoZo.Tests
             var support = new Uri(new Uri(phone.Server.Url), "pages/support");
             Assert.Equal(new[] { support, support }, Xamarin.Essentials.Launcher.Opened);
         }
+
+        /// <summary>The server's "ConfirmSlot" push about the driver's slot, tapped in the tray.</summary>
+        static void PushSlotPrompt(Phone phone, long slotId, int seconds)
+        {
+            var text = "Confirm your shift " + seconds;
+            Firebase.Messaging.FirebaseMessaging.Deliver(new Firebase.Messaging.RemoteMessage(new Dictionary<string, string>
+            {
+                ["title"] = "Shift", ["message"] = text, ["ncd"] = "ConfirmSlot", ["tnr"] = seconds.ToString(), ["ptyp"] = "PreviousNight",
+                ["sntyp"] = "Booked", ["slotids"] = slotId.ToString(), ["srng"] = "9:00 AM-1:00 PM", ["did"] = "1",
+            }));
+            Android.OS.Looper.RunPending();
+            Android.App.AndroidHost.NotificationManager.Tap(Android.App.AndroidHost.NotificationManager.Active.Single(n => n.Value.Text == text).Key);
+        }
+
+        [Fact]
+        public void ASlotPromptPushCountsDownAndSendsTheDriversConfirmationOrClosesUnanswered()
+        {
+            using var phone = new Phone();
+            SignIn(phone);
+            var slot = phone.Server.Data.Slots.First(x => x.Date == DateTime.Today.AddDays(1));
+            slot.Bookings.Add(new DranoZoServer.SlotBooking { DriverBookingId = 1, DriverId = 1 });
+
+            PushSlotPrompt(phone, slot.SlotId, 5);
+            var popup = phone.WaitFor<ConfirmSchedule>();
+            var labels = popup.Descendants().OfType<Label>().ToList();
+            Assert.Contains(labels, l => l.Text == DranoZo.Resx.AppResources.ConfirmScheduleYouHaveBooked);
+            Assert.Contains(popup.Descendants().OfType<ListView>().Single().ItemsSource.Cast<string>(), x => x == "09:00 AM - 01:00 PM");
+            var progress = popup.Descendants().OfType<ProgressBar>().Single();
+            Assert.True(Android.OS.Looper.RunUntil(() => progress.Progress < 0.9 && labels.Any(l => l.Text == "4"), TimeSpan.FromSeconds(3)));
+            popup.FindByName<Button>("btnConfirm").SendClicked();
+            Assert.True(Android.OS.Looper.RunUntil(() => phone.Server.Data.SlotPromptResponses.Count == 1 && !(phone.Visible is ConfirmSchedule), TimeSpan.FromSeconds(5)));
+            Assert.Contains("SaveDriverResponseForPreviousDayNotification", phone.Server.Data.SlotPromptResponses[0]);
+
+            // Left unanswered, the prompt closes when its time is up and nothing is sent.
+            PushSlotPrompt(phone, slot.SlotId, 1);
+            phone.WaitFor<ConfirmSchedule>();
+            Assert.True(Android.OS.Looper.RunUntil(() => !(phone.Visible is ConfirmSchedule), TimeSpan.FromSeconds(3)));
+            Assert.Single(phone.Server.Data.SlotPromptResponses);
+        }
     }
 }

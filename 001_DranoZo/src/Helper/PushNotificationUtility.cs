@@ -71,6 +71,9 @@ namespace DranoZo.Helper
                         case "DriverOffline":
                             await MakeDriverOfflineAction(PushMessage);
                             break;
+                        case "ConfirmSlot":
+                            await ConfirmScheduleAction(PushMessage);
+                            break;
                         // These codes are accepted on purpose and take no action here, but they
                         // still reach the reset below.
                         case "NewDeliveryArrive_Display":
