@@ -97,8 +97,10 @@ namespace DranoZo.Tests
             Assert.False(SwitchOfRow(phone.WaitFor<SettingViewPage>(), "Peak hours").IsToggled);
         }
 
+        static void Tap(Xamarin.Forms.View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
+
         [Fact]
-        public void ShiftSlotPushOpensTheBookingPageWithTheServersBookingDays()
+        public void ShiftSlotPushOpensTheBookingPageWhereSlotsAreBookedAndCancelledWithinTheDailyMaximum()
         {
             using var phone = new Phone();
             SignIn(phone);
@@ -109,9 +111,32 @@ namespace DranoZo.Tests
             Android.OS.Looper.RunPending();
             Android.App.AndroidHost.NotificationManager.Tap(Android.App.AndroidHost.NotificationManager.Active.Single(n => n.Value.Text == "Book your shifts").Key);
             var page = phone.WaitFor<TimeMangementPage>();
-            Func<int> days = () => page.FindByName<StackLayout>("stkdateList").Descendants().OfType<StackLayout>()
-                .Count(x => x.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
-            Assert.True(Android.OS.Looper.RunUntil(() => days() == 7, TimeSpan.FromSeconds(5)));
+            Func<List<StackLayout>> days = () => page.FindByName<StackLayout>("stkdateList").Descendants().OfType<StackLayout>()
+                .Where(x => x.GestureRecognizers.OfType<TapGestureRecognizer>().Any()).ToList();
+            Assert.True(Android.OS.Looper.RunUntil(() => days().Count == 7, TimeSpan.FromSeconds(5)));
+
+            // Tomorrow: three slots in the driver's first area; the server allows two a day.
+            Tap(days()[1]);
+            var list = page.FindByName<ListView>("ListViewTimeSlot");
+            var tomorrow = DateTime.Today.AddDays(1);
+            Func<int, ViewCell> row = i => (ViewCell)((ITemplatedItemsView<Cell>)list).TemplatedItems[i];
+            Func<int, string> status = i => row(i).View.FindByName<Label>("textTime").Text;
+            Assert.True(Android.OS.Looper.RunUntil(() => list.ItemsSource is System.Collections.IList l && l.Count == 3
+                && ((DranoZo.Models.Slot)l[0]).StartDateTime.Date == tomorrow, TimeSpan.FromSeconds(5)));
+            var mine = phone.Server.Data.Slots.Where(x => x.Date == tomorrow && x.AreaId == 101).OrderBy(x => x.Start).ToList();
+            for (int i = 0; i < 3; i++)
+            {
+                Tap(row(i).View.FindByName<StackLayout>("StackAction"));
+                if (i < 2) Assert.True(Android.OS.Looper.RunUntil(() => mine[i].Bookings.Any(b => b.DriverId == 1) && status(i) == DranoZo.Resx.AppResources.BookingSlotConfirmed, TimeSpan.FromSeconds(5)));
+            }
+            Assert.True(Android.OS.Looper.RunUntil(() => Xamarin.Forms.Platform.Android.PageAlerts.Shown.Contains(DranoZo.Resx.AppResources.MaxSlotBookedMessage), TimeSpan.FromSeconds(5)));
+            Assert.Empty(mine[2].Bookings);
+
+            var delete = row(0).View.FindByName<Image>("iconDelete");
+            Assert.True(delete.IsVisible);
+            Tap(delete);
+            Assert.True(Android.OS.Looper.RunUntil(() => mine[0].Bookings.Count == 0 && status(0) == DranoZo.Resx.AppResources.BookingSlotAvailable, TimeSpan.FromSeconds(5)));
+            Assert.Single(mine[1].Bookings);
         }
 
         [Fact]
@@ -126,6 +151,74 @@ namespace DranoZo.Tests
             Assert.Equal(seed.Regions.Count, App.Database.Region.GetDataAsync().Result.Count);
             Assert.True(Android.OS.Looper.RunUntil(() => App.AppConfigSetting != null, TimeSpan.FromSeconds(5)));
             Assert.EndsWith("/pages/support", App.AppConfigSetting.SupportUrl);
+        }
+
+        [Fact]
+        public void TheActionLogAndExceptionReportsReachTheServer()
+        {
+            using var phone = new Phone();
+            SignIn(phone);
+            var server = phone.Server.Data;
+            Assert.True(Android.OS.Looper.RunUntil(() => server.MobileLogs.Any(l => l.Contains("LoginPageViewModel")), TimeSpan.FromSeconds(5)));
+
+            // A push whose order list is not JSON.
+            Firebase.Messaging.FirebaseMessaging.Deliver(new Firebase.Messaging.RemoteMessage(new Dictionary<string, string>
+            {
+                ["title"] = "Orders", ["message"] = "New orders", ["ordr"] = "[{not json",
+            }));
+            Assert.True(Android.OS.Looper.RunUntil(() => server.Exceptions.Any(x => x.Contains("PushNotificationUtility")), TimeSpan.FromSeconds(5)));
+        }
+
+        [Fact]
+        public void HelpOnTheDashboardAndSupportInTheMenuOpenTheSupportSite()
+        {
+            using var phone = new Phone();
+            var dashboard = SignIn(phone);
+            Xamarin.Essentials.Launcher.ClearOpened();
+            Android.OS.Looper.RunUntil(() => App.AppConfigSetting != null, TimeSpan.FromSeconds(5));
+            dashboard.Descendants().OfType<Button>().Single(b => b.ClassId == "Help").SendClicked();
+            TapMenu(DranoZo.Resx.AppResources.MenuSupport);
+            var support = new Uri(new Uri(phone.Server.Url), "pages/support");
+            Assert.Equal(new[] { support, support }, Xamarin.Essentials.Launcher.Opened);
+        }
+
+        /// <summary>The server's "ConfirmSlot" push about the driver's slot, tapped in the tray.</summary>
+        static void PushSlotPrompt(Phone phone, long slotId, int seconds)
+        {
+            var text = "Confirm your shift " + seconds;
+            Firebase.Messaging.FirebaseMessaging.Deliver(new Firebase.Messaging.RemoteMessage(new Dictionary<string, string>
+            {
+                ["title"] = "Shift", ["message"] = text, ["ncd"] = "ConfirmSlot", ["tnr"] = seconds.ToString(), ["ptyp"] = "PreviousNight",
+                ["sntyp"] = "Booked", ["slotids"] = slotId.ToString(), ["srng"] = "9:00 AM-1:00 PM", ["did"] = "1",
+            }));
+            Android.OS.Looper.RunPending();
+            Android.App.AndroidHost.NotificationManager.Tap(Android.App.AndroidHost.NotificationManager.Active.Single(n => n.Value.Text == text).Key);
+        }
+
+        [Fact]
+        public void ASlotPromptPushCountsDownAndSendsTheDriversConfirmationOrClosesUnanswered()
+        {
+            using var phone = new Phone();
+            SignIn(phone);
+            var slot = phone.Server.Data.Slots.First(x => x.Date == DateTime.Today.AddDays(1));
+            slot.Bookings.Add(new DranoZoServer.SlotBooking { DriverBookingId = 1, DriverId = 1 });
+
+            PushSlotPrompt(phone, slot.SlotId, 5);
+            var popup = phone.WaitFor<ConfirmSchedule>();
+            var labels = popup.Descendants().OfType<Label>().ToList();
+            Assert.Contains(labels, l => l.Text == DranoZo.Resx.AppResources.ConfirmScheduleYouHaveBooked);
+            Assert.Contains(popup.Descendants().OfType<ListView>().Single().ItemsSource.Cast<string>(), x => x == "09:00 AM - 01:00 PM");
+            var progress = popup.Descendants().OfType<ProgressBar>().Single();
+            Assert.True(Android.OS.Looper.RunUntil(() => progress.Progress < 0.9 && labels.Any(l => l.Text == "4"), TimeSpan.FromSeconds(3)));
+            popup.FindByName<Button>("btnConfirm").SendClicked();
+            Assert.True(Android.OS.Looper.RunUntil(() => phone.Server.Data.SlotPromptResponses.Count == 1 && !(phone.Visible is ConfirmSchedule), TimeSpan.FromSeconds(5)));
+            Assert.Contains("SaveDriverResponseForPreviousDayNotification", phone.Server.Data.SlotPromptResponses[0]);
+
+            // Left unanswered, the prompt closes when its time is up and nothing is sent.
+            PushSlotPrompt(phone, slot.SlotId, 1);
+            phone.WaitFor<ConfirmSchedule>();
+            Assert.True(Android.OS.Looper.RunUntil(() => !(phone.Visible is ConfirmSchedule), TimeSpan.FromSeconds(3)));
+            Assert.Single(phone.Server.Data.SlotPromptResponses);
         }
     }
 }
