@@ -7,6 +7,7 @@ using DranoZo.Resx;
 using DranoZo.View;
 using DranoZo.ViewPages;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Internals;
 using Xunit;
 
@@ -16,18 +17,10 @@ namespace DranoZo.Tests
     public class EarningsJobTests : IDisposable
     {
         readonly Phone phone;
-        readonly List<string> alerts = new List<string>();
 
         public EarningsJobTests()
         {
-            // The app opens "DranoZo.sqlite" in the current folder (the Personal folder is empty
-            // here) and sqlite-net pools connections by that name: a fresh install must not get
-            // an earlier phone's database.
-            SQLite.SQLiteAsyncConnection.ResetPool();
             phone = new Phone();
-            // The Android platform shows each DisplayAlert as a dialog; here the user reads it and
-            // presses its accept button (see Shown<T> for why pages are marked as rendered).
-            MessagingCenter.Subscribe<Page, AlertArguments>(this, "Xamarin.SendAlert", (p, a) => { alerts.Add(a.Message); a.SetResult(true); });
             var login = phone.Start().WaitFor<LoginPage>();
             login.FindByName<Entry>("entryUsername").Text = "driver@dranozo.test";
             login.FindByName<Entry>("entryPassword").Text = "Passw0rd!";
@@ -37,26 +30,10 @@ namespace DranoZo.Tests
 
         public void Dispose()
         {
-            MessagingCenter.Unsubscribe<Page, AlertArguments>(this, "Xamarin.SendAlert");
             phone.Dispose();
-            SQLite.SQLiteAsyncConnection.ResetPool();
         }
 
-        static readonly PropertyInfo PlatformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-
-        /// <summary>
-        /// Waits for page T and does what the Android renderers do when it comes on screen: the
-        /// page (and the main page that shows alerts) get a platform, and the page appears.
-        /// </summary>
-        T Shown<T>(double seconds = 10) where T : Page
-        {
-            var page = phone.WaitFor<T>(seconds);
-            PlatformEnabled.SetValue(Application.Current.MainPage, true);
-            PlatformEnabled.SetValue(page, true);
-            ((IPageController)page).SendAppearing();
-            Looper.RunPending();
-            return page;
-        }
+        T Shown<T>(double seconds = 10) where T : Page => phone.WaitFor<T>(seconds);
 
         static IEnumerable<Xamarin.Forms.View> Views(Xamarin.Forms.View root)
         {
@@ -114,7 +91,7 @@ namespace DranoZo.Tests
 
             var paid = Assert.Single(data.Driver(1).Payouts);
             Assert.Equal(29, paid.Amount);   // unpaid 30 less the instant payout fee of 1
-            Assert.Contains("$29.00", alerts.Single());
+            Assert.Contains("$29.00", PageAlerts.Shown.Single());
             Assert.True(page.FindByName<StackLayout>("listStack_StripePayouts").IsVisible);
             Assert.IsType<EarningsPage>(phone.Visible);
         }
@@ -227,7 +204,7 @@ namespace DranoZo.Tests
             EnterCard(page, "4000056655665556", "13", "40");
             EnterCard(page, "4000056655665556", "01", DateTime.Today.AddYears(-1).ToString("yy"));
             EnterCard(page, "XXXX XXXX XXXX 5556", "12", "40");
-            Assert.Equal(new[] { AppResources.ValidMonthError, AppResources.ExpirationDateError, AppResources.EnterCorrectValueError }, alerts);
+            Assert.Equal(new[] { AppResources.ValidMonthError, AppResources.ExpirationDateError, AppResources.EnterCorrectValueError }, PageAlerts.Shown);
             Assert.Empty(phone.Server.Data.StripeTokens);
         }
 
@@ -249,7 +226,7 @@ namespace DranoZo.Tests
             Assert.True(payout.HasDocument);
             Assert.Equal("verified", payout.VerificationStatus);
             Assert.Single(phone.Server.Data.Images.Keys, k => k.Contains("document"));
-            Assert.Equal(new[] { "Your document has been uploaded." }, alerts);
+            Assert.Equal(new[] { "Your document has been uploaded." }, PageAlerts.Shown);
         }
 
         [Fact]
@@ -276,7 +253,7 @@ namespace DranoZo.Tests
             next.SendClicked();
             Looper.RunPending();
 
-            Assert.Equal(new[] { AppResources.SSNError, AppResources.DateOfBirthError, AppResources.SelectedStateError, AppResources.AcceptTermsAndConditionsError }, alerts);
+            Assert.Equal(new[] { AppResources.SSNError, AppResources.DateOfBirthError, AppResources.SelectedStateError, AppResources.AcceptTermsAndConditionsError }, PageAlerts.Shown);
             Assert.Empty(phone.Server.Data.StripeTokens);
             Assert.Equal("", phone.Server.Data.Driver(1).Payout.StripeAccountId);
         }

@@ -42,6 +42,7 @@ namespace DranoZo.Tests
         public Phone Start()
         {
             AndroidHost.Reset();
+            Xamarin.Forms.Platform.Android.PageAlerts.Shown.Clear();
             if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count > 0) Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(false);
             AndroidHost.Launch(typeof(DranoZo.Droid.SplashActivity).Assembly);
             Looper.RunPending();
