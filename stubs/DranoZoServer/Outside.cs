@@ -207,6 +207,21 @@ public static partial class Program
                 return Results.Json(new { j.JobId, j.JobStatus, j.CancelledBy }, Out);
             }
         });
+        // The next `count` calls to an API path (e.g. Event) answer as the backend does when it times
+        // out: the envelope with StatusCode 417, nothing applied.
+        var failNext = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+        app.MapPost("/_test/fail-next/{count:int}", (int count, string path) => { lock (failNext) failNext[A + path] = count; return Results.Ok(); });
+        app.Use(async (ctx, next) =>
+        {
+            bool fail;
+            lock (failNext)
+            {
+                fail = failNext.TryGetValue(ctx.Request.Path.Value ?? "", out var left) && left > 0;
+                if (fail) failNext[ctx.Request.Path.Value!] = left - 1;
+            }
+            if (fail) await Fail("servertimeout", "The server did not answer in time.", null, 417).ExecuteAsync(ctx);
+            else await next();
+        });
         // A view of the state for assertions (no passwords).
         app.MapGet("/_test/state", () =>
         {

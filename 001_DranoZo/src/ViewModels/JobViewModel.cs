@@ -33,7 +33,7 @@ namespace DranoZo.ViewModels
         public string OrderCount { get; set; }
         public string PickUpAddress { get; set; }
         public string GuaranteeRate { get; set; }
-        public string PeakHourBonus { get; set; }
+        public int PeakHourBonus { get; set; }
         public bool isspecialdelivery { get; set; }
         public string JobIndex { get; set; }
         public string JobButtonAccept { get; set; }
@@ -181,7 +181,7 @@ namespace DranoZo.ViewModels
                 job.JobButtonAccept = jvm.JobButtonAccept;
                 job.IsArrivedAtStore = jvm.IsArrivedAtStore;
                 job.isspecialdelivery = jvm.isspecialdelivery;
-                job.PeakHourBonus = jvm.PeakHourBonus;
+                job.PeakHourBonus = jvm.PeakHourBonus.ToString();
                 job.GuaranteeRate = jvm.GuaranteeRate;
                 if (jvm.Settings != null)
                 {

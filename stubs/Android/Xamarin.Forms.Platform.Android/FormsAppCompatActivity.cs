@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.Forms.Platform.Android.FormsAppCompatActivity: the activity that hosts a
 // Forms Application. LoadApplication makes the app current, shows its main page and starts it;
+// its pages appear and disappear as they come on and off screen (PageLifecycle);
 // the activity lifecycle is passed on as Forms' sleep/resume; Back goes to the Forms pages first.
 using System;
 using System.Linq;
@@ -33,6 +34,7 @@ namespace Xamarin.Forms.Platform.Android
             this.application = application;
             Application.Current = application;
             application.SendStart();
+            PageLifecycle.Attach(application);
             started = true;
             sleeping = false;
         }

@@ -61,7 +61,7 @@ namespace DranoZo.Database.Repositories
         {
             lock (syncRoot)
             {
-                DeleteAreaRecord();
+                DeleteAreaRecord().Wait();
 
                 return _conn.InsertAllAsync(entityList);
             }

@@ -1,0 +1,77 @@
+// Stand-in for what Xamarin.Forms' Android page renderers do when a page's view is attached to or
+// detached from the window: Page.SendAppearing / SendDisappearing. The pages on screen are the main
+// page (or the top modal page) and what it shows (a NavigationPage's current page, a FlyoutPage's
+// flyout and detail, a TabbedPage's current tab); after each navigation change, on the main loop,
+// pages that came on screen become platform-enabled and appear, and pages that left it disappear.
+// Popups do their own.
+using System.Collections.Generic;
+using System.Linq;
+using ALooper = global::Android.OS.Looper;
+
+namespace Xamarin.Forms.Platform.Android
+{
+    static class PageLifecycle
+    {
+        static Application current;
+        static List<Page> shown = new List<Page>();
+        static bool posted;
+
+        /// <summary>Follows the application's pages from now on (the one the activity loads).</summary>
+        public static void Attach(Application application)
+        {
+            if (current != null)
+            {
+                current.PropertyChanged -= OnChanged;
+                current.DescendantAdded -= OnChanged;
+                current.DescendantRemoved -= OnChanged;
+                current.ModalPushed -= OnChanged;
+                current.ModalPopped -= OnChanged;
+            }
+            current = application;
+            shown = new List<Page>();
+            application.PropertyChanged += OnChanged;
+            application.DescendantAdded += OnChanged;
+            application.DescendantRemoved += OnChanged;
+            application.ModalPushed += OnChanged;
+            application.ModalPopped += OnChanged;
+            Update();
+        }
+
+        static void OnChanged(object sender, System.EventArgs e)
+        {
+            if (posted) return;
+            posted = true;
+            ALooper.Post(() => { posted = false; Update(); });
+        }
+
+        static void Update()
+        {
+            var app = current;
+            var root = app?.MainPage;
+            var now = new List<Page>();
+            if (root != null) Collect(root.Navigation.ModalStack.LastOrDefault() ?? root, now);
+            foreach (var page in shown.Where(p => !now.Contains(p)).Reverse().ToList())
+                page.SendDisappearing();
+            var before = shown;
+            shown = now;
+            foreach (var page in now.Where(p => !before.Contains(p)))
+            {
+                // A page with a renderer is platform-enabled: its deferred alerts and action sheets go out.
+                page.IsPlatformEnabled = true;
+                page.SendAppearing();
+            }
+        }
+
+        static void Collect(Page page, List<Page> into)
+        {
+            if (page == null) return;
+            into.Add(page);
+            switch (page)
+            {
+                case NavigationPage nav: Collect(nav.CurrentPage, into); break;
+                case FlyoutPage flyout: Collect(flyout.Flyout, into); Collect(flyout.Detail, into); break;
+                case TabbedPage tabs: Collect(tabs.CurrentPage, into); break;
+            }
+        }
+    }
+}
