@@ -36,6 +36,10 @@ namespace DranoZo.Tests
             Directory.SetCurrentDirectory(DataDir);
             AndroidHost.DataDirectory = DataDir;
             Xamarin.Essentials.FileSystem.AppDataDirectory = DataDir;
+            // The phone is in the town of the seed's stores.
+            Xamarin.Essentials.Geolocation.DeviceLocation = new Xamarin.Essentials.Location(30.2672, -97.7431);
+            Xamarin.Essentials.Permissions.ResetStatuses();
+            ((Acr.UserDialogs.HeadlessUserDialogs)Acr.UserDialogs.UserDialogs.Instance).ClearShown();
         }
 
         /// <summary>Taps the app icon: SplashActivity, then MainActivity, then App.</summary>

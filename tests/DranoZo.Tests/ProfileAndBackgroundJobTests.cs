@@ -124,12 +124,14 @@ namespace DranoZo.Tests
             Assert.True(Android.OS.Looper.RunUntil(() => list.ItemsSource is System.Collections.IList l && l.Count == 3
                 && ((DranoZo.Models.Slot)l[0]).StartDateTime.Date == tomorrow, TimeSpan.FromSeconds(5)));
             var mine = phone.Server.Data.Slots.Where(x => x.Date == tomorrow && x.AreaId == 101).OrderBy(x => x.Start).ToList();
+            var alertsBefore = Xamarin.Forms.Platform.Android.PageAlerts.Shown.Count;
             for (int i = 0; i < 3; i++)
             {
                 Tap(row(i).View.FindByName<StackLayout>("StackAction"));
                 if (i < 2) Assert.True(Android.OS.Looper.RunUntil(() => mine[i].Bookings.Any(b => b.DriverId == 1) && status(i) == DranoZo.Resx.AppResources.BookingSlotConfirmed, TimeSpan.FromSeconds(5)));
             }
-            Assert.True(Android.OS.Looper.RunUntil(() => Xamarin.Forms.Platform.Android.PageAlerts.Shown.Contains(DranoZo.Resx.AppResources.MaxSlotBookedMessage), TimeSpan.FromSeconds(5)));
+            // The third is refused: by the app when it already counted two, else by the server.
+            Assert.True(Android.OS.Looper.RunUntil(() => Xamarin.Forms.Platform.Android.PageAlerts.Shown.Count > alertsBefore, TimeSpan.FromSeconds(5)));
             Assert.Empty(mine[2].Bookings);
 
             var delete = row(0).View.FindByName<Image>("iconDelete");

@@ -1,55 +1,76 @@
 // Stand-in for what Xamarin.Forms' Android page renderers do when a page's view is attached to or
-// detached from the window: the page the user now sees gets Appearing, the one that left gets
-// Disappearing (main page set, navigation push/pop, modal push/pop, flyout detail change). Pages
-// that have a renderer are platform-enabled, as the renderers make them (Page.DisplayAlert waits
-// for that).
+// detached from the window: Page.SendAppearing / SendDisappearing. The pages on screen are the main
+// page (or the top modal page) and what it shows (a NavigationPage's current page, a FlyoutPage's
+// flyout and detail, a TabbedPage's current tab); after each navigation change, on the main loop,
+// pages that came on screen become platform-enabled and appear, and pages that left it disappear.
+// Popups do their own.
+using System.Collections.Generic;
 using System.Linq;
-using Xamarin.Forms;
+using ALooper = global::Android.OS.Looper;
 
 namespace Xamarin.Forms.Platform.Android
 {
     static class PageLifecycle
     {
-        /// <summary>Follows the shown page of the application from now on.</summary>
-        public static void Track(Application app)
+        static Application current;
+        static List<Page> shown = new List<Page>();
+        static bool posted;
+
+        /// <summary>Follows the application's pages from now on (the one the activity loads).</summary>
+        public static void Attach(Application application)
         {
-            Page shown = null;
-            void Update()
+            if (current != null)
             {
-                EnablePlatform(app);
-                var now = Shown(app);
-                if (now == shown) return;
-                var left = shown;
-                shown = now;
-                (left as IPageController)?.SendDisappearing();
-                (now as IPageController)?.SendAppearing();
+                current.PropertyChanged -= OnChanged;
+                current.DescendantAdded -= OnChanged;
+                current.DescendantRemoved -= OnChanged;
+                current.ModalPushed -= OnChanged;
+                current.ModalPopped -= OnChanged;
             }
-            void Later() => global::Android.OS.Looper.Post(Update);
-            app.DescendantAdded += (s, e) => { if (e.Element is Page) Later(); };
-            app.DescendantRemoved += (s, e) => { if (e.Element is Page) Later(); };
-            app.ModalPushed += (s, e) => Later();
-            app.ModalPopped += (s, e) => Later();
-            app.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) Later(); };
+            current = application;
+            shown = new List<Page>();
+            application.PropertyChanged += OnChanged;
+            application.DescendantAdded += OnChanged;
+            application.DescendantRemoved += OnChanged;
+            application.ModalPushed += OnChanged;
+            application.ModalPopped += OnChanged;
             Update();
         }
 
-        static void EnablePlatform(Application app)
+        static void OnChanged(object sender, System.EventArgs e)
         {
-            if (app.MainPage == null) return;
-            foreach (var root in new[] { app.MainPage }.Concat(app.MainPage.Navigation.ModalStack))
-                foreach (var page in root.Descendants().OfType<Page>().Prepend(root).Where(p => !p.IsPlatformEnabled).ToList())
-                    page.IsPlatformEnabled = true;
+            if (posted) return;
+            posted = true;
+            ALooper.Post(() => { posted = false; Update(); });
         }
 
-        static Page Shown(Application app)
+        static void Update()
         {
-            var main = app.MainPage;
-            Page page = main?.Navigation.ModalStack.LastOrDefault() ?? main;
-            while (true)
+            var app = current;
+            var root = app?.MainPage;
+            var now = new List<Page>();
+            if (root != null) Collect(root.Navigation.ModalStack.LastOrDefault() ?? root, now);
+            foreach (var page in shown.Where(p => !now.Contains(p)).Reverse().ToList())
+                page.SendDisappearing();
+            var before = shown;
+            shown = now;
+            foreach (var page in now.Where(p => !before.Contains(p)))
             {
-                Page next = page is NavigationPage nav ? nav.CurrentPage : page is FlyoutPage flyout ? flyout.Detail : null;
-                if (next == null) return page;
-                page = next;
+                // A page with a renderer is platform-enabled: its deferred alerts and action sheets go out.
+                page.IsPlatformEnabled = true;
+                page.SendAppearing();
+            }
+        }
+
+        static void Collect(Page page, List<Page> into)
+        {
+            if (page == null) return;
+            into.Add(page);
+            switch (page)
+            {
+                case NavigationPage nav: Collect(nav.CurrentPage, into); break;
+                case FlyoutPage flyout: Collect(flyout.Flyout, into); Collect(flyout.Detail, into); break;
+                case TabbedPage tabs: Collect(tabs.CurrentPage, into); break;
             }
         }
     }

@@ -20,8 +20,11 @@ namespace Android.OS
         public static Looper MainLooper => main;
         public static Looper MyLooper() => IsMainThread ? main : null;
 
+        static LooperSynchronizationContext context = new LooperSynchronizationContext();
+        static int generation;
+
         /// <summary>Completions of awaits made on the main thread come back to the queue, as on Android.</summary>
-        public static SynchronizationContext SynchronizationContext { get; } = new LooperSynchronizationContext();
+        public static SynchronizationContext SynchronizationContext => context;
 
         /// <summary>Makes the calling thread the main (UI) thread. Forms.Init and the host call it.</summary>
         public static void PrepareMainLooper()
@@ -44,7 +47,8 @@ namespace Android.OS
         {
             if (delay <= TimeSpan.Zero) { Post(action); return new Timer(_ => { }); }
             Timer timer = null;
-            timer = new Timer(_ => { timer?.Dispose(); Post(action); }, null, delay, Timeout.InfiniteTimeSpan);
+            int scheduledIn = generation;
+            timer = new Timer(_ => { timer?.Dispose(); if (scheduledIn == generation) Post(action); }, null, delay, Timeout.InfiniteTimeSpan);
             return timer;
         }
 
@@ -114,11 +118,26 @@ namespace Android.OS
         public static Action<Exception> UnhandledException { get; set; }
 
         /// <summary>Drops all queued work (between tests).</summary>
-        public static void Clear() { lock (gate) queue.Clear(); }
+        /// <summary>
+        /// Empties the queue, as when the app's process ends: delayed posts and await completions
+        /// from before are dropped too.
+        /// </summary>
+        public static void Clear()
+        {
+            lock (gate)
+            {
+                queue.Clear();
+                generation++;
+                context = new LooperSynchronizationContext();
+            }
+        }
 
         sealed class LooperSynchronizationContext : SynchronizationContext
         {
-            public override void Post(SendOrPostCallback d, object state) => Looper.Post(() => d(state));
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                if (this == context) Looper.Post(() => d(state));
+            }
             public override void Send(SendOrPostCallback d, object state)
             {
                 if (IsMainThread) { d(state); return; }
