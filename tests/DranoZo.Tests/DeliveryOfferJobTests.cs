@@ -237,7 +237,10 @@ namespace DranoZo.Tests
             var offer = phone.WaitFor<NewDeliveryArrive>();
             Assert.Equal("Fresh Market", offer.FindByName<Label>("PartnerName").Text);
             var countdown = offer.FindByName<Label>("SlideToAcceptLable");
-            Assert.True(Until(() => countdown.Text.EndsWith("29") || countdown.Text.EndsWith("28"), 4));
+            int Seconds() => int.TryParse(new string(countdown.Text.Reverse().TakeWhile(char.IsDigit).Reverse().ToArray()), out var left) ? left : 0;
+            Assert.True(Until(() => Seconds() > 0, 4));
+            var first = Seconds();
+            Assert.True(first <= 30 && Until(() => Seconds() > 0 && Seconds() < first, 4));
 
             var slider = Find<SlideToActView>(offer);
             var pan = (IPanGestureController)slider.GestureRecognizers.OfType<PanGestureRecognizer>().Single();

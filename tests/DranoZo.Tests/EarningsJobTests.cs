@@ -14,11 +14,12 @@ using Xunit;
 namespace DranoZo.Tests
 {
     /// <summary>J26-J29: earnings, cash-out, payout set-up with Stripe tokens, debit card, identity document.</summary>
-    public class EarningsJobTests : IDisposable
+    public class EarningsJobTests
     {
-        readonly Phone phone;
+        Phone phone;
 
-        public EarningsJobTests()
+        /// <summary>Starts the program and signs the seeded driver in; the test disposes the phone.</summary>
+        Phone SignIn()
         {
             phone = new Phone();
             var login = phone.Start().WaitFor<LoginPage>();
@@ -26,11 +27,7 @@ namespace DranoZo.Tests
             login.FindByName<Entry>("entryPassword").Text = "Passw0rd!";
             login.FindByName<Button>("btnLogin").SendClicked();
             phone.WaitFor<MyDashboardPage>();
-        }
-
-        public void Dispose()
-        {
-            phone.Dispose();
+            return phone;
         }
 
         T Shown<T>(double seconds = 10) where T : Page => phone.WaitFor<T>(seconds);
@@ -56,6 +53,7 @@ namespace DranoZo.Tests
         [Fact]
         public void EarningsShowTheServersWeekNavigateWeeksAndCashOutPaysTheUnpaidBalance()
         {
+            using var signedIn = SignIn();
             var data = phone.Server.Data;
             data.Jobs.Single(j => j.JobId == 490).DeliveredAt = DateTime.UtcNow.AddDays(-7);
             var job = data.Jobs.Single(j => j.JobId == 501);
@@ -101,6 +99,7 @@ namespace DranoZo.Tests
         [Fact]
         public void PayoutSetUpSendsStripeTokensToTheServerAndEditsBoth()
         {
+            using var signedIn = SignIn();
             TapMenu(AppResources.MenuPayment);
             var setup = Shown<PaymentSetUpPage>();
             setup.FindByName<Button>("btnSetUpBankAccount").SendClicked();
@@ -179,6 +178,7 @@ namespace DranoZo.Tests
         [Fact]
         public void InstantPayDebitCardIsSavedAndACreditCardShowsInvalidCard()
         {
+            using var signedIn = SignIn();
             var page = OpenAddDebitCard();
             var nextYear = (DateTime.Today.Year + 1) % 100;
 
@@ -200,6 +200,7 @@ namespace DranoZo.Tests
         [Fact]
         public void DebitCardWithABadMonthPastExpiryOrMaskedNumberIsRefusedBeforeStripe()
         {
+            using var signedIn = SignIn();
             var page = OpenAddDebitCard();
             EnterCard(page, "4000056655665556", "13", "40");
             EnterCard(page, "4000056655665556", "01", DateTime.Today.AddYears(-1).ToString("yy"));
@@ -211,6 +212,7 @@ namespace DranoZo.Tests
         [Fact]
         public void IdentityDocumentFromTheCameraIsUploadedAndTheMenuShows()
         {
+            using var signedIn = SignIn();
             var payout = phone.Server.Data.Driver(1).Payout;
             payout.StripeAccountId = "acct_1"; payout.VerificationStatus = "unverified";
             ((Plugin.Media.HeadlessMedia)Plugin.Media.CrossMedia.Current).CameraPicture =
@@ -232,6 +234,7 @@ namespace DranoZo.Tests
         [Fact]
         public void PersonalInfoNeedsANineDigitSsnADateOfBirthAStateAndTheTermsBeforeStripe()
         {
+            using var signedIn = SignIn();
             TapMenu(AppResources.MenuPayment);
             Shown<PaymentSetUpPage>().FindByName<Button>("btnSetUpBankAccount").SendClicked();
             var info = Shown<YourBankInfo>();

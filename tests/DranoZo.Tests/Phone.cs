@@ -86,6 +86,7 @@ namespace DranoZo.Tests
         public void Dispose()
         {
             AndroidHost.Reset();
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             Server.Dispose();
         }
     }

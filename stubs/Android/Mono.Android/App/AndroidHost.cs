@@ -69,7 +69,7 @@ namespace Android.App
         /// </summary>
         public static Activity Launch(Assembly appAssembly = null)
         {
-            Looper.PrepareMainLooper();
+            Looper.Adopt();
             var type = FindLauncherActivity(appAssembly) ?? throw new InvalidOperationException("No activity with [Activity(MainLauncher = true)] found.");
             var intent = new Intent(Application, type).SetAction(Intent.ActionMain).AddFlags(ActivityFlags.NewTask);
             StartActivity(Application, intent, null);

@@ -21,7 +21,9 @@ namespace Android.OS
         public static Looper MyLooper() => IsMainThread ? main : null;
 
         static LooperSynchronizationContext context = new LooperSynchronizationContext();
-        static int generation;
+        static int generation = 1;
+        /// <summary>The generation of the app whose main-thread code started the current work (0: none).</summary>
+        static readonly AsyncLocal<int> origin = new AsyncLocal<int>();
 
         /// <summary>Completions of awaits made on the main thread come back to the queue, as on Android.</summary>
         public static SynchronizationContext SynchronizationContext => context;
@@ -32,12 +34,25 @@ namespace Android.OS
             mainThreadId = System.Environment.CurrentManagedThreadId;
         }
 
+        /// <summary>
+        /// Makes the calling thread the main thread of the app running now: its awaits come back
+        /// to the queue, and work it starts belongs to this app.
+        /// </summary>
+        public static void Adopt()
+        {
+            PrepareMainLooper();
+            origin.Value = generation;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(context);
+        }
+
         public static bool IsMainThread => mainThreadId == -1 || mainThreadId == System.Environment.CurrentManagedThreadId;
 
         /// <summary>Queues an action for the main thread (always queued, even from the main thread).</summary>
         public static void Post(Action action)
         {
-            if (action == null) return;
+            // Work started by an app whose process has ended (see Clear) is dropped.
+            int from = origin.Value;
+            if (action == null || (from != 0 && from != generation)) return;
             lock (gate) queue.Enqueue(action);
             posted.Set();
         }
@@ -107,11 +122,13 @@ namespace Android.OS
         /// <summary>Runs an action now on the calling thread as main-thread code (awaits inside it resume on the queue).</summary>
         public static void RunOnMain(Action action)
         {
-            var saved = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(SynchronizationContext);
+            var saved = System.Threading.SynchronizationContext.Current;
+            var savedOrigin = origin.Value;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(context);
+            origin.Value = generation;
             try { action(); }
             catch (Exception ex) when (UnhandledException != null) { UnhandledException(ex); }
-            finally { SynchronizationContext.SetSynchronizationContext(saved); }
+            finally { System.Threading.SynchronizationContext.SetSynchronizationContext(saved); origin.Value = savedOrigin; }
         }
 
         /// <summary>Receives exceptions thrown by queued actions (a device would crash the app).</summary>
