@@ -46,6 +46,9 @@ namespace DranoZo.Tests
         public Phone Start()
         {
             AndroidHost.Reset();
+            // A new process: the app's static flags start cleared.
+            foreach (var flag in typeof(App).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static).Where(f => f.FieldType == typeof(bool)))
+                flag.SetValue(null, false);
             Xamarin.Forms.Platform.Android.PageAlerts.Shown.Clear();
             if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count > 0) Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(false);
             AndroidHost.Launch(typeof(DranoZo.Droid.SplashActivity).Assembly);

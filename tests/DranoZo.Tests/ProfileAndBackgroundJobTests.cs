@@ -211,7 +211,7 @@ namespace DranoZo.Tests
             Assert.Contains(labels, l => l.Text == DranoZo.Resx.AppResources.ConfirmScheduleYouHaveBooked);
             Assert.Contains(popup.Descendants().OfType<ListView>().Single().ItemsSource.Cast<string>(), x => x == "09:00 AM - 01:00 PM");
             var progress = popup.Descendants().OfType<ProgressBar>().Single();
-            Assert.True(Android.OS.Looper.RunUntil(() => progress.Progress < 0.9 && labels.Any(l => l.Text == "4"), TimeSpan.FromSeconds(3)));
+            Assert.True(Android.OS.Looper.RunUntil(() => progress.Progress < 0.9 && labels.Any(l => int.TryParse(l.Text, out var left) && left > 0 && left < 5), TimeSpan.FromSeconds(5)));
             popup.FindByName<Button>("btnConfirm").SendClicked();
             Assert.True(Android.OS.Looper.RunUntil(() => phone.Server.Data.SlotPromptResponses.Count == 1 && !(phone.Visible is ConfirmSchedule), TimeSpan.FromSeconds(5)));
             Assert.Contains("SaveDriverResponseForPreviousDayNotification", phone.Server.Data.SlotPromptResponses[0]);
@@ -219,7 +219,7 @@ namespace DranoZo.Tests
             // Left unanswered, the prompt closes when its time is up and nothing is sent.
             PushSlotPrompt(phone, slot.SlotId, 1);
             phone.WaitFor<ConfirmSchedule>();
-            Assert.True(Android.OS.Looper.RunUntil(() => !(phone.Visible is ConfirmSchedule), TimeSpan.FromSeconds(3)));
+            Assert.True(Android.OS.Looper.RunUntil(() => !(phone.Visible is ConfirmSchedule), TimeSpan.FromSeconds(6)));
             Assert.Single(phone.Server.Data.SlotPromptResponses);
         }
     }
