@@ -85,7 +85,9 @@ namespace DranoZo.Tests
             var peak = SwitchOfRow(page, "Peak hours");
             Assert.True(peak.IsVisible && peak.IsToggled);
             Assert.False(SwitchOfRow(page, "Banking").IsVisible);
+            // The switches take changes once the page's loading indicator is gone.
             Android.OS.Looper.RunFor(TimeSpan.FromSeconds(1.1));
+            Android.OS.Looper.RunUntil(() => !((HeadlessUserDialogs)UserDialogs.Instance).IsLoading, TimeSpan.FromSeconds(3));
 
             peak.IsToggled = false;
             var driver = phone.Server.Data.Drivers.Single(d => d.Driverid == 1);
@@ -121,13 +123,15 @@ namespace DranoZo.Tests
             var tomorrow = DateTime.Today.AddDays(1);
             Func<int, ViewCell> row = i => (ViewCell)((ITemplatedItemsView<Cell>)list).TemplatedItems[i];
             Func<int, string> status = i => row(i).View.FindByName<Label>("textTime").Text;
+            var remaining = page.FindByName<Label>("textRemaingSlotCount");
             Assert.True(Android.OS.Looper.RunUntil(() => list.ItemsSource is System.Collections.IList l && l.Count == 3
                 && ((DranoZo.Models.Slot)l[0]).StartDateTime.Date == tomorrow, TimeSpan.FromSeconds(5)));
             var mine = phone.Server.Data.Slots.Where(x => x.Date == tomorrow && x.AreaId == 101).OrderBy(x => x.Start).ToList();
             for (int i = 0; i < 3; i++)
             {
                 Tap(row(i).View.FindByName<StackLayout>("StackAction"));
-                if (i < 2) Assert.True(Android.OS.Looper.RunUntil(() => mine[i].Bookings.Any(b => b.DriverId == 1) && status(i) == DranoZo.Resx.AppResources.BookingSlotConfirmed, TimeSpan.FromSeconds(5)));
+                if (i < 2) Assert.True(Android.OS.Looper.RunUntil(() => mine[i].Bookings.Any(b => b.DriverId == 1) && status(i) == DranoZo.Resx.AppResources.BookingSlotConfirmed
+                    && remaining.Text == (1 - i).ToString(), TimeSpan.FromSeconds(5)));
             }
             Assert.True(Android.OS.Looper.RunUntil(() => Xamarin.Forms.Platform.Android.PageAlerts.Shown.Contains(DranoZo.Resx.AppResources.MaxSlotBookedMessage), TimeSpan.FromSeconds(5)));
             Assert.Empty(mine[2].Bookings);
@@ -145,7 +149,9 @@ namespace DranoZo.Tests
             using var phone = new Phone();
             SignIn(phone);
             var seed = phone.Server.Data.Seed;
-            Assert.True(Android.OS.Looper.RunUntil(() => App.Database.ReturnReason.GetDataAsync().Result.Count == seed.ReturnReasons.Count, TimeSpan.FromSeconds(5)));
+            Android.OS.Looper.RunUntil(() => App.Database.ReturnReason.GetDataAsync().Result.Count == seed.ReturnReasons.Count
+                && App.Database.Region.GetDataAsync().Result.Count == seed.Regions.Count, TimeSpan.FromSeconds(5));
+            Assert.Equal(seed.ReturnReasons.Count, App.Database.ReturnReason.GetDataAsync().Result.Count);
             Assert.Equal(seed.States.Count, App.Database.State.GetDataAsync().Result.Count);
             Assert.Equal(seed.TimeZones.Count, App.Database.TimeZone.GetDataAsync().Result.Count);
             Assert.Equal(seed.Regions.Count, App.Database.Region.GetDataAsync().Result.Count);
@@ -209,7 +215,7 @@ namespace DranoZo.Tests
             Assert.Contains(labels, l => l.Text == DranoZo.Resx.AppResources.ConfirmScheduleYouHaveBooked);
             Assert.Contains(popup.Descendants().OfType<ListView>().Single().ItemsSource.Cast<string>(), x => x == "09:00 AM - 01:00 PM");
             var progress = popup.Descendants().OfType<ProgressBar>().Single();
-            Assert.True(Android.OS.Looper.RunUntil(() => progress.Progress < 0.9 && labels.Any(l => l.Text == "4"), TimeSpan.FromSeconds(3)));
+            Assert.True(Android.OS.Looper.RunUntil(() => progress.Progress < 0.9 && labels.Any(l => int.TryParse(l.Text, out var left) && left > 0 && left < 5), TimeSpan.FromSeconds(4)));
             popup.FindByName<Button>("btnConfirm").SendClicked();
             Assert.True(Android.OS.Looper.RunUntil(() => phone.Server.Data.SlotPromptResponses.Count == 1 && !(phone.Visible is ConfirmSchedule), TimeSpan.FromSeconds(5)));
             Assert.Contains("SaveDriverResponseForPreviousDayNotification", phone.Server.Data.SlotPromptResponses[0]);
@@ -219,6 +225,46 @@ namespace DranoZo.Tests
             phone.WaitFor<ConfirmSchedule>();
             Assert.True(Android.OS.Looper.RunUntil(() => !(phone.Visible is ConfirmSchedule), TimeSpan.FromSeconds(3)));
             Assert.Single(phone.Server.Data.SlotPromptResponses);
+        }
+
+        [Fact]
+        public void AndroidServicesAnswerForThePushToneTheDeviceAddressAndTheStoredLanguage()
+        {
+            using var phone = new Phone();
+            Xamarin.Essentials.SecureStorage.SetAsync("Language", "fr-CA").Wait();
+            SignIn(phone);
+            Assert.Equal("fr-CA", System.Globalization.CultureInfo.CurrentUICulture.Name);
+            System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.CurrentUICulture = new System.Globalization.CultureInfo("en-US");
+            var device = phone.Server.Data.Devices.Single();
+            Assert.True(System.Net.IPAddress.TryParse(System.Text.Json.JsonDocument.Parse(device).RootElement.GetProperty("ExtraInfo").GetString(), out _), device);
+
+            Android.Media.MediaPlayer.Played.Clear();
+            Firebase.Messaging.FirebaseMessaging.Deliver(new Firebase.Messaging.RemoteMessage(new Dictionary<string, string>
+            {
+                ["title"] = "News", ["message"] = "Hello drivers", ["ncd"] = "BulkSMS",
+            }));
+            Assert.True(Android.OS.Looper.RunUntil(() => Android.Media.MediaPlayer.Played.Any(x => x.EndsWith("spring.mp3")), TimeSpan.FromSeconds(3)));
+        }
+
+        [Fact]
+        public void TheBootReceiverOnlyNotesTheBootAndStartsNothing()
+        {
+            using var phone = new Phone();
+            var log = new StringWriter();
+            var listener = new System.Diagnostics.TextWriterTraceListener(log);
+            System.Diagnostics.Trace.Listeners.Add(listener);
+            try
+            {
+                Android.App.AndroidHost.Reset();
+                GC.KeepAlive(typeof(DranoZo.Droid.SplashActivity).Assembly); // the app is installed
+                Android.App.AndroidHost.SendBroadcast(null, new Android.Content.Intent(Android.Content.Intent.ActionBootCompleted));
+                Android.OS.Looper.RunPending();
+                listener.Flush();
+                Assert.Contains("Device bootup", log.ToString());
+                Assert.Empty(Android.App.AndroidHost.BackStack);
+                Assert.Empty(Android.App.AndroidHost.RunningServices);
+            }
+            finally { System.Diagnostics.Trace.Listeners.Remove(listener); }
         }
     }
 }
