@@ -99,6 +99,21 @@ namespace DranoZo.Tests
             Assert.False(SwitchOfRow(phone.WaitFor<SettingViewPage>(), "Peak hours").IsToggled);
         }
 
+        /// <summary>The server's "NotifyDriver" push about open shifts, tapped in the tray.</summary>
+        static void PushShifts()
+        {
+            Firebase.Messaging.FirebaseMessaging.Deliver(new Firebase.Messaging.RemoteMessage(new Dictionary<string, string>
+            {
+                ["title"] = "Shifts", ["message"] = "Book your shifts", ["ncd"] = "NotifyDriver",
+            }));
+            Android.OS.Looper.RunPending();
+            Android.App.AndroidHost.NotificationManager.Tap(Android.App.AndroidHost.NotificationManager.Active.Last(n => n.Value.Text == "Book your shifts").Key);
+        }
+
+        /// <summary>The day cells of the booking page's day strip.</summary>
+        static List<StackLayout> Days(TimeMangementPage page) => page.FindByName<StackLayout>("stkdateList").Descendants().OfType<StackLayout>()
+            .Where(x => x.GestureRecognizers.OfType<TapGestureRecognizer>().Any()).ToList();
+
         static void Tap(Xamarin.Forms.View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
 
         [Fact]
@@ -106,19 +121,12 @@ namespace DranoZo.Tests
         {
             using var phone = new Phone();
             SignIn(phone);
-            Firebase.Messaging.FirebaseMessaging.Deliver(new Firebase.Messaging.RemoteMessage(new Dictionary<string, string>
-            {
-                ["title"] = "Shifts", ["message"] = "Book your shifts", ["ncd"] = "NotifyDriver",
-            }));
-            Android.OS.Looper.RunPending();
-            Android.App.AndroidHost.NotificationManager.Tap(Android.App.AndroidHost.NotificationManager.Active.Single(n => n.Value.Text == "Book your shifts").Key);
+            PushShifts();
             var page = phone.WaitFor<TimeMangementPage>();
-            Func<List<StackLayout>> days = () => page.FindByName<StackLayout>("stkdateList").Descendants().OfType<StackLayout>()
-                .Where(x => x.GestureRecognizers.OfType<TapGestureRecognizer>().Any()).ToList();
-            Assert.True(Android.OS.Looper.RunUntil(() => days().Count == 7, TimeSpan.FromSeconds(5)));
+            Assert.True(Android.OS.Looper.RunUntil(() => Days(page).Count == 7, TimeSpan.FromSeconds(5)));
 
             // Tomorrow: three slots in the driver's first area; the server allows two a day.
-            Tap(days()[1]);
+            Tap(Days(page)[1]);
             var list = page.FindByName<ListView>("ListViewTimeSlot");
             var tomorrow = DateTime.Today.AddDays(1);
             Func<int, ViewCell> row = i => (ViewCell)((ITemplatedItemsView<Cell>)list).TemplatedItems[i];
@@ -265,6 +273,61 @@ namespace DranoZo.Tests
                 Assert.Empty(Android.App.AndroidHost.RunningServices);
             }
             finally { System.Diagnostics.Trace.Listeners.Remove(listener); }
+        }
+
+        [Fact]
+        public void TheServerRefusesABookingOverTheDailyMaximumAndACancelAnsweredNoKeepsTheBooking()
+        {
+            using var phone = new Phone();
+            SignIn(phone);
+            PushShifts();
+            var page = phone.WaitFor<TimeMangementPage>();
+            var list = page.FindByName<ListView>("ListViewTimeSlot");
+            var tomorrow = DateTime.Today.AddDays(1);
+            var slots = phone.Server.Data.Slots.Where(x => x.Date == tomorrow && x.AreaId == 101).OrderBy(x => x.Start).ToList();
+            Func<int, ViewCell> row = i => (ViewCell)((ITemplatedItemsView<Cell>)list).TemplatedItems[i];
+            Assert.True(Android.OS.Looper.RunUntil(() => Days(page).Count == 7, TimeSpan.FromSeconds(5)));
+            Tap(Days(page)[1]);
+            Assert.True(Android.OS.Looper.RunUntil(() => list.ItemsSource is System.Collections.IList l && l.Count == 3 && ((DranoZo.Models.Slot)l[0]).StartDateTime.Date == tomorrow
+                && page.FindByName<Label>("textRemaingSlotCount").Text == "2", TimeSpan.FromSeconds(5)));
+
+            // Meanwhile the driver books two shifts of the day on another phone.
+            var elsewhere = phone.Server.Data.Slots.Where(x => x.Date == tomorrow && x.AreaId == 102).Concat(slots.Skip(2)).ToList();
+            foreach (var slot in elsewhere) slot.Bookings.Add(new DranoZoServer.SlotBooking { DriverBookingId = slot.SlotId, DriverId = 1 });
+            Tap(row(1).View.FindByName<StackLayout>("StackAction"));
+            Assert.True(Android.OS.Looper.RunUntil(() => Xamarin.Forms.Platform.Android.PageAlerts.Shown.Contains("You can book at most 2 slots a day."), TimeSpan.FromSeconds(5)));
+            Assert.Empty(slots[1].Bookings);
+
+            // The shift booked elsewhere shows as booked; its cancel is answered "No".
+            Tap(Days(page)[1]);
+            Assert.True(Android.OS.Looper.RunUntil(() => row(2).View.FindByName<Label>("textTime").Text == DranoZo.Resx.AppResources.BookingSlotConfirmed, TimeSpan.FromSeconds(5)));
+            Xamarin.Forms.Platform.Android.PageAlerts.Answers.Enqueue(false);
+            Tap(row(2).View.FindByName<Image>("iconDelete"));
+            Android.OS.Looper.RunFor(TimeSpan.FromSeconds(0.3));
+            Assert.Single(slots[2].Bookings);
+        }
+
+        [Fact]
+        public void ShiftsAreRefusedToAnIncompleteProfile()
+        {
+            using var phone = new Phone();
+            var driver = phone.Server.Data.Drivers.Single(d => d.Driverid == 3);
+            driver.Vehicles.Clear();
+            SignIn(phone, driver.Email);
+            PushShifts();
+            Assert.True(Android.OS.Looper.RunUntil(() => Xamarin.Forms.Platform.Android.PageAlerts.Shown.Contains(DranoZo.Resx.AppResources.MissingProfileInfoBookSlots), TimeSpan.FromSeconds(5)));
+            Assert.IsType<MyDashboardPage>(phone.Visible);
+        }
+
+        [Fact]
+        public void ASignInOnAnotherPhoneSignsThisOneOutWhenItOpensTheShifts()
+        {
+            using var phone = new Phone();
+            SignIn(phone);
+            phone.Server.Data.IssueToken(phone.Server.Data.Drivers.Single(d => d.Driverid == 1));
+            PushShifts();
+            phone.WaitFor<LoginPage>();
+            Assert.Contains(DranoZo.Resx.AppResources.TokenExpiredMessage, Xamarin.Forms.Platform.Android.PageAlerts.Shown);
         }
     }
 }
