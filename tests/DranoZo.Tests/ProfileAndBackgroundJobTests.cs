@@ -16,6 +16,8 @@ namespace DranoZo.Tests
         /// <summary>Signs in on LoginPage as the seeded driver; Forms alerts are answered with OK and recorded.</summary>
         MyDashboardPage SignIn(Phone phone, string email = "driver@dranozo.test")
         {
+            Xamarin.Forms.Platform.Android.PageAlerts.Shown.Clear();
+            Xamarin.Forms.Platform.Android.PageAlerts.Answers.Clear();
             var login = phone.Start().WaitFor<LoginPage>();
             login.FindByName<Entry>("entryUsername").Text = email;
             login.FindByName<Entry>("entryPassword").Text = "Passw0rd!";
