@@ -16,6 +16,8 @@ namespace DranoZo.Tests
         /// <summary>Signs in on LoginPage as the seeded driver; Forms alerts are answered with OK and recorded.</summary>
         MyDashboardPage SignIn(Phone phone, string email = "driver@dranozo.test")
         {
+            Xamarin.Forms.Platform.Android.PageAlerts.Shown.Clear();
+            Xamarin.Forms.Platform.Android.PageAlerts.Answers.Clear();
             var login = phone.Start().WaitFor<LoginPage>();
             login.FindByName<Entry>("entryUsername").Text = email;
             login.FindByName<Entry>("entryPassword").Text = "Passw0rd!";
@@ -85,7 +87,9 @@ namespace DranoZo.Tests
             var peak = SwitchOfRow(page, "Peak hours");
             Assert.True(peak.IsVisible && peak.IsToggled);
             Assert.False(SwitchOfRow(page, "Banking").IsVisible);
+            // The switches take changes once the page's loading indicator is gone.
             Android.OS.Looper.RunFor(TimeSpan.FromSeconds(1.1));
+            Android.OS.Looper.RunUntil(() => !((HeadlessUserDialogs)UserDialogs.Instance).IsLoading, TimeSpan.FromSeconds(3));
 
             peak.IsToggled = false;
             var driver = phone.Server.Data.Drivers.Single(d => d.Driverid == 1);
@@ -97,6 +101,21 @@ namespace DranoZo.Tests
             Assert.False(SwitchOfRow(phone.WaitFor<SettingViewPage>(), "Peak hours").IsToggled);
         }
 
+        /// <summary>The server's "NotifyDriver" push about open shifts, tapped in the tray.</summary>
+        static void PushShifts()
+        {
+            Firebase.Messaging.FirebaseMessaging.Deliver(new Firebase.Messaging.RemoteMessage(new Dictionary<string, string>
+            {
+                ["title"] = "Shifts", ["message"] = "Book your shifts", ["ncd"] = "NotifyDriver",
+            }));
+            Android.OS.Looper.RunPending();
+            Android.App.AndroidHost.NotificationManager.Tap(Android.App.AndroidHost.NotificationManager.Active.Last(n => n.Value.Text == "Book your shifts").Key);
+        }
+
+        /// <summary>The day cells of the booking page's day strip.</summary>
+        static List<StackLayout> Days(TimeMangementPage page) => page.FindByName<StackLayout>("stkdateList").Descendants().OfType<StackLayout>()
+            .Where(x => x.GestureRecognizers.OfType<TapGestureRecognizer>().Any()).ToList();
+
         static void Tap(Xamarin.Forms.View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
 
         [Fact]
@@ -104,23 +123,17 @@ namespace DranoZo.Tests
         {
             using var phone = new Phone();
             SignIn(phone);
-            Firebase.Messaging.FirebaseMessaging.Deliver(new Firebase.Messaging.RemoteMessage(new Dictionary<string, string>
-            {
-                ["title"] = "Shifts", ["message"] = "Book your shifts", ["ncd"] = "NotifyDriver",
-            }));
-            Android.OS.Looper.RunPending();
-            Android.App.AndroidHost.NotificationManager.Tap(Android.App.AndroidHost.NotificationManager.Active.Single(n => n.Value.Text == "Book your shifts").Key);
+            PushShifts();
             var page = phone.WaitFor<TimeMangementPage>();
-            Func<List<StackLayout>> days = () => page.FindByName<StackLayout>("stkdateList").Descendants().OfType<StackLayout>()
-                .Where(x => x.GestureRecognizers.OfType<TapGestureRecognizer>().Any()).ToList();
-            Assert.True(Android.OS.Looper.RunUntil(() => days().Count == 7, TimeSpan.FromSeconds(5)));
+            Assert.True(Android.OS.Looper.RunUntil(() => Days(page).Count == 7, TimeSpan.FromSeconds(5)));
 
             // Tomorrow: three slots in the driver's first area; the server allows two a day.
-            Tap(days()[1]);
+            Tap(Days(page)[1]);
             var list = page.FindByName<ListView>("ListViewTimeSlot");
             var tomorrow = DateTime.Today.AddDays(1);
             Func<int, ViewCell> row = i => (ViewCell)((ITemplatedItemsView<Cell>)list).TemplatedItems[i];
             Func<int, string> status = i => row(i).View.FindByName<Label>("textTime").Text;
+            var remaining = page.FindByName<Label>("textRemaingSlotCount");
             Assert.True(Android.OS.Looper.RunUntil(() => list.ItemsSource is System.Collections.IList l && l.Count == 3
                 && ((DranoZo.Models.Slot)l[0]).StartDateTime.Date == tomorrow, TimeSpan.FromSeconds(5)));
             var mine = phone.Server.Data.Slots.Where(x => x.Date == tomorrow && x.AreaId == 101).OrderBy(x => x.Start).ToList();
@@ -128,7 +141,8 @@ namespace DranoZo.Tests
             for (int i = 0; i < 3; i++)
             {
                 Tap(row(i).View.FindByName<StackLayout>("StackAction"));
-                if (i < 2) Assert.True(Android.OS.Looper.RunUntil(() => mine[i].Bookings.Any(b => b.DriverId == 1) && status(i) == DranoZo.Resx.AppResources.BookingSlotConfirmed, TimeSpan.FromSeconds(5)));
+                if (i < 2) Assert.True(Android.OS.Looper.RunUntil(() => mine[i].Bookings.Any(b => b.DriverId == 1) && status(i) == DranoZo.Resx.AppResources.BookingSlotConfirmed
+                    && remaining.Text == (1 - i).ToString(), TimeSpan.FromSeconds(5)));
             }
             // The third is refused: by the app when it already counted two, else by the server.
             Assert.True(Android.OS.Looper.RunUntil(() => Xamarin.Forms.Platform.Android.PageAlerts.Shown.Count > alertsBefore, TimeSpan.FromSeconds(5)));
@@ -147,7 +161,9 @@ namespace DranoZo.Tests
             using var phone = new Phone();
             SignIn(phone);
             var seed = phone.Server.Data.Seed;
-            Assert.True(Android.OS.Looper.RunUntil(() => App.Database.ReturnReason.GetDataAsync().Result.Count == seed.ReturnReasons.Count, TimeSpan.FromSeconds(5)));
+            Android.OS.Looper.RunUntil(() => App.Database.ReturnReason.GetDataAsync().Result.Count == seed.ReturnReasons.Count
+                && App.Database.Region.GetDataAsync().Result.Count == seed.Regions.Count, TimeSpan.FromSeconds(5));
+            Assert.Equal(seed.ReturnReasons.Count, App.Database.ReturnReason.GetDataAsync().Result.Count);
             Assert.Equal(seed.States.Count, App.Database.State.GetDataAsync().Result.Count);
             Assert.Equal(seed.TimeZones.Count, App.Database.TimeZone.GetDataAsync().Result.Count);
             Assert.Equal(seed.Regions.Count, App.Database.Region.GetDataAsync().Result.Count);
@@ -221,6 +237,101 @@ namespace DranoZo.Tests
             phone.WaitFor<ConfirmSchedule>();
             Assert.True(Android.OS.Looper.RunUntil(() => !(phone.Visible is ConfirmSchedule), TimeSpan.FromSeconds(6)));
             Assert.Single(phone.Server.Data.SlotPromptResponses);
+        }
+
+        [Fact]
+        public void AndroidServicesAnswerForThePushToneTheDeviceAddressAndTheStoredLanguage()
+        {
+            using var phone = new Phone();
+            Xamarin.Essentials.SecureStorage.SetAsync("Language", "fr-CA").Wait();
+            SignIn(phone);
+            Assert.Equal("fr-CA", System.Globalization.CultureInfo.CurrentUICulture.Name);
+            System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.CurrentUICulture = new System.Globalization.CultureInfo("en-US");
+            var device = phone.Server.Data.Devices.Single();
+            Assert.True(System.Net.IPAddress.TryParse(System.Text.Json.JsonDocument.Parse(device).RootElement.GetProperty("ExtraInfo").GetString(), out _), device);
+
+            Android.Media.MediaPlayer.Played.Clear();
+            Firebase.Messaging.FirebaseMessaging.Deliver(new Firebase.Messaging.RemoteMessage(new Dictionary<string, string>
+            {
+                ["title"] = "News", ["message"] = "Hello drivers", ["ncd"] = "BulkSMS",
+            }));
+            Assert.True(Android.OS.Looper.RunUntil(() => Android.Media.MediaPlayer.Played.Any(x => x.EndsWith("spring.mp3")), TimeSpan.FromSeconds(3)));
+        }
+
+        [Fact]
+        public void TheBootReceiverOnlyNotesTheBootAndStartsNothing()
+        {
+            using var phone = new Phone();
+            var log = new StringWriter();
+            var listener = new System.Diagnostics.TextWriterTraceListener(log);
+            System.Diagnostics.Trace.Listeners.Add(listener);
+            try
+            {
+                Android.App.AndroidHost.Reset();
+                GC.KeepAlive(typeof(DranoZo.Droid.SplashActivity).Assembly); // the app is installed
+                Android.App.AndroidHost.SendBroadcast(null, new Android.Content.Intent(Android.Content.Intent.ActionBootCompleted));
+                Android.OS.Looper.RunPending();
+                listener.Flush();
+                Assert.Contains("Device bootup", log.ToString());
+                Assert.Empty(Android.App.AndroidHost.BackStack);
+                Assert.Empty(Android.App.AndroidHost.RunningServices);
+            }
+            finally { System.Diagnostics.Trace.Listeners.Remove(listener); }
+        }
+
+        [Fact]
+        public void TheServerRefusesABookingOverTheDailyMaximumAndACancelAnsweredNoKeepsTheBooking()
+        {
+            using var phone = new Phone();
+            SignIn(phone);
+            PushShifts();
+            var page = phone.WaitFor<TimeMangementPage>();
+            var list = page.FindByName<ListView>("ListViewTimeSlot");
+            var tomorrow = DateTime.Today.AddDays(1);
+            var slots = phone.Server.Data.Slots.Where(x => x.Date == tomorrow && x.AreaId == 101).OrderBy(x => x.Start).ToList();
+            Func<int, ViewCell> row = i => (ViewCell)((ITemplatedItemsView<Cell>)list).TemplatedItems[i];
+            Assert.True(Android.OS.Looper.RunUntil(() => Days(page).Count == 7, TimeSpan.FromSeconds(5)));
+            Tap(Days(page)[1]);
+            Assert.True(Android.OS.Looper.RunUntil(() => list.ItemsSource is System.Collections.IList l && l.Count == 3 && ((DranoZo.Models.Slot)l[0]).StartDateTime.Date == tomorrow
+                && page.FindByName<Label>("textRemaingSlotCount").Text == "2", TimeSpan.FromSeconds(5)));
+
+            // Meanwhile the driver books two shifts of the day on another phone.
+            var elsewhere = phone.Server.Data.Slots.Where(x => x.Date == tomorrow && x.AreaId == 102).Concat(slots.Skip(2)).ToList();
+            foreach (var slot in elsewhere) slot.Bookings.Add(new DranoZoServer.SlotBooking { DriverBookingId = slot.SlotId, DriverId = 1 });
+            Tap(row(1).View.FindByName<StackLayout>("StackAction"));
+            Assert.True(Android.OS.Looper.RunUntil(() => Xamarin.Forms.Platform.Android.PageAlerts.Shown.Contains("You can book at most 2 slots a day."), TimeSpan.FromSeconds(5)));
+            Assert.Empty(slots[1].Bookings);
+
+            // The shift booked elsewhere shows as booked; its cancel is answered "No".
+            Tap(Days(page)[1]);
+            Assert.True(Android.OS.Looper.RunUntil(() => row(2).View.FindByName<Label>("textTime").Text == DranoZo.Resx.AppResources.BookingSlotConfirmed, TimeSpan.FromSeconds(5)));
+            Xamarin.Forms.Platform.Android.PageAlerts.Answers.Enqueue(false);
+            Tap(row(2).View.FindByName<Image>("iconDelete"));
+            Android.OS.Looper.RunFor(TimeSpan.FromSeconds(0.3));
+            Assert.Single(slots[2].Bookings);
+        }
+
+        [Fact]
+        public void ShiftsAreRefusedToAnIncompleteProfile()
+        {
+            using var phone = new Phone();
+            var driver = phone.Server.Data.Drivers.Single(d => d.Driverid == 3);
+            driver.Vehicles.Clear();
+            SignIn(phone, driver.Email);
+            PushShifts();
+            Assert.True(Android.OS.Looper.RunUntil(() => Xamarin.Forms.Platform.Android.PageAlerts.Shown.Contains(DranoZo.Resx.AppResources.MissingProfileInfoBookSlots), TimeSpan.FromSeconds(5)));
+            Assert.IsType<MyDashboardPage>(phone.Visible);
+        }
+
+        [Fact]
+        public void ASignInOnAnotherPhoneSignsThisOneOutWhenItOpensTheShifts()
+        {
+            using var phone = new Phone();
+            SignIn(phone);
+            phone.Server.Data.IssueToken(phone.Server.Data.Drivers.Single(d => d.Driverid == 1));
+            PushShifts();
+            phone.WaitFor<LoginPage>();
+            Assert.Contains(DranoZo.Resx.AppResources.TokenExpiredMessage, Xamarin.Forms.Platform.Android.PageAlerts.Shown);
         }
     }
 }
