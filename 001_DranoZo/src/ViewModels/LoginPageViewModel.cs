@@ -487,8 +487,7 @@ namespace DranoZo.ViewModels
 
         /// <summary>
         /// Non-interactive login. It mirrors LoginSubmit's success path and returns the driver, or
-        /// null when authentication fails or an exception is thrown. It does not assign
-        /// App.CurrentDriver itself.
+        /// null when authentication fails or an exception is thrown. The caller opens the next page.
         /// </summary>
         public async Task<Driver> LoginAndGetDriverDetails(string _userName, string _password)
         {
@@ -534,11 +533,11 @@ namespace DranoZo.ViewModels
                         }
                         else
                         {
-                            // The busy flag is read from App.CurrentDriver, not from oDriver. It
-                            // reflects whatever driver is current when this runs.
-                            if (!string.IsNullOrEmpty(App.CurrentDriver.CurrentStatus))
-                            { AppConfig.AvailableBusyFlag = App.CurrentDriver.CurrentStatus.ToLower().Equals("available") ? false : true; }
+                            if (!string.IsNullOrEmpty(oDriver.CurrentStatus))
+                            { AppConfig.AvailableBusyFlag = oDriver.CurrentStatus.ToLower().Equals("available") ? false : true; }
                         }
+                        // The login event below is sent for this driver.
+                        App.CurrentDriver = oDriver;
 
                         Common.Instance.WriteDriverActionLog(_strModuleName, AppResources.LoginActionLog, result.Message, "", false);
                         await UpdateDriverEvent();
@@ -548,11 +547,6 @@ namespace DranoZo.ViewModels
                         // show one rely on this line.
                         UserDialogs.Instance.HideLoading();
                         App.IsLoginActionDone = true;
-                        Application.Current.MainPage = new NavigationPage(new MenuPage())
-                        {
-                            BarBackgroundColor = Color.FromHex("#1B75BC"),
-                            BarTextColor = Color.FromHex("#FFFFFF")
-                        };
 
                         driverToken = null;
                         driverFullName = null;
