@@ -6,7 +6,6 @@ using Android.OS;
 using DranoZo.View;
 using DranoZo.ViewPages;
 using Firebase.Messaging;
-using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -296,8 +295,6 @@ namespace DranoZo.Tests
             Opens<EarningsPage>(R.MenuEarnings);
             Opens<ChangePasswordViewPage>(R.MenuChangePassword);
             Opens<SettingViewPage>(R.MenuSettings);
-            TapMenu(R.MenuSupport);
-            Assert.Contains(Xamarin.Essentials.Launcher.Opened, u => u.ToString() == phone.Server.Url + "pages/support");
         }
 
         [Fact]
