@@ -121,7 +121,7 @@ public static partial class Program
             EventId = eventId, EventName = name, JobId = j?.JobId ?? I(ev, "JobId"), DriverId = I(ev, "DriverId"), OrderId = o?.OrderId ?? 0,
             ExceptionalEvent = S(ev, "ExceptionalEvent"), EventDatetime = S(ev, "EventDatetime"), Latitude = S(ev, "Latitude"), Longitude = S(ev, "Longitude"),
             Distance = distance, Duration = duration, OrderCount = (j?.Orders.Count ?? 0).ToString(),
-            JobStatus = j?.JobStatus ?? "", OrderStatus = o?.Status ?? "", DriverReplaced = cancelledBy == "removed_driver" ? "true" : "false",
+            JobStatus = j?.JobStatus ?? "", OrderStatus = o?.Status ?? "", DriverReplaced = cancelledBy == "removed_driver" ? JsonSerializer.Serialize(new { Status = true, Message = "You have been removed from this delivery." }, Out) : "",
             CustomerMaskNumbers = masks == null ? "" : JsonSerializer.Serialize(masks, Out), IsEventFired = true,
             JobFee = j != null && j.JobStatus == "delivered" ? FeeJson(db, j) : null,
             Eta = Utc(eta), DurationValue = durationValue, CancelledBy = string.IsNullOrEmpty(cancelledBy) ? j?.CancelledBy ?? "" : cancelledBy,

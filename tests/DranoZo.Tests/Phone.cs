@@ -31,8 +31,10 @@ namespace DranoZo.Tests
 
             DataDir = Path.Combine(Path.GetTempPath(), "dranozo-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataDir);
-            // The app keeps its database in the Personal folder, which is the home folder here.
+            // The app keeps its database in the Personal folder: ~/Documents here, which must exist
+            // (else the path is relative and sqlite-net's pool hands back the previous phone's file).
             Environment.SetEnvironmentVariable("HOME", DataDir);
+            Directory.CreateDirectory(Path.Combine(DataDir, "Documents"));
             Directory.SetCurrentDirectory(DataDir);
             AndroidHost.DataDirectory = DataDir;
             Xamarin.Essentials.FileSystem.AppDataDirectory = DataDir;
@@ -76,6 +78,33 @@ namespace DranoZo.Tests
         {
             Looper.RunUntil(() => Visible is T, TimeSpan.FromSeconds(seconds));
             return Assert.IsType<T>(Visible);
+        }
+
+        /// <summary>A driver at the store's door: signs in on LoginPage, taps the job's store pin on the
+        /// dashboard map, accepts the job in the list, starts the pickup and confirms the vehicle.</summary>
+        public DranoZo.View.StoreRoutePage SignInAndAcceptJob(string jobId, string email = "driver@dranozo.test")
+        {
+            static System.Collections.Generic.IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
+            Xamarin.Essentials.Geolocation.DeviceLocation ??= new Xamarin.Essentials.Location(30.2672, -97.7431);
+            var login = Start().WaitFor<DranoZo.View.LoginPage>();
+            login.FindByName<Entry>("entryUsername").Text = email;
+            login.FindByName<Entry>("entryPassword").Text = "Passw0rd!";
+            login.FindByName<Button>("btnLogin").SendClicked();
+            var stkMap = WaitFor<DranoZo.View.MyDashboardPage>().FindByName<StackLayout>("stkMap");
+            Xamarin.Forms.GoogleMaps.Pin pin = null;
+            Looper.RunUntil(() => (pin = stkMap.Children.OfType<Xamarin.Forms.GoogleMaps.Map>().SelectMany(m => m.Pins)
+                .FirstOrDefault(p => (p.Tag as DranoZo.Models.PickupPoint)?.ListOfAvailableJob.Any(j => j.JobId == jobId) == true)) != null, TimeSpan.FromSeconds(10));
+            var jobs = ((DranoZo.Models.PickupPoint)pin.Tag).ListOfAvailableJob;
+            stkMap.Children.OfType<Xamarin.Forms.GoogleMaps.Map>().First().SendPinClicked(pin);
+            Looper.RunUntil(() => Visible is DranoZo.ViewPages.LocationPermissionInstructionPage, TimeSpan.FromSeconds(3));
+            (Visible as DranoZo.ViewPages.LocationPermissionInstructionPage)?.FindByName<Button>("btnOk").SendClicked();
+            var row = (ViewCell)WaitFor<DranoZo.View.JobListPage>().FindByName<ListView>("joblist").TemplatedItems[jobs.FindIndex(j => j.JobId == jobId)];
+            All(row.View).OfType<Button>().First().SendClicked();
+            All(WaitFor<DranoZo.View.OrderListPage>()).OfType<Button>().First(b => b.Text == DranoZo.Resx.AppResources.OrderListStartPickup).SendClicked();
+            var vehicle = WaitFor<DranoZo.View.ConfirmVehicleDetailsPage>();
+            Looper.RunUntil(() => All(vehicle).OfType<Button>().Any(b => b.Text == DranoZo.Resx.AppResources.LabelConfirm), TimeSpan.FromSeconds(5));
+            All(vehicle).OfType<Button>().First(b => b.Text == DranoZo.Resx.AppResources.LabelConfirm).SendClicked();
+            return WaitFor<DranoZo.View.StoreRoutePage>();
         }
 
         public void Dispose()

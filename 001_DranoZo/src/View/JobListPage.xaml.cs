@@ -483,15 +483,14 @@ namespace DranoZo.View
         }
     }
     /// <summary>
-    /// Shows the peak-hour bonus row only for a positive bonus. A null value hides the row. The
-    /// cast requires the bound value to be a boxed int.
+    /// Shows the peak-hour bonus row only for a positive bonus. A null value hides the row.
     /// </summary>
     public class PeakHourBonusRowConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             if (value == null) return false;
-            int PeakHourBonus = (int)value;
+            int PeakHourBonus = (int)System.Convert.ToDecimal(value, System.Globalization.CultureInfo.InvariantCulture);
              bool isShowPeaksHourRow = false;
             if (PeakHourBonus > 0)
                 isShowPeaksHourRow = true;

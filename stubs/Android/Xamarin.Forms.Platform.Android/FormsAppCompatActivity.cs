@@ -33,6 +33,7 @@ namespace Xamarin.Forms.Platform.Android
             this.application = application;
             Application.Current = application;
             application.SendStart();
+            PageLifecycle.Track(application);
             started = true;
             sleeping = false;
         }

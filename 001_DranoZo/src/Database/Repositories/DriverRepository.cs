@@ -63,8 +63,7 @@ namespace DranoZo.Database.Repositories
             {
                 if (_conn.Table<Driver>().FirstOrDefaultAsync(x => x.Driverid == entity.Driverid).Result == null)
                 {
-                    // The delete is not awaited before the insert is started.
-                    DeleteDriverRecord();
+                    DeleteDriverRecord().Wait();
                     return _conn.InsertAsync(entity);
                 }
                 return _conn.UpdateAsync(entity);

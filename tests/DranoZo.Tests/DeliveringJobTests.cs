@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.OS;
+using DranoZo.Controls;
+using DranoZo.Resx;
+using DranoZo.View;
+using Xamarin.Forms;
+using Xunit;
+
+namespace DranoZo.Tests
+{
+    /// <summary>A job from the store to the customer's door: route, pickup, drop-off with proof, next order.</summary>
+    public class DeliveringJobTests
+    {
+        static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
+
+        /// <summary>Drags the index-th visible slide bar all the way to the right.</summary>
+        static void Slide(Page page, int index = 0)
+        {
+            var slider = All(page).OfType<SlideToActView>().Where(v => ((Xamarin.Forms.View)v.Parent).IsVisible).ElementAt(index);
+            var pan = (IPanGestureController)slider.GestureRecognizers.OfType<PanGestureRecognizer>().First();
+            pan.SendPanStarted(slider, 1);
+            pan.SendPan(slider, 1000, 0, 1);
+            pan.SendPanCompleted(slider, 1);
+        }
+
+        static T Next<T>(Phone phone) where T : Page
+        {
+            var page = phone.WaitFor<T>();
+            Looper.RunFor(TimeSpan.FromMilliseconds(300));   // its OnAppearing work
+            return page;
+        }
+
+        [Fact]
+        public void DriverFollowsTheRoutePicksUpAndDeliversWithASignature()
+        {
+            using var phone = new Phone();
+            var route = phone.SignInAndAcceptJob("501");
+
+            // The map draws the route that the directions endpoint returns (as its Android renderer does).
+            Looper.RunUntil(() => route.FindByName<StackLayout>("StoreRouteMap").Children.Count > 0, TimeSpan.FromSeconds(5));
+            var map = route.FindByName<StackLayout>("StoreRouteMap").Children.OfType<CustomMap>().Single();
+            var renderer = (DranoZo.Droid.Renderer.CustomMapRenderer)Activator.CreateInstance(
+                Xamarin.Forms.Internals.Registrar.Registered.GetHandlerType(typeof(CustomMap)), Xamarin.Forms.Forms.Context);
+            renderer.SetElement(map);
+            Assert.True(Looper.RunUntil(() => renderer.NativeMap?.Polylines.Count > 0, TimeSpan.FromSeconds(5)));
+
+            Slide(route);
+            var pickup = Next<JobPickUpPage>(phone);
+            Slide(pickup);
+            Assert.True(Looper.RunUntil(() => phone.Server.Data.Job(501).ArrivedAtStore, TimeSpan.FromSeconds(5)));
+
+
+            foreach (var box in All(pickup).OfType<CheckBox>()) box.IsChecked = true;
+            Slide(pickup);
+            var details = Next<OrderDetailsPage>(phone);
+            Assert.Equal("Maria L", details.FindByName<Label>("textCustomerName").Text);
+            var job = phone.Server.Data.Job(501);
+            Assert.Equal("out_for_delivery", job.JobStatus);
+
+            Slide(details);
+            var drop = Next<OrderDropConfirmationPage>(phone);
+            Assert.Equal("order_Ongoing", job.Orders[0].Status);
+
+            All(drop).OfType<SignaturePad.Forms.SignaturePadView>().First().AddStroke(new[] { new Point(1, 1), new Point(40, 20), new Point(80, 5) });
+            Slide(drop, 1);
+            var thanks = Next<ThankYouPage>(phone);
+            Assert.Equal("delivered", job.Orders[0].Status);
+            Assert.Contains(job.Orders[0].Proofs, p => p.Length > 0);
+
+            All(thanks).OfType<Button>().First(b => b.Text == AppResources.LabelStartNextOrder).SendClicked();
+            Assert.Equal("James C", Next<OrderDetailsPage>(phone).FindByName<Label>("textCustomerName").Text);
+
+            // The job stays open; the beacon timer is process-wide and would outlive this phone.
+            DranoZo.Services.UpdateDriverLocationBeconTimer.Instance.StopLocationBeconTimer();
+        }
+    }
+}
