@@ -333,5 +333,37 @@ namespace DranoZo.Tests
             phone.WaitFor<LoginPage>();
             Assert.Contains(DranoZo.Resx.AppResources.TokenExpiredMessage, Xamarin.Forms.Platform.Android.PageAlerts.Shown);
         }
+
+        [Fact]
+        public void TheChatIconAfterADeliveryOpensTheChatPageForTheJob()
+        {
+            using var phone = new Phone();
+            static void Slide(Page page, int index = 0)
+            {
+                var slider = page.Descendants().OfType<DranoZo.Controls.SlideToActView>().Where(v => ((Xamarin.Forms.View)v.Parent).IsVisible).ElementAt(index);
+                var pan = (IPanGestureController)slider.GestureRecognizers.OfType<PanGestureRecognizer>().First();
+                pan.SendPanStarted(slider, 1); pan.SendPan(slider, 1000, 0, 1); pan.SendPanCompleted(slider, 1);
+            }
+            T Next<T>() where T : Page { var page = phone.WaitFor<T>(); Android.OS.Looper.RunFor(TimeSpan.FromMilliseconds(300)); return page; }
+            Slide(phone.SignInAndAcceptJob("501"));
+            var pickup = Next<JobPickUpPage>();
+            Slide(pickup);
+            Android.OS.Looper.RunUntil(() => phone.Server.Data.Job(501).ArrivedAtStore, TimeSpan.FromSeconds(5));
+            foreach (var box in pickup.Descendants().OfType<CheckBox>()) box.IsChecked = true;
+            Slide(pickup);
+            Slide(Next<OrderDetailsPage>());
+            var drop = Next<OrderDropConfirmationPage>();
+            drop.Descendants().OfType<SignaturePad.Forms.SignaturePadView>().First().AddStroke(new[] { new Point(1, 1), new Point(40, 20), new Point(80, 5) });
+            Slide(drop, 1);
+            var icon = Next<ThankYouPage>().Descendants().OfType<Image>().Single(i => i.Source is FileImageSource f && f.File == "icon_chat.png");
+            icon.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(icon);
+
+            var web = phone.WaitFor<FreshChatPage>().FindByName<WebView>("freshChatWebViewWithScrollview");
+            var job = phone.Server.Data.Job(501);
+            var url = ((UrlWebViewSource)web.Source).Url;
+            Assert.StartsWith(phone.Server.Url.TrimEnd('/') + "/pages/chat?driverId=1&", url);
+            Assert.Contains(job.Orders, o => url.Contains("&jobId=501&orderId=" + o.OrderId + "&"));
+            DranoZo.Services.UpdateDriverLocationBeconTimer.Instance.StopLocationBeconTimer();
+        }
     }
 }
