@@ -75,5 +75,58 @@ namespace DranoZo.Tests
             // The job stays open; the beacon timer is process-wide and would outlive this phone.
             DranoZo.Services.UpdateDriverLocationBeconTimer.Instance.StopLocationBeconTimer();
         }
+
+        [Fact]
+        public void DriverCancelsAPickupThatIsNotReadyOnlyWithAReason()
+        {
+            using var phone = new Phone();
+            phone.Server.Data.Job(501).JobStart = DateTime.UtcNow.AddMinutes(-20);   // the store's wait is over
+            Slide(phone.SignInAndAcceptJob("501"));
+            var pickup = Next<JobPickUpPage>(phone);
+            Slide(pickup);
+            Assert.True(Looper.RunUntil(() => pickup.FindByName<Button>("btnPickupCancel").Text == AppResources.ProblemWithThisOrder, TimeSpan.FromSeconds(5)));
+            pickup.FindByName<Button>("btnPickupCancel").SendClicked();
+            var reasons = Next<CancelOrderReasonPage>(phone);
+
+            reasons.FindByName<Button>("btnContinue").SendClicked();
+            Assert.True(Looper.RunUntil(() => Xamarin.Forms.Platform.Android.PageAlerts.Shown.Contains(AppResources.SelectOneOption), TimeSpan.FromSeconds(3)));
+            Assert.Equal("confirmed", phone.Server.Data.Job(501).JobStatus);
+
+            var notReady = reasons.FindByName<Image>("imgOrderNotReady");
+            notReady.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(notReady);
+            reasons.FindByName<Button>("btnContinue").SendClicked();
+            phone.WaitFor<MyDashboardPage>();
+            var job = phone.Server.Data.Job(501);
+            Assert.Equal(("new", "OrderNotReady"), (job.JobStatus, job.PickupNotReadyReason));
+        }
+
+        [Fact]
+        public void DriverReportsADelayOnlyWithATimeAndAReason()
+        {
+            using var phone = new Phone();
+            Slide(phone.SignInAndAcceptJob("501"));
+            var pickup = Next<JobPickUpPage>(phone);
+            Slide(pickup);
+            Assert.True(Looper.RunUntil(() => phone.Server.Data.Job(501).ArrivedAtStore, TimeSpan.FromSeconds(5)));
+            foreach (var box in All(pickup).OfType<CheckBox>()) box.IsChecked = true;
+            Slide(pickup);
+            var details = Next<OrderDetailsPage>(phone);
+
+            // The delay icon is hidden in the page's XAML; its tap is what the user's tap would send.
+            var icon = All(details).OfType<Image>().First(i => i.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && (i.Source as FileImageSource)?.File == "Delay.png");
+            icon.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(icon);
+            var delay = Next<DelayNotificationPage>(phone);
+            var alerts = Xamarin.Forms.Platform.Android.PageAlerts.Shown;
+
+            delay.FindByName<Button>("btn20Mint").SendClicked();
+            delay.FindByName<Button>("btnSendNotification").SendClicked();
+            Assert.True(Looper.RunUntil(() => alerts.Contains(AppResources.DelayNotificationPleaseSelectDelayReason), TimeSpan.FromSeconds(3)));
+            delay.FindByName<Button>("btnTraffic").SendClicked();
+            delay.FindByName<Button>("btnSendNotification").SendClicked();
+            Next<OrderDetailsPage>(phone);
+            Assert.Contains(phone.Server.Data.JobEvents, e => (string)e["EventName"] == "delaynotification" && (string)e["ExceptionalEvent"] == "20 min$Traffic");
+
+            DranoZo.Services.UpdateDriverLocationBeconTimer.Instance.StopLocationBeconTimer();
+        }
     }
 }
