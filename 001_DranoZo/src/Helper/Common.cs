@@ -996,31 +996,37 @@ namespace DranoZo.Helper
                     await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.AllowCameraPermissionMessage, AppResources.Ok);
                     return null;
                 }
-                var file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions { Directory = AppConfig.AppPhotoDir, Name = fileName + ".jpg" });
-                if (file == null)
-                    return null;
-                string path = file.Path;
-                file.Dispose();
-                await App.Database.Photo.InsertAsync(new Photo
-                {
-                    ImageId = fileName,
-                    ImageName = fileName,
-                    System_Name = fileName,
-                    ImagePath = path,
-                    ImageType = imageType,
-                    JobId = jobId,
-                    OrderId = orderId,
-                    DriverId = Convert.ToString(App.CurrentDriver?.Driverid),
-                    CreatedDate = DateTime.Now,
-                    UploadStatus = "Pending"
-                });
-                return ImageSource.FromFile(path);
+                return await StorePhotoAsync(fileName, imageType, jobId, orderId, AppConfig.AppPhotoDir);
             }
             catch (Exception ex)
             {
                 SendExceptionMail(_strModuleName, ex);
                 return null;
             }
+        }
+
+        /// <summary>Takes the picture into the given folder and keeps it in the Photo table; null when the user backs out.</summary>
+        internal async Task<ImageSource> StorePhotoAsync(string fileName, string imageType, int jobId, string orderId, string directory)
+        {
+            var file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions { Directory = directory, Name = fileName + ".jpg" });
+            if (file == null)
+                return null;
+            string path = file.Path;
+            file.Dispose();
+            await App.Database.Photo.InsertAsync(new Photo
+            {
+                ImageId = fileName,
+                ImageName = fileName,
+                System_Name = fileName,
+                ImagePath = path,
+                ImageType = imageType,
+                JobId = jobId,
+                OrderId = orderId,
+                DriverId = Convert.ToString(App.CurrentDriver?.Driverid),
+                CreatedDate = DateTime.Now,
+                UploadStatus = "Pending"
+            });
+            return ImageSource.FromFile(path);
         }
 
         #endregion

@@ -393,24 +393,7 @@ namespace DranoZo.ViewModels
                     Common.Instance.WriteDriverActionLog(_strModuleName, nameof(ContactLessProofFromCameraAsync), "No camera available");
                     return null;
                 }
-                var file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions { Directory = "Proof", Name = imageName + ".jpg" });
-                if (file == null)
-                    return null;
-                string path = file.Path;
-                file.Dispose();
-                await App.Database.Photo.InsertAsync(new Photo
-                {
-                    ImageId = imageName,
-                    ImageName = imageName,
-                    System_Name = imageName,
-                    ImagePath = path,
-                    JobId = jobId,
-                    OrderId = orderId,
-                    DriverId = Convert.ToString(App.CurrentDriver?.Driverid),
-                    CreatedDate = DateTime.Now,
-                    UploadStatus = "Pending"
-                });
-                return ImageSource.FromFile(path);
+                return await Common.Instance.StorePhotoAsync(imageName, null, jobId, orderId, "Proof");
             }
             catch (Exception ex)
             {
