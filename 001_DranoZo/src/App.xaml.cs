@@ -119,7 +119,7 @@ namespace DranoZo
         }
 
         /// <summary>
-        /// A delivery the signed-in driver left unfinished (app killed mid-delivery), with its job
+        /// A delivery the signed-in driver left unfinished (app killed mid-delivery; a finished one is not), with its job
         /// rebuilt from the saved details, so that the dashboard offers to resume it.
         /// </summary>
         static PendingDeliveryData GetPendingDelivery()
@@ -127,7 +127,8 @@ namespace DranoZo
             try
             {
                 PendingDeliveryData pending = Database.OngoingDeliveryRepository.IsPendingDeliveryAvailable().Result;
-                if (pending == null || !pending.IsPendingDeliveryAvailable || string.IsNullOrEmpty(pending.OngoingDeliveryData?.DeliveryDetails))
+                if (pending == null || !pending.IsPendingDeliveryAvailable || string.IsNullOrEmpty(pending.OngoingDeliveryData?.DeliveryDetails)
+                    || pending.OngoingDeliveryData.IsDeliveryComplete)
                     return null;
                 pending.PendingJobViewModel = JsonConvert.DeserializeObject<JobViewModel>(pending.OngoingDeliveryData.DeliveryDetails);
                 pending.DisplayResumePage = pending.PendingJobViewModel != null;

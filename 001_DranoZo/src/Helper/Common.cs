@@ -1268,7 +1268,7 @@ namespace DranoZo.Helper
         }
 
         /// <summary>
-        /// Opens the page saved for the interrupted delivery, with the job's orders as stored, and
+        /// Opens the page saved for the interrupted delivery, with the orders saved with it (else the stored Order rows), and
         /// restarts the delivery beacon when it was running. False for an unknown screen.
         /// </summary>
         public async Task<bool> ResumePage(string currentUIScreen, JobViewModel jobViewModel, bool isEnrouteToDeliveryBeconRunning, bool isOrderExpired, OngoingDelivery ongoing)
@@ -1277,9 +1277,8 @@ namespace DranoZo.Helper
             {
                 if (jobViewModel == null || ongoing == null)
                     return false;
-                List<Orders> orders = await App.Database.Order.GetOrderListByJobId(jobViewModel.JobIdInt);
-                if (orders != null && orders.Count > 0)
-                    jobViewModel.ListOfOrders = orders;
+                if (jobViewModel.ListOfOrders == null || jobViewModel.ListOfOrders.Count == 0)
+                    jobViewModel.ListOfOrders = await App.Database.Order.GetOrderListByJobId(jobViewModel.JobIdInt);
                 Orders first = jobViewModel.ListOfOrders?.FirstOrDefault();
                 string storeAddress = first == null ? "" : (first.PickupLatitude != 0 && first.PickupLongitude != 0
                     ? string.Format(CultureInfo.InvariantCulture, "{0},{1}", first.PickupLatitude, first.PickupLongitude) : first.PickupAddress);

@@ -110,12 +110,13 @@ namespace DranoZo.View
                 {
                     _width = Application.Current.MainPage.Width;
                 }
-                // The location is fetched only on the first appearance after construction. Coming
+                // The location is fetched and the recovery reported only on the first appearance after construction. Coming
                 // back to this page from a pushed page skips it.
                 if (_isConstructorCall)
                 {
                     _isConstructorCall = false;
                     await GeoEssentials.Instance.GetDriverCurrentLocation();
+                    await AppRecoveredFromCrashEventGenration();
                 }
                 UserDialogs.Instance.HideLoading();
             }

@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.OS;
+using DranoZo.Controls;
+using DranoZo.Resx;
+using DranoZo.View;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace DranoZo.Tests
+{
+    /// <summary>The end of a job: finishing it, resuming it after the app was stopped, and events sent again later.</summary>
+    public class ResumeJobTests
+    {
+        static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
+
+        static void Slide(Page page, int index = 0)
+        {
+            var slider = All(page).OfType<SlideToActView>().Where(v => ((Xamarin.Forms.View)v.Parent).IsVisible).ElementAt(index);
+            var pan = (IPanGestureController)slider.GestureRecognizers.OfType<PanGestureRecognizer>().First();
+            pan.SendPanStarted(slider, 1);
+            pan.SendPan(slider, 1000, 0, 1);
+            pan.SendPanCompleted(slider, 1);
+        }
+
+        static T Next<T>(Phone phone) where T : Page
+        {
+            var page = phone.WaitFor<T>();
+            Looper.RunFor(TimeSpan.FromMilliseconds(300));   // its OnAppearing work
+            return page;
+        }
+
+        static void Tap(Xamarin.Forms.View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
+
+        /// <summary>Job 501 with its first order only, picked up: the driver is on the way to Maria.</summary>
+        static OrderDetailsPage OnTheWay(Phone phone)
+        {
+            phone.Server.Data.Job(501).Orders.RemoveAt(1);
+            Slide(phone.SignInAndAcceptJob("501"));
+            var pickup = Next<JobPickUpPage>(phone);
+            Slide(pickup);
+            Assert.True(Looper.RunUntil(() => phone.Server.Data.Job(501).ArrivedAtStore, TimeSpan.FromSeconds(5)));
+            foreach (var box in All(pickup).OfType<CheckBox>()) box.IsChecked = true;
+            Slide(pickup);
+            return Next<OrderDetailsPage>(phone);
+        }
+
+        /// <summary>The app's process is stopped mid-delivery and the driver opens it again.</summary>
+        static OrderTerminatePage Restart(Phone phone)
+        {
+            DranoZo.Services.UpdateDriverLocationBeconTimer.Instance.StopLocationBeconTimer();
+            phone.Start();
+            return Next<OrderTerminatePage>(phone);
+        }
+
+        static void Post(Phone phone, string testPath) => new System.Net.Http.HttpClient().PostAsync(phone.Server.Url + testPath, null).Result.EnsureSuccessStatusCode();
+
+        static bool ServerHas(Phone phone, string eventName) => phone.Server.Data.JobEvents.Any(e => (string)e["EventName"] == eventName);
+
+        [Fact]
+        public void J24_TheLastDropOffFinishesTheJobAndTheDashboardIsBackForGood()
+        {
+            using var phone = new Phone();
+            Slide(OnTheWay(phone));
+            var drop = Next<OrderDropConfirmationPage>(phone);
+            All(drop).OfType<SignaturePad.Forms.SignaturePadView>().First().AddStroke(new[] { new Point(1, 1), new Point(40, 20), new Point(80, 5) });
+
+            Slide(drop, 1);
+            phone.WaitFor<MyDashboardPage>();
+            Assert.Equal("delivered", phone.Server.Data.Job(501).JobStatus);
+
+            // Opened again later, the app does not offer to resume the finished job.
+            DranoZo.Services.UpdateDriverLocationBeconTimer.Instance.StopLocationBeconTimer();
+            phone.Start().WaitFor<MyDashboardPage>();
+            Looper.RunFor(TimeSpan.FromSeconds(1));
+            Assert.IsType<MyDashboardPage>(phone.Visible);
+        }
+
+        [Fact]
+        public void J25_AfterARestartTheDriverResumesTheDeliveryAtTheSameStep()
+        {
+            using var phone = new Phone();
+            OnTheWay(phone);
+            var resume = Restart(phone);
+            Assert.Equal("Maria L", resume.FindByName<Label>("labelCutomerName_1").Text);
+            Assert.True(Looper.RunUntil(() => ServerHas(phone, "app_recovered_from_crash"), TimeSpan.FromSeconds(5)));
+
+            resume.FindByName<Button>("btnResumeDelivery").SendClicked();
+            Assert.Equal("Maria L", Next<OrderDetailsPage>(phone).FindByName<Label>("textCustomerName").Text);
+            DranoZo.Services.UpdateDriverLocationBeconTimer.Instance.StopLocationBeconTimer();
+        }
+
+        [Fact]
+        public void J25_AnInterruptedDeliveryIsClosedOnlyWithAnOutcomeAndReportedToTheServer()
+        {
+            using var phone = new Phone();
+            OnTheWay(phone);
+            var resume = Restart(phone);
+            var complete = resume.FindByName<Button>("btnCompleteDelivery");
+            complete.SendClicked();
+            Assert.True(Looper.RunUntil(() => PageAlerts.Shown.Contains(AppResources.SelectOptionMsg), TimeSpan.FromSeconds(3)));
+            Assert.False(ServerHas(phone, "abnormaltermination"));
+
+            Tap(resume.FindByName<Label>("lblReturnedToStore"));
+            complete.SendClicked();
+            phone.WaitFor<MyDashboardPage>();
+            Assert.Contains(phone.Server.Data.JobEvents, e => (string)e["EventName"] == "abnormaltermination" && (string)e["ExceptionalEvent"] == "Order return to Store");
+
+            DranoZo.Services.UpdateDriverLocationBeconTimer.Instance.StopLocationBeconTimer();
+            phone.Start().WaitFor<MyDashboardPage>();
+            Looper.RunFor(TimeSpan.FromSeconds(1));
+            Assert.IsType<MyDashboardPage>(phone.Visible);
+        }
+
+        [Fact]
+        public void B03_AnEventTheServerDidNotTakeIsSentAgainByTheDashboardRefresh()
+        {
+            using var phone = new Phone();
+            OnTheWay(phone);
+            Post(phone, "_test/fail-next/1?path=Event");
+            var resume = Restart(phone);
+            Looper.RunFor(TimeSpan.FromSeconds(1));
+            Tap(resume.FindByName<Label>("lblDelivered"));
+            resume.FindByName<Button>("btnCompleteDelivery").SendClicked();
+            var dash = Next<MyDashboardPage>(phone);
+            Assert.False(ServerHas(phone, "app_recovered_from_crash"));
+
+            Tap(dash.FindByName<Image>("RefreshMap"));
+            Assert.True(Looper.RunUntil(() => ServerHas(phone, "app_recovered_from_crash"), TimeSpan.FromSeconds(5)));
+        }
+    }
+}
