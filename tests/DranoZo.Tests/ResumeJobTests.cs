@@ -47,10 +47,17 @@ namespace DranoZo.Tests
             return Next<OrderDetailsPage>(phone);
         }
 
+        /// <summary>The process-wide timers a job starts; they end with the app's process.</summary>
+        static void StopTimers()
+        {
+            DranoZo.Services.UpdateDriverLocationBeconTimer.Instance.StopLocationBeconTimer();
+            DranoZo.Services.DeliveryTimeWindow.Instance.StopDeliveryWindowTimer();
+        }
+
         /// <summary>The app's process is stopped mid-delivery and the driver opens it again.</summary>
         static OrderTerminatePage Restart(Phone phone)
         {
-            DranoZo.Services.UpdateDriverLocationBeconTimer.Instance.StopLocationBeconTimer();
+            StopTimers();
             phone.Start();
             return Next<OrderTerminatePage>(phone);
         }
@@ -72,7 +79,7 @@ namespace DranoZo.Tests
             Assert.Equal("delivered", phone.Server.Data.Job(501).JobStatus);
 
             // Opened again later, the app does not offer to resume the finished job.
-            DranoZo.Services.UpdateDriverLocationBeconTimer.Instance.StopLocationBeconTimer();
+            StopTimers();
             phone.Start().WaitFor<MyDashboardPage>();
             Looper.RunFor(TimeSpan.FromSeconds(1));
             Assert.IsType<MyDashboardPage>(phone.Visible);
@@ -89,7 +96,7 @@ namespace DranoZo.Tests
 
             resume.FindByName<Button>("btnResumeDelivery").SendClicked();
             Assert.Equal("Maria L", Next<OrderDetailsPage>(phone).FindByName<Label>("textCustomerName").Text);
-            DranoZo.Services.UpdateDriverLocationBeconTimer.Instance.StopLocationBeconTimer();
+            StopTimers();
         }
 
         [Fact]
@@ -108,7 +115,7 @@ namespace DranoZo.Tests
             phone.WaitFor<MyDashboardPage>();
             Assert.Contains(phone.Server.Data.JobEvents, e => (string)e["EventName"] == "abnormaltermination" && (string)e["ExceptionalEvent"] == "Order return to Store");
 
-            DranoZo.Services.UpdateDriverLocationBeconTimer.Instance.StopLocationBeconTimer();
+            StopTimers();
             phone.Start().WaitFor<MyDashboardPage>();
             Looper.RunFor(TimeSpan.FromSeconds(1));
             Assert.IsType<MyDashboardPage>(phone.Visible);
@@ -121,7 +128,7 @@ namespace DranoZo.Tests
             OnTheWay(phone);
             Post(phone, "_test/fail-next/1?path=Event");
             var resume = Restart(phone);
-            Looper.RunFor(TimeSpan.FromSeconds(1));
+            Looper.RunFor(TimeSpan.FromSeconds(1));   // the page reports the recovery, which the server does not take
             Tap(resume.FindByName<Label>("lblDelivered"));
             resume.FindByName<Button>("btnCompleteDelivery").SendClicked();
             var dash = Next<MyDashboardPage>(phone);
