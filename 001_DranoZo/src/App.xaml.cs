@@ -119,7 +119,7 @@ namespace DranoZo
         }
 
         /// <summary>
-        /// A delivery the signed-in driver left unfinished (app killed mid-delivery; a finished one is not), with its job
+        /// A delivery the signed-in driver left unfinished (app killed mid-delivery), with its job
         /// rebuilt from the saved details, so that the dashboard offers to resume it.
         /// </summary>
         static PendingDeliveryData GetPendingDelivery()
@@ -127,8 +127,7 @@ namespace DranoZo
             try
             {
                 PendingDeliveryData pending = Database.OngoingDeliveryRepository.IsPendingDeliveryAvailable().Result;
-                if (pending == null || !pending.IsPendingDeliveryAvailable || string.IsNullOrEmpty(pending.OngoingDeliveryData?.DeliveryDetails)
-                    || pending.OngoingDeliveryData.IsDeliveryComplete)
+                if (pending == null || !pending.IsPendingDeliveryAvailable || string.IsNullOrEmpty(pending.OngoingDeliveryData?.DeliveryDetails))
                     return null;
                 pending.PendingJobViewModel = JsonConvert.DeserializeObject<JobViewModel>(pending.OngoingDeliveryData.DeliveryDetails);
                 pending.DisplayResumePage = pending.PendingJobViewModel != null;

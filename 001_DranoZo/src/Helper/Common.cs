@@ -1193,7 +1193,11 @@ namespace DranoZo.Helper
                     IsAboveLegalAge = stored != null && stored.IsAboveLegalAge,
                     ReturnSelectedReasonString = string.IsNullOrEmpty(returnCodeText) ? stored?.ReturnSelectedReasonString : returnCodeText
                 };
-                await App.Database.OngoingDeliveryRepository.InsertAsync(ongoing);
+                // A finished job leaves nothing to resume, and the driver is no longer in a job.
+                if (isDeliveryComplete)
+                    await App.Database.OngoingDeliveryRepository.DeleteOngoingDeliveryRecord();
+                else
+                    await App.Database.OngoingDeliveryRepository.InsertAsync(ongoing);
                 App.CurrentDilevery = ongoing;
             }
             catch (Exception ex)
