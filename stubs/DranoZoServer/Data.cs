@@ -213,6 +213,8 @@ public class OrderData
     public string Parkingslot { get; set; } = "";
     public DateTime? DeliveredAt { get; set; }
     public List<string> Proofs { get; set; } = new();
+    public string Rating { get; set; } = "";    // the driver's rating and remark sent with a proof
+    public string Remarks { get; set; } = "";
     public string FullAddress => $"{Address1}, {City}, {State} {Zip}";
 }
 

@@ -19,7 +19,7 @@ public static partial class Program
         return new
         {
             Id = o.OrderId.ToString(), OrderId = o.OrderId, partner_order_id = o.PartnerOrderId, parent_partner_order_id = "",
-            Cold_chain_compliance = o.ColdChain ? "1" : "0", Contains_alcohol = o.ContainsAlcohol ? "1" : "0", Priority = o.Priority, Market = s.City,
+            Cold_chain_compliance = o.ColdChain ? "Yes" : "No", Contains_alcohol = o.ContainsAlcohol ? "Yes" : "No", Priority = o.Priority, Market = s.City,
             Status = new { name = o.Status },
             Merchant = new
             {
@@ -351,6 +351,8 @@ public static partial class Program
                 if (bytes.Length == 0) return Fail("filerequired", "No image was sent.");
                 var path = StoreImage(db, d.Driverid, "proof" + form["type"], file!.FileName, bytes);
                 o.Proofs.Add($"{form["type"]}:{path}");
+                if (form["rating"].ToString() != "") o.Rating = form["rating"].ToString();
+                if (form["remarks"].ToString() != "") o.Remarks = form["remarks"].ToString();
                 return Ok(path, "Proof uploaded.");
             });
         });

@@ -476,6 +476,7 @@ namespace DranoZo.View
                         int read = App.Database.Job.InsertAsync(obj).Result;
                         DranoZo.Services.UpdateDriverLocationBeconTimer.Instance.UpdatedOrderEventStatusData(_jobViewModel);
                         DranoZo.Services.UpdateDriverLocationBeconTimer.Instance.StopLocationBeconTimer();
+                        DranoZo.Services.DeliveryTimeWindow.Instance.StopDeliveryWindowTimer();
                         await Application.Current.MainPage.Navigation.PushAsync(new MenuPage());
                    }
                     else if (eventResponse.Result != null && eventResponse.Result.JobStatus == "cancelled")

@@ -302,6 +302,13 @@ namespace DranoZo.View
             {
                 var waitingMinutesToSeconds = _jobViewModel.Settings.DriverWaitTimeAtCustomerDoor * 60;
                 _watingTimeInSeconds = waitingMinutesToSeconds;
+                // Counts the wait down each second for the "StartWatingCountDown" handler, to zero.
+                _disableButtonTimer = new AlaramHelper(TimeSpan.FromSeconds(1), () =>
+                {
+                    MessagingCenter.Send(new ServiceMessages.IntentMessage { Result = _watingTimeInSeconds }, AppConfig.MessageKey_StartWatingCountDown);
+                    if (_watingTimeInSeconds-- <= 0) _disableButtonTimer.Stop();
+                });
+                _disableButtonTimer.Start();
             }
         }
 
