@@ -101,13 +101,58 @@ namespace DranoZo.Tests
             All(drop).OfType<SignaturePad.Forms.SignaturePadView>().Single().AddStroke(new[] { new Point(1, 1), new Point(40, 20), new Point(80, 5) });
             // The comment box is hidden in this version of the page; what it holds goes with the proof.
             All(drop).OfType<Editor>().Single().Text = "Handed to the customer";
+            PageAlerts.Answers.Enqueue(false);   // "deliver before the window?" No: nothing is sent
             Complete(drop);
+            Assert.True(Looper.RunUntil(() => alerts.Contains(AppResources.EarlyDeliveriesinstruction), TimeSpan.FromSeconds(3)));
+            Looper.RunFor(TimeSpan.FromMilliseconds(300));
+            Assert.Equal("order_Ongoing", job.Orders[0].Status);
+            Assert.DoesNotContain(phone.Server.Data.JobEvents, e => (string)e["EventName"] == "early_delivery_allowed");
+            Complete(drop);   // Yes
             phone.WaitFor<MyDashboardPage>();
-            Assert.Contains(AppResources.EarlyDeliveriesinstruction, alerts);
             Assert.Equal(("delivered", "delivered"), (job.JobStatus, job.Orders[0].Status));
             Assert.Contains(phone.Server.Data.JobEvents, e => (string)e["EventName"] == "early_delivery_allowed");
             Assert.True(Looper.RunUntil(() => job.Orders[0].Remarks == "Handed to the customer", TimeSpan.FromSeconds(5)));
             Assert.Empty(Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack);   // a contractor: no earnings popup
         }
-    }
+    
+        [Fact]
+        public void ColdChainWindowCountsDownAndAnEarlyDropWaitsForItsWindowThenDeliversItself()
+        {
+            using var phone = new Phone();
+            var job = phone.Server.Data.Job(502);
+            lock (phone.Server.Data.Gate)
+            {
+                phone.Server.Data.Seed.JobSettings.DetectEarlyDeliveriesAndShowMessage = true;
+                phone.Server.Data.Seed.JobSettings.DetectEarlyDeliveriesPreventORAllow = "show&prevent";
+                job.Orders[0].ColdChain = true;
+                job.JobStart = DateTime.UtcNow.AddSeconds(18);   // the window opens soon; the cold-chain window ends 30 min later
+            }
+            var details = PickUp(phone, "502");
+            var timer = details.FindByName<Label>("CountDownTime");
+            Assert.True(details.FindByName<StackLayout>("CountDownTimeStack").IsVisible);
+            Assert.True(Looper.RunUntil(() => timer.Text?.StartsWith("30:") == true, TimeSpan.FromSeconds(3)));
+            var first = timer.Text;
+            Assert.True(Looper.RunUntil(() => timer.Text != first, TimeSpan.FromSeconds(3)));
+            Assert.True(string.CompareOrdinal(timer.Text, first) < 0);
+
+            Slide(details);
+            var drop = Next<OrderDropConfirmationPage>(phone);
+            // The drop page shows the same window, and how long the driver must wait at the door.
+            Assert.True(Looper.RunUntil(() => All(drop).OfType<Label>().Any(l => l.IsVisible && l.Text?.StartsWith("30:") == true)
+                && All(drop).OfType<Label>().Any(l => l.IsVisible && l.Text?.StartsWith(AppResources.OrderDropConfirmationPageOrderReturnDisableFor + "4:5") == true), TimeSpan.FromSeconds(3)));
+            All(drop).OfType<Switch>().Single().IsToggled = true;
+            All(drop).OfType<SignaturePad.Forms.SignaturePadView>().Single().AddStroke(new[] { new Point(1, 1), new Point(40, 20) });
+            Complete(drop);
+
+            var countdown = Next<EarlyDeliveryCountdownPage>(phone);
+            Assert.True(Looper.RunUntil(() => phone.Server.Data.JobEvents.Any(e => (string)e["EventName"] == "early_delivery_prevented"), TimeSpan.FromSeconds(3)));
+            Assert.Equal("order_Ongoing", job.Orders[0].Status);
+            Assert.StartsWith("00:00:", countdown.FindByName<Label>("CountDownText").Text);
+            phone.WaitFor<MyDashboardPage>(20);
+            Assert.Equal("00:00:00", countdown.FindByName<Label>("CountDownText").Text);
+            Assert.Equal(("delivered", "delivered"), (job.JobStatus, job.Orders[0].Status));
+            Assert.True(Looper.RunUntil(() => job.Orders[0].Proofs.Any(p => p.StartsWith("signatureproof:")), TimeSpan.FromSeconds(5)));
+            Assert.Null(App.DeliveryWindowTimer);   // the window's countdown ends with the job
+        }
+}
 }

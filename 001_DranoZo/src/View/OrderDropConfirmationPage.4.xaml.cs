@@ -30,6 +30,7 @@ namespace DranoZo.View
                 base.OnAppearing();
                 // This runs on every appearance, not only the first.
                 SubscribeMessage();
+                _disableButtonTimer?.Start();
                 // The layout, titles and customer details are built only on the first appearance
                 // after construction. Later appearances, such as returning from a popup or pushed
                 // page, only re-subscribe messages and check the config.

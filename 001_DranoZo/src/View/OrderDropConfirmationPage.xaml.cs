@@ -194,6 +194,7 @@ namespace DranoZo.View
                 base.OnDisappearing();
                 UserDialogs.Instance.HideLoading();
                 UnsubscribeMessage();
+                _disableButtonTimer?.Stop();
             }
             catch (Exception ex)
             {
@@ -302,13 +303,13 @@ namespace DranoZo.View
             {
                 var waitingMinutesToSeconds = _jobViewModel.Settings.DriverWaitTimeAtCustomerDoor * 60;
                 _watingTimeInSeconds = waitingMinutesToSeconds;
-                // Counts the wait down each second for the "StartWatingCountDown" handler, to zero.
+                // Counts the wait down each second for the "StartWatingCountDown" handler, to zero,
+                // while the page is shown.
                 _disableButtonTimer = new AlaramHelper(TimeSpan.FromSeconds(1), () =>
                 {
                     MessagingCenter.Send(new ServiceMessages.IntentMessage { Result = _watingTimeInSeconds }, AppConfig.MessageKey_StartWatingCountDown);
-                    if (_watingTimeInSeconds-- <= 0) _disableButtonTimer.Stop();
+                    if (_watingTimeInSeconds-- <= 0) { _disableButtonTimer.Stop(); _disableButtonTimer = null; }
                 });
-                _disableButtonTimer.Start();
             }
         }
 
