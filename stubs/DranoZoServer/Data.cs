@@ -152,6 +152,10 @@ public class StoreData
     public double Latitude { get; set; }
     public double Longitude { get; set; }
     public string Notes { get; set; } = "";
+    // what the store wants done with an order the driver cannot deliver: "0" return it, "1" dispose
+    // of it (close), "2" leave the package (customer unavailable only)
+    public string CustomerUnavailableWorkflow { get; set; } = "1";
+    public string CustomerRefusedDeliveryWorkflow { get; set; } = "1";
     public string FullAddress => $"{Address1}, {City}, {State} {Zip}";
 }
 

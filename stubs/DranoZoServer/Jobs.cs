@@ -42,7 +42,7 @@ public static partial class Program
             Brand_name = s.BrandName, PeakHourBonus = F(j.PeakHourBonus), Customer_sign = o.CustomerSign,
             Return_Notes = string.IsNullOrEmpty(o.ReturnReason) ? new List<object>() : new List<object> { new { key = "return_reason", value = o.ReturnReason } },
             Guarantee_rate = F(j.GuaranteeRate),
-            CustomerUnavailableWorkflow = "1", CustomerRefusedDeliveryWorkflow = "1", CustomerIsNotOverLegalAgeWorkflow = o.ContainsAlcohol ? "1" : "0",
+            CustomerUnavailableWorkflow = s.CustomerUnavailableWorkflow, CustomerRefusedDeliveryWorkflow = s.CustomerRefusedDeliveryWorkflow, CustomerIsNotOverLegalAgeWorkflow = o.ContainsAlcohol ? "1" : "0",
             ShowCateringOrderPopup = j.OrderPartnerType == "catering", OrderPartnerType = j.OrderPartnerType,
             IsContactLessOrder = o.ContactLess, ContactLessDeliveryMessage = o.ContactLess ? "Leave the order at the door and take a photo." : "",
             AlertTextMessageForRemovedDriver = "You have been removed from this delivery.",
