@@ -212,9 +212,12 @@ public static partial class Program
             case "delaynotification":
             case "early_delivery_prevented":
             case "early_delivery_allowed":
-            case "delivery_proof_uploaded":
                 if (j.JobStatus != "out_for_delivery") return Refuse("invalidevent", "The delivery is not on its way.");
                 if (o != null && !OrderIn("out_for_delivery", "order_Ongoing", "delivered")) return Refuse("invalidevent", "The order is not on its way.");
+                return Done();
+            case "delivery_proof_uploaded":   // a drop-off's or a return's proof, sent after the order's own event
+                if (j.JobStatus is not ("out_for_delivery" or "delivered")) return Refuse("invalidevent", "The delivery is not on its way.");
+                if (o != null && !OrderIn("out_for_delivery", "order_Ongoing", "delivered", "return_at_store", "returned")) return Refuse("invalidevent", "The order is not on its way.");
                 return Done();
             case "at_dropoff":
                 if (!OrderIn("out_for_delivery", "order_Ongoing")) return Refuse("invalidevent", "The order is not on its way.");

@@ -124,6 +124,7 @@ namespace DranoZo.Tests
             Next<DranoZo.ViewPages.DeliveryEarningsPage>(phone);
             Assert.Equal(("delivered", "returned", "returned"), (job.JobStatus, job.Orders[0].Status, job.Orders[1].Status));
             Assert.Contains(job.Orders[0].Proofs, p => p.Length > 0);
+            Assert.Contains(events, e => (string)e["EventName"] == "delivery_proof_uploaded");
             Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(false);
             phone.WaitFor<MyDashboardPage>();
         }
