@@ -77,11 +77,13 @@ namespace DranoZo.Tests
             var earnings = Next<DranoZo.ViewPages.DeliveryEarningsPage>(phone);
             Assert.Equal(("closed", AppResources.LeftAtFrontDoor, "delivered"), (order.Status, order.ReturnReason, phone.Server.Data.Job(502).JobStatus));
             Assert.Contains(order.Proofs, p => p.StartsWith("contactlessdeliveryproof:"));
-            Assert.Contains("7", earnings.FindByName<Label>("lblEarnedAmount").Text);   // the guarantee rate of the job
+            Assert.Contains("7", earnings.FindByName<Label>("lblEarnedAmount").Text);   // the fee alone: a closed order earns no tip
             Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(false);
             phone.WaitFor<MyDashboardPage>();
+            ((Plugin.Media.HeadlessMedia)Plugin.Media.CrossMedia.Current).CameraPicture = null;
         }
-            [Fact]
+
+        [Fact]
         public void RefusedOrdersGoBackToTheStoreAndAreHandedOverOnlyWithASignature()
         {
             using var phone = new Phone();
