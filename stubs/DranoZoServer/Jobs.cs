@@ -42,7 +42,7 @@ public static partial class Program
             Brand_name = s.BrandName, PeakHourBonus = F(j.PeakHourBonus), Customer_sign = o.CustomerSign,
             Return_Notes = string.IsNullOrEmpty(o.ReturnReason) ? new List<object>() : new List<object> { new { key = "return_reason", value = o.ReturnReason } },
             Guarantee_rate = F(j.GuaranteeRate),
-            CustomerUnavailableWorkflow = "1", CustomerRefusedDeliveryWorkflow = "1", CustomerIsNotOverLegalAgeWorkflow = o.ContainsAlcohol ? "1" : "0",
+            CustomerUnavailableWorkflow = s.CustomerUnavailableWorkflow, CustomerRefusedDeliveryWorkflow = s.CustomerRefusedDeliveryWorkflow, CustomerIsNotOverLegalAgeWorkflow = o.ContainsAlcohol ? "1" : "0",
             ShowCateringOrderPopup = j.OrderPartnerType == "catering", OrderPartnerType = j.OrderPartnerType,
             IsContactLessOrder = o.ContactLess, ContactLessDeliveryMessage = o.ContactLess ? "Leave the order at the door and take a photo." : "",
             AlertTextMessageForRemovedDriver = "You have been removed from this delivery.",
@@ -212,9 +212,12 @@ public static partial class Program
             case "delaynotification":
             case "early_delivery_prevented":
             case "early_delivery_allowed":
-            case "delivery_proof_uploaded":
                 if (j.JobStatus != "out_for_delivery") return Refuse("invalidevent", "The delivery is not on its way.");
                 if (o != null && !OrderIn("out_for_delivery", "order_Ongoing", "delivered")) return Refuse("invalidevent", "The order is not on its way.");
+                return Done();
+            case "delivery_proof_uploaded":   // a drop-off's or a return's proof, sent after the order's own event
+                if (j.JobStatus is not ("out_for_delivery" or "delivered")) return Refuse("invalidevent", "The delivery is not on its way.");
+                if (o != null && !OrderIn("out_for_delivery", "order_Ongoing", "delivered", "return_at_store", "returned")) return Refuse("invalidevent", "The order is not on its way.");
                 return Done();
             case "at_dropoff":
                 if (!OrderIn("out_for_delivery", "order_Ongoing")) return Refuse("invalidevent", "The order is not on its way.");
