@@ -208,16 +208,31 @@ public static partial class Program
             }
         });
         // The next `count` calls to an API path (e.g. Event) answer as the backend does when it times
-        // out: the envelope with StatusCode 417, nothing applied.
+        // out: the envelope with StatusCode 417, nothing applied (or, with applied=true, the call
+        // is carried out and only its answer is lost).
         var failNext = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-        app.MapPost("/_test/fail-next/{count:int}", (int count, string path) => { lock (failNext) failNext[A + path] = count; return Results.Ok(); });
+        var failApplied = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        app.MapPost("/_test/fail-next/{count:int}", (int count, string path, bool? applied) =>
+        {
+            lock (failNext) { failNext[A + path] = count; if (applied == true) failApplied.Add(A + path); else failApplied.Remove(A + path); }
+            return Results.Ok();
+        });
         app.Use(async (ctx, next) =>
         {
-            bool fail;
+            bool fail, applied;
             lock (failNext)
             {
                 fail = failNext.TryGetValue(ctx.Request.Path.Value ?? "", out var left) && left > 0;
                 if (fail) failNext[ctx.Request.Path.Value!] = left - 1;
+                applied = fail && failApplied.Contains(ctx.Request.Path.Value!);
+            }
+            if (applied)
+            {
+                var body = ctx.Response.Body;
+                ctx.Response.Body = new MemoryStream();
+                await next();
+                ctx.Response.Body = body;
+                ctx.Response.Headers.ContentLength = null;
             }
             if (fail) await Fail("servertimeout", "The server did not answer in time.", null, 417).ExecuteAsync(ctx);
             else await next();
