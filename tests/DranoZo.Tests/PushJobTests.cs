@@ -44,7 +44,8 @@ namespace DranoZo.Tests
 
         static void TapTray(string text) => AndroidHost.NotificationManager.Tap(Tray(text));
 
-        static OrderListPage OpenJob(Phone phone, string store)
+        /// <summary>Signs in, taps the store's pin, accepts its first job and taps Start pickup.</summary>
+        static void StartPickup(Phone phone, string store)
         {
             var map = Tree(SignIn(phone)).OfType<Xamarin.Forms.GoogleMaps.Map>().First();
             map.SendPinClicked(map.Pins.First(p => p.Label == store));
@@ -53,7 +54,6 @@ namespace DranoZo.Tests
             Tree(cell.View).OfType<Button>().First().SendClicked();
             var orders = phone.WaitFor<OrderListPage>();
             Tree(orders).OfType<Button>().First(b => b.Text == DranoZo.Resx.AppResources.OrderListStartPickup).SendClicked();
-            return orders;
         }
 
         static System.Collections.Generic.IEnumerable<Element> Tree(Element e) =>
@@ -142,7 +142,7 @@ namespace DranoZo.Tests
         {
             using var phone = new Phone();
             phone.Server.Data.Job(501).OrderPartnerType = "catering";
-            OpenJob(phone, "Fresh Market Downtown");
+            StartPickup(phone, "Fresh Market Downtown");
             phone.WaitFor<CateringDeliveryPopUp>().FindByName<Button>("btnYes").SendClicked();
             phone.WaitFor<ConfirmVehicleDetailsPage>();
             var job = phone.Server.Data.Job(501);
@@ -158,7 +158,7 @@ namespace DranoZo.Tests
             // The server takes the accept but its answer is lost (417).
             new HttpClient().PostAsync(phone.Server.Url + "_test/fail-next/1?path=Event&applied=true", null).Wait();
             Dialogs.ConfirmAnswers.Enqueue(false);
-            OpenJob(phone, "Corner Pharmacy");
+            StartPickup(phone, "Corner Pharmacy");
             phone.WaitFor<MyDashboardPage>();
             Assert.Contains(Dialogs.Shown, d => d.Kind == "Confirm" && d.Message == DranoZo.Resx.AppResources.cannotConnectToServerTryAgain);
             Assert.Equal(("new", (int?)null), (phone.Server.Data.Job(502).JobStatus, phone.Server.Data.Job(502).DriverId));
