@@ -199,6 +199,7 @@ public static partial class Program
             case "arrived_at_store":
                 if (j.JobStatus != "confirmed") return Refuse("invalidevent", "The delivery is not waiting for pickup.");
                 j.ArrivedAtStore = true;
+                if (o != null) o.Parkingslot = S(ev, "Parkingslot");
                 return Done();
             case "out_for_delivery":
             case "orderpicked":

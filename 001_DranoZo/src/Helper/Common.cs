@@ -1332,7 +1332,11 @@ namespace DranoZo.Helper
                     OrderViewModel order = response.Result.Orders[i];
                     order.InsertOrderInfo_InLocalDb(order, jobViewModel.JobIdInt, i);
                 }
-                return await App.Database.Order.GetOrderListByJobId(jobViewModel.JobIdInt);
+                var orders = await App.Database.Order.GetOrderListByJobId(jobViewModel.JobIdInt);
+                // The customers' masked numbers come with the job's events, not with the job: keep those already known.
+                foreach (var o in orders ?? new List<Orders>())
+                    o.CustomerMaskPhoneNumber = o.CustomerMaskPhoneNumber ?? jobViewModel.ListOfOrders?.FirstOrDefault(x => x.OrderID == o.OrderID)?.CustomerMaskPhoneNumber;
+                return orders;
             }
             catch (Exception ex)
             {
