@@ -43,10 +43,11 @@ namespace DranoZo.Tests
                 return phone.Server.Data.JobEvents.Where(e => (int)e["OrderId"] == orderId).Select(e => (string)e["EventName"]).ToList();
         }
 
-        static void CancelOnServer(Phone phone, int jobId)
+        /// <summary>The partner cancels the job, or DranoZo gives it to another driver ("removed_driver").</summary>
+        static void CancelOnServer(Phone phone, int jobId, string by = "partner_cancelled")
         {
             using var http = new System.Net.Http.HttpClient();
-            http.PostAsync(phone.Server.Url.TrimEnd('/') + "/_test/jobs/" + jobId + "/cancel", null).Result.EnsureSuccessStatusCode();
+            http.PostAsync(phone.Server.Url.TrimEnd('/') + "/_test/jobs/" + jobId + "/cancel?by=" + by, null).Result.EnsureSuccessStatusCode();
         }
 
         [Fact]
@@ -67,7 +68,6 @@ namespace DranoZo.Tests
             Assert.True(Until(() => Events(phone, 9001).Contains("geofence_atpickup")));
             Slide(pickup);
             Assert.True(Until(() => phone.Server.Data.Job(501).ArrivedAtStore));
-            foreach (var box in All(pickup).OfType<CheckBox>()) box.IsChecked = true;
             Slide(pickup);
             var details = Next<OrderDetailsPage>(phone);
             var model = (DranoZo.ViewModels.OrderDetailsPageViewModel)details.BindingContext;
@@ -104,16 +104,16 @@ namespace DranoZo.Tests
             Next<JobPickUpPage>(phone);
             var driver = phone.Server.Data.Driver(1);
 
-            // In a job: the beacon reports the new position, the heartbeat does not.
+            // In a job the beacon goes on (three ticks: longer than the heartbeat's interval) and the heartbeat posts nothing.
+            var before = Events(phone, 9001).Count;
             MoveTo(store.Latitude + 0.02, store.Longitude);
-            Assert.True(Until(() => Events(phone, 9001).Count(e => e == "enroute_to_pickup") >= 3));
-            Looper.RunFor(TimeSpan.FromSeconds(2.5));
+            Assert.True(Until(() => Events(phone, 9001).Count >= before + 3));
             Assert.NotEqual(store.Latitude + 0.02, driver.Latitude, 4);
 
-            // The server cancels the job: back on the dashboard the heartbeat posts again.
-            CancelOnServer(phone, 501);
+            // The job goes to another driver: the beacon's reply takes this one home, where the heartbeat posts again.
+            CancelOnServer(phone, 501, "removed_driver");
             var dash = phone.WaitFor<MyDashboardPage>();
-            Assert.Contains(DranoZo.Resx.AppResources.DeliveryCancelByPartnerMessage, Xamarin.Forms.Platform.Android.PageAlerts.Shown);
+            Assert.Contains("You have been removed from this delivery.", Xamarin.Forms.Platform.Android.PageAlerts.Shown);
             Assert.True(Until(() => dash.FindByName<Switch>("switchChangeDriverStatus").IsEnabled, 10));
             MoveTo(store.Latitude - 0.01, store.Longitude + 0.01);
             Assert.True(Until(() => Math.Abs(driver.Latitude - (store.Latitude - 0.01)) < 1e-6 && Math.Abs(driver.Longitude - (store.Longitude + 0.01)) < 1e-6));
@@ -146,6 +146,26 @@ namespace DranoZo.Tests
             var number = job.Orders[0].Phone.TrimStart('+');
             Assert.Contains(new Uri("tel:" + number), ((HeadlessPlatformServices)Device.PlatformServices).OpenedUris);
             Assert.Equal(new[] { new Uri("smsto:" + number) }, Launcher.Opened);
+
+            // The items come ticked; with one unticked the delivery does not start.
+            All(card).OfType<CheckBox>().First().IsChecked = false;
+            Slide(pickup);
+            Assert.True(Until(() => Xamarin.Forms.Platform.Android.PageAlerts.Shown.Contains(DranoZo.Resx.AppResources.SelectAllItemsMessage)));
+            Assert.Equal("confirmed", job.JobStatus);
+            UpdateDriverLocationBeconTimer.Instance.StopLocationBeconTimer();
+        }
+
+        [Fact]
+        public void J16_ArrivingBeforeTheStoresPickupTimeIsRefused()
+        {
+            using var phone = new Phone();
+            phone.Server.Data.Seed.JobSettings.DriverCanPickupBeforeTime = 10;   // the job starts in 30 minutes
+            Slide(phone.SignInAndAcceptJob("501"));
+            var pickup = Next<JobPickUpPage>(phone);
+            Slide(pickup);
+            Assert.True(Until(() => Xamarin.Forms.Platform.Android.PageAlerts.Shown.Any(a => a.StartsWith(DranoZo.Resx.AppResources.OrderPickupTimeMessage))));
+            Looper.RunFor(TimeSpan.FromMilliseconds(300));
+            Assert.False(phone.Server.Data.Job(501).ArrivedAtStore);
             UpdateDriverLocationBeconTimer.Instance.StopLocationBeconTimer();
         }
     }
