@@ -175,9 +175,10 @@ namespace DranoZo.Tests
             Assert.Equal("501", App.Database.Job.GetDataAsync().Result.Single().JobId.ToString());
 
             // J14: edit the vehicle; an empty field is refused, a full form is stored on the server.
-            Assert.True(Until(() => Find<Entry>(vehicle) != null && Find<Button>(vehicle, b => b.Text == DranoZo.Resx.AppResources.LabelEdit) != null, 5));
+            // A person taps once the page's loading mask is gone.
+            Assert.True(Until(() => !((Acr.UserDialogs.HeadlessUserDialogs)Acr.UserDialogs.UserDialogs.Instance).IsLoading && Find<Button>(vehicle, b => b.Text == DranoZo.Resx.AppResources.LabelEdit) != null, 5));
             Find<Button>(vehicle, b => b.Text == DranoZo.Resx.AppResources.LabelEdit).SendClicked();
-            Looper.RunFor(TimeSpan.FromMilliseconds(300));
+            Assert.True(Until(() => Find<Button>(vehicle, b => b.Text == DranoZo.Resx.AppResources.LabelUpdate) != null, 5));
             var entries = Tree(vehicle).OfType<Entry>().ToList();
             entries[0].Text = "";
             Find<Button>(vehicle, b => b.Text == DranoZo.Resx.AppResources.LabelUpdate).SendClicked();

@@ -49,6 +49,14 @@ namespace DranoZo.Tests
             // A new process: the app's static flags start cleared.
             foreach (var flag in typeof(App).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static).Where(f => f.FieldType == typeof(bool)))
                 flag.SetValue(null, false);
+            // ... and no page of the old app listens for messages, and none of its timers runs.
+            typeof(MessagingCenter).GetMethod("ClearSubscribers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
+            foreach (var (type, stop) in new[] { (typeof(DranoZo.Services.UpdateDriverLocationBeconTimer), "StopLocationBeconTimer"),
+                (typeof(DranoZo.Services.DriverGpsLocationBeatsTimer), "StopLocationBeconTimer"), (typeof(DranoZo.Services.DeliveryTimeWindow), "StopDeliveryWindowTimer") })
+            {
+                var timer = type.GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).First(f => f.FieldType == type).GetValue(null);
+                if (timer != null) type.GetMethod(stop).Invoke(timer, null);
+            }
             Xamarin.Forms.Platform.Android.PageAlerts.Shown.Clear();
             if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count > 0) Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(false);
             AndroidHost.Launch(typeof(DranoZo.Droid.SplashActivity).Assembly);

@@ -41,6 +41,7 @@ namespace Xamarin.Forms
         public static void Init(AContext activity, ABundle bundle)
         {
             context = activity;
+            Xamarin.Forms.Platform.Android.PageAlerts.Listen();
             if (IsInitialized) return;
             ALooper.PrepareMainLooper();
             PlatformServices = new HeadlessPlatformServices();
@@ -50,7 +51,6 @@ namespace Xamarin.Forms
             Device.SetFlowDirection(FlowDirection.LeftToRight);
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute), typeof(ExportCellAttribute), typeof(ExportImageSourceHandlerAttribute) });
             DependencyService.Register<ISystemResourcesProvider, HeadlessSystemResourcesProvider>();
-            Xamarin.Forms.Platform.Android.PageAlerts.Listen();
             IsInitialized = true;
         }
 

@@ -17,6 +17,8 @@ namespace Xamarin.Forms.Platform.Android
 
         internal static void Listen()
         {
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(Shown, Page.AlertSignalName);
+            MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(Shown, Page.ActionSheetSignalName);
             MessagingCenter.Subscribe<Page, AlertArguments>(Shown, Page.AlertSignalName, (page, alert) =>
             {
                 Shown.Add(alert.Message);
