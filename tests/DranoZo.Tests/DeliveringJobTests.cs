@@ -67,12 +67,24 @@ namespace DranoZo.Tests
             Slide(drop, 1);
             var thanks = Next<ThankYouPage>(phone);
             Assert.Equal("delivered", job.Orders[0].Status);
-            Assert.Contains(job.Orders[0].Proofs, p => p.Length > 0);
+            Assert.True(Looper.RunUntil(() => job.Orders[0].Proofs.Any(p => p.Length > 0), TimeSpan.FromSeconds(5)));
 
             All(thanks).OfType<Button>().First(b => b.Text == AppResources.LabelStartNextOrder).SendClicked();
             Assert.Equal("James C", Next<OrderDetailsPage>(phone).FindByName<Label>("textCustomerName").Text);
 
             // The job stays open; the beacon timer is process-wide and would outlive this phone.
+            DranoZo.Services.UpdateDriverLocationBeconTimer.Instance.StopLocationBeconTimer();
+        }
+
+        [Fact]
+        public void ThePartnerWithPickupInstructionsShowsItsSlidesOnTheRoute()
+        {
+            using var phone = new Phone();
+            phone.Server.Data.Store(11).Name = "WMT";   // the partner whose stores have pickup instructions
+            phone.SignInAndAcceptJob("501");
+            var slides = phone.WaitFor<InstructionSlidesPage>(5);
+            slides.FindByName<Button>("btnClose").SendClicked();
+            phone.WaitFor<StoreRoutePage>();
             DranoZo.Services.UpdateDriverLocationBeconTimer.Instance.StopLocationBeconTimer();
         }
 

@@ -76,11 +76,26 @@ namespace DranoZo.Tests
 
             var earnings = Next<DranoZo.ViewPages.DeliveryEarningsPage>(phone);
             Assert.Equal(("closed", AppResources.LeftAtFrontDoor, "delivered"), (order.Status, order.ReturnReason, phone.Server.Data.Job(502).JobStatus));
-            Assert.Contains(order.Proofs, p => p.StartsWith("contactlessdeliveryproof:"));
+            Assert.True(Looper.RunUntil(() => order.Proofs.Any(p => p.StartsWith("contactlessdeliveryproof:")), TimeSpan.FromSeconds(5)));
             Assert.Contains("7", earnings.FindByName<Label>("lblEarnedAmount").Text);   // the fee alone: a closed order earns no tip
             Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(false);
             phone.WaitFor<MyDashboardPage>();
             ((Plugin.Media.HeadlessMedia)Plugin.Media.CrossMedia.Current).CameraPicture = null;
+        }
+
+        [Fact]
+        public void ADamagedPackageTheStoreDisposesOfIsClosedOnceTheDriverIsTold()
+        {
+            using var phone = new Phone();   // the stores' workflow for a refused order: dispose of it ("1")
+            Slide(AtTheDoor(phone, 502), AppResources.ProblemWithOrder);
+            var reasons = Next<CloseOrderReturnReason>(phone);
+            Tap(All(reasons).OfType<Label>().First(l => l.Text == AppResources.PackageDamageDescription));
+            All(reasons).OfType<Button>().First(b => b.Text == AppResources.LabelContinue).SendClicked();
+            Next<DranoZo.ViewPages.DeliveryEarningsPage>(phone);
+            Assert.Contains(AppResources.MsgDisposeOrder, PageAlerts.Shown);
+            Assert.Equal(("closed", "delivered"), (phone.Server.Data.Job(502).Orders[0].Status, phone.Server.Data.Job(502).JobStatus));
+            Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(false);
+            phone.WaitFor<MyDashboardPage>();
         }
 
         [Fact]
@@ -125,7 +140,7 @@ namespace DranoZo.Tests
             Slide(store);
             Next<DranoZo.ViewPages.DeliveryEarningsPage>(phone);
             Assert.Equal(("delivered", "returned", "returned"), (job.JobStatus, job.Orders[0].Status, job.Orders[1].Status));
-            Assert.Contains(job.Orders[0].Proofs, p => p.Length > 0);
+            Assert.True(Looper.RunUntil(() => job.Orders[0].Proofs.Any(p => p.Length > 0), TimeSpan.FromSeconds(5)));
             Assert.Contains(events, e => (string)e["EventName"] == "delivery_proof_uploaded");
             Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(false);
             phone.WaitFor<MyDashboardPage>();
