@@ -348,7 +348,7 @@ namespace DranoZo.View
                 for (var orderIndex = 0; orderIndex < returnOrders.Count; orderIndex++)
                 {
                     OrderViewModel order = _jobViewModel.Orders[orderIndex];
-                    string partner_order_id = order.RemovePartnerOrderIdSuffix(order.partner_order_id,order.parent_partner_order_id);
+                    string partner_order_id = order.RemovePartnerOrderIdSuffix(returnOrders[orderIndex].PartnerOrderId, returnOrders[orderIndex].ParentPartnerOrderId);
                     orderString += "#Partner Order id : " + partner_order_id + " \n";
                 }
                 OrderInfoValue.Text = orderString;
