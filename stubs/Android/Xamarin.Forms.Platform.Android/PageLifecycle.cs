@@ -15,6 +15,7 @@ namespace Xamarin.Forms.Platform.Android
         static Application current;
         static List<Page> shown = new List<Page>();
         static bool posted;
+        static HashSet<NavigationPage> followed = new HashSet<NavigationPage>();
 
         /// <summary>Follows the application's pages from now on (the one the activity loads).</summary>
         public static void Attach(Application application)
@@ -29,6 +30,7 @@ namespace Xamarin.Forms.Platform.Android
             }
             current = application;
             shown = new List<Page>();
+            posted = false;   // an update posted for the old app was dropped with its main loop
             application.PropertyChanged += OnChanged;
             application.DescendantAdded += OnChanged;
             application.DescendantRemoved += OnChanged;
@@ -68,7 +70,11 @@ namespace Xamarin.Forms.Platform.Android
             into.Add(page);
             switch (page)
             {
-                case NavigationPage nav: Collect(nav.CurrentPage, into); break;
+                case NavigationPage nav:
+                    // A push made off the main thread may set CurrentPage after the update ran.
+                    if (followed.Add(nav)) nav.PropertyChanged += OnChanged;
+                    Collect(nav.CurrentPage, into);
+                    break;
                 case FlyoutPage flyout: Collect(flyout.Flyout, into); Collect(flyout.Detail, into); break;
                 case TabbedPage tabs: Collect(tabs.CurrentPage, into); break;
             }
