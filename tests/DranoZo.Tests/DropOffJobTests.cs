@@ -41,7 +41,7 @@ namespace DranoZo.Tests
             Slide(phone.SignInAndAcceptJob(jobId, email));
             var pickup = Next<JobPickUpPage>(phone);
             Slide(pickup);
-            Assert.True(Looper.RunUntil(() => phone.Server.Data.Job(int.Parse(jobId)).ArrivedAtStore, TimeSpan.FromSeconds(5)));
+            Assert.True(Looper.RunUntil(() => phone.Server.Data.Job(int.Parse(jobId)).ArrivedAtStore && !Phone.Loading, TimeSpan.FromSeconds(5)));
             foreach (var box in All(pickup).OfType<CheckBox>()) box.IsChecked = true;
             Slide(pickup);
             return Next<OrderDetailsPage>(phone);

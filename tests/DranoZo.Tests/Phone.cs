@@ -87,6 +87,9 @@ namespace DranoZo.Tests
             }
         }
 
+        /// <summary>The loading mask is up: a person waits for it to go before the next tap.</summary>
+        public static bool Loading => ((Acr.UserDialogs.HeadlessUserDialogs)Acr.UserDialogs.UserDialogs.Instance).IsLoading;
+
         /// <summary>Runs the main loop until a page of type T is shown.</summary>
         public T WaitFor<T>(double seconds = 15) where T : Page
         {

@@ -348,7 +348,7 @@ namespace DranoZo.Tests
             Slide(phone.SignInAndAcceptJob("501"));
             var pickup = Next<JobPickUpPage>();
             Slide(pickup);
-            Android.OS.Looper.RunUntil(() => phone.Server.Data.Job(501).ArrivedAtStore, TimeSpan.FromSeconds(5));
+            Android.OS.Looper.RunUntil(() => phone.Server.Data.Job(501).ArrivedAtStore && !Phone.Loading, TimeSpan.FromSeconds(5));
             foreach (var box in pickup.Descendants().OfType<CheckBox>()) box.IsChecked = true;
             Slide(pickup);
             Slide(Next<OrderDetailsPage>());

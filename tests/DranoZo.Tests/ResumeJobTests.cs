@@ -41,7 +41,7 @@ namespace DranoZo.Tests
             Slide(phone.SignInAndAcceptJob("501"));
             var pickup = Next<JobPickUpPage>(phone);
             Slide(pickup);
-            Assert.True(Looper.RunUntil(() => phone.Server.Data.Job(501).ArrivedAtStore, TimeSpan.FromSeconds(5)));
+            Assert.True(Looper.RunUntil(() => phone.Server.Data.Job(501).ArrivedAtStore && !Phone.Loading, TimeSpan.FromSeconds(5)));
             foreach (var box in All(pickup).OfType<CheckBox>()) box.IsChecked = true;
             Slide(pickup);
             return Next<OrderDetailsPage>(phone);

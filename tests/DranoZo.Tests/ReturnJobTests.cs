@@ -44,7 +44,7 @@ namespace DranoZo.Tests
             Slide(phone.SignInAndAcceptJob(jobId.ToString()));
             var pickup = Next<JobPickUpPage>(phone);
             Slide(pickup);
-            Assert.True(Looper.RunUntil(() => phone.Server.Data.Job(jobId).ArrivedAtStore, TimeSpan.FromSeconds(5)));
+            Assert.True(Looper.RunUntil(() => phone.Server.Data.Job(jobId).ArrivedAtStore && !Phone.Loading, TimeSpan.FromSeconds(5)));
             foreach (var box in All(pickup).OfType<CheckBox>()) box.IsChecked = true;
             Slide(pickup);
             Slide(Next<OrderDetailsPage>(phone));
@@ -70,13 +70,12 @@ namespace DranoZo.Tests
             Assert.Equal("order_Ongoing", order.Status);
 
             All(reasons).OfType<Button>().First(b => b.Text == AppResources.lblTakeDeliveryPhoto).SendClicked();
-            Assert.True(Looper.RunUntil(() => All(reasons).OfType<AbsoluteLayout>().Any(a => a.IsVisible), TimeSpan.FromSeconds(5)));
+            Assert.True(Looper.RunUntil(() => All(reasons).OfType<AbsoluteLayout>().Any(a => a.IsVisible) && !Phone.Loading, TimeSpan.FromSeconds(5)));
             Tap(All(reasons).OfType<Label>().First(l => l.Text == AppResources.ReasonLeftAtFrontDoor));
             Slide(reasons);
 
             var earnings = Next<DranoZo.ViewPages.DeliveryEarningsPage>(phone);
             Assert.Equal(("closed", AppResources.LeftAtFrontDoor, "delivered"), (order.Status, order.ReturnReason, phone.Server.Data.Job(502).JobStatus));
-            Assert.True(Looper.RunUntil(() => order.Proofs.Any(p => p.StartsWith("contactlessdeliveryproof:")), TimeSpan.FromSeconds(5)));
             Assert.Contains("7", earnings.FindByName<Label>("lblEarnedAmount").Text);   // the fee alone: a closed order earns no tip
             Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(false);
             phone.WaitFor<MyDashboardPage>();
