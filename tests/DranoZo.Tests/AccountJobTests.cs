@@ -9,6 +9,7 @@ using Firebase.Messaging;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using static DranoZo.Tests.Ui;
 using Application = Xamarin.Forms.Application;
 using R = DranoZo.Resx.AppResources;
 
@@ -25,7 +26,6 @@ namespace DranoZo.Tests
         /// <summary>Waits, as a person must, until the loading mask that blocks the screen is gone.</summary>
         static void Idle() => Until(() => !((Acr.UserDialogs.HeadlessUserDialogs)Acr.UserDialogs.UserDialogs.Instance).IsLoading);
 
-        static void Tap(Xamarin.Forms.View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
 
         /// <summary>Once the page's loading mask is gone, types the credentials and presses Login.</summary>
         static void Login(LoginPage login, string email, string password)
@@ -149,15 +149,21 @@ namespace DranoZo.Tests
             phone.WaitFor<LoginPage>();
         }
 
-        [Fact]
-        public void J05_A05_AForgottenPasswordIsResetWithTheSmsCodeAndOnlyTheNewOneSignsIn()
+        /// <summary>"Forgot password" on the login page for the seed driver: the page that asks for the SMS code.</summary>
+        static VerifyPhoneNumberPage ForgotPassword(Phone phone)
         {
-            using var phone = new Phone();
             Tap(phone.Start().WaitFor<LoginPage>().FindByName<Label>("textForgotPassword"));
             var forgot = phone.WaitFor<ForgotPasswordPage>();
             forgot.FindByName<Entry>("entryEmail").Text = "driver@dranozo.test";
             forgot.FindByName<Button>("btnSubmit").SendClicked();
-            var verify = phone.WaitFor<VerifyPhoneNumberPage>();
+            return phone.WaitFor<VerifyPhoneNumberPage>();
+        }
+
+        [Fact]
+        public void J05_A05_AForgottenPasswordIsResetWithTheSmsCodeAndOnlyTheNewOneSignsIn()
+        {
+            using var phone = new Phone();
+            var verify = ForgotPassword(phone);
             SmsRetriever.DeliverSms("Your password reset activation code is " + phone.Server.LastOtp("1"));
             Assert.True(Until(() => verify.FindByName<Button>("btnProceed").IsVisible));
             verify.FindByName<Button>("btnProceed").SendClicked();
@@ -179,11 +185,7 @@ namespace DranoZo.Tests
         public void J05_AWrongCodeAWeakPasswordAndAMismatchedConfirmationAreRefused()
         {
             using var phone = new Phone();
-            Tap(phone.Start().WaitFor<LoginPage>().FindByName<Label>("textForgotPassword"));
-            var forgot = phone.WaitFor<ForgotPasswordPage>();
-            forgot.FindByName<Entry>("entryEmail").Text = "driver@dranozo.test";
-            forgot.FindByName<Button>("btnSubmit").SendClicked();
-            var verify = phone.WaitFor<VerifyPhoneNumberPage>();
+            var verify = ForgotPassword(phone);
             var code = phone.Server.LastOtp("1");
             verify.FindByName<Entry>("entryAutoFillOTP").Text = code == "0000" ? "1111" : "0000";
             verify.FindByName<Button>("btnProceed").SendClicked();

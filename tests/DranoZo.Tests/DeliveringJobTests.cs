@@ -7,31 +7,13 @@ using DranoZo.Resx;
 using DranoZo.View;
 using Xamarin.Forms;
 using Xunit;
+using static DranoZo.Tests.Ui;
 
 namespace DranoZo.Tests
 {
     /// <summary>A job from the store to the customer's door: route, pickup, drop-off with proof, next order.</summary>
     public class DeliveringJobTests
     {
-        static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
-
-        /// <summary>Drags the index-th visible slide bar all the way to the right.</summary>
-        static void Slide(Page page, int index = 0)
-        {
-            var slider = All(page).OfType<SlideToActView>().Where(v => ((Xamarin.Forms.View)v.Parent).IsVisible).ElementAt(index);
-            var pan = (IPanGestureController)slider.GestureRecognizers.OfType<PanGestureRecognizer>().First();
-            pan.SendPanStarted(slider, 1);
-            pan.SendPan(slider, 1000, 0, 1);
-            pan.SendPanCompleted(slider, 1);
-        }
-
-        static T Next<T>(Phone phone) where T : Page
-        {
-            var page = phone.WaitFor<T>();
-            Looper.RunFor(TimeSpan.FromMilliseconds(300));   // its OnAppearing work
-            return page;
-        }
-
         [Fact]
         public void DriverFollowsTheRoutePicksUpAndDeliversWithASignature()
         {

@@ -16,6 +16,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using static DranoZo.Tests.Ui;
 
 namespace DranoZo.Tests
 {
@@ -38,14 +39,7 @@ namespace DranoZo.Tests
 
         static bool Until(Func<bool> condition, double seconds = 10) => Looper.RunUntil(condition, TimeSpan.FromSeconds(seconds));
 
-        static IEnumerable<Element> Tree(Element e)
-        {
-            yield return e;
-            foreach (var c in ((IElementController)e).LogicalChildren)
-                foreach (var d in Tree(c)) yield return d;
-        }
-
-        static T Find<T>(Element root, Func<T, bool> match = null) where T : Element => Tree(root).OfType<T>().FirstOrDefault(x => match == null || match(x));
+        static T Find<T>(Element root, Func<T, bool> match = null) where T : Element => All(root).OfType<T>().FirstOrDefault(x => match == null || match(x));
 
         static string Status(MyDashboardPage dash) => dash.FindByName<Label>("lblAvailable").Text;
         static string[] Pins(MyDashboardPage dash) => Find<CustomNewGoogleMap>(dash)?.Pins.Select(p => p.Label).OrderBy(l => l).ToArray() ?? new string[0];
@@ -179,7 +173,7 @@ namespace DranoZo.Tests
             Assert.True(Until(() => !((Acr.UserDialogs.HeadlessUserDialogs)Acr.UserDialogs.UserDialogs.Instance).IsLoading && Find<Button>(vehicle, b => b.Text == DranoZo.Resx.AppResources.LabelEdit) != null, 5));
             Find<Button>(vehicle, b => b.Text == DranoZo.Resx.AppResources.LabelEdit).SendClicked();
             Assert.True(Until(() => Find<Button>(vehicle, b => b.Text == DranoZo.Resx.AppResources.LabelUpdate) != null, 5));
-            var entries = Tree(vehicle).OfType<Entry>().ToList();
+            var entries = All(vehicle).OfType<Entry>().ToList();
             entries[0].Text = "";
             Find<Button>(vehicle, b => b.Text == DranoZo.Resx.AppResources.LabelUpdate).SendClicked();
             Looper.RunFor(TimeSpan.FromMilliseconds(500));

@@ -10,6 +10,7 @@ using DranoZo.ViewPages;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using static DranoZo.Tests.Ui;
 
 namespace DranoZo.Tests
 {
@@ -17,24 +18,6 @@ namespace DranoZo.Tests
     /// deliveries (warned or held by a countdown), the cold-chain window and the earnings popup.</summary>
     public class DropOffJobTests
     {
-        static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
-
-        static void Slide(Page page, int index = 0)
-        {
-            var slider = All(page).OfType<SlideToActView>().Where(v => ((Xamarin.Forms.View)v.Parent).IsVisible).ElementAt(index);
-            var pan = (IPanGestureController)slider.GestureRecognizers.OfType<PanGestureRecognizer>().First();
-            pan.SendPanStarted(slider, 1);
-            pan.SendPan(slider, 1000, 0, 1);
-            pan.SendPanCompleted(slider, 1);
-        }
-
-        static T Next<T>(Phone phone) where T : Page
-        {
-            var page = phone.WaitFor<T>();
-            Looper.RunFor(TimeSpan.FromMilliseconds(300));
-            return page;
-        }
-
         /// <summary>Accepts the job, drives to the store, picks everything up: the customer's order page.</summary>
         static OrderDetailsPage PickUp(Phone phone, string jobId, string email = "driver@dranozo.test")
         {

@@ -10,6 +10,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Internals;
 using Xunit;
+using static DranoZo.Tests.Ui;
 
 namespace DranoZo.Tests
 {
@@ -39,7 +40,6 @@ namespace DranoZo.Tests
             foreach (var k in kids) foreach (var v in Views(k)) yield return v;
         }
 
-        static void Tap(Xamarin.Forms.View v) => ((TapGestureRecognizer)v.GestureRecognizers[0]).SendTapped(v);
 
         static void TapMenu(string text)
         {

@@ -8,6 +8,7 @@ using DranoZo.View;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
+using static DranoZo.Tests.Ui;
 
 namespace DranoZo.Tests
 {
@@ -15,24 +16,7 @@ namespace DranoZo.Tests
     /// pickup page's parking slot and customer contact (J16).</summary>
     public class LocationBeatTests
     {
-        static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
         static bool Until(Func<bool> condition, double seconds = 5) => Looper.RunUntil(condition, TimeSpan.FromSeconds(seconds));
-
-        static void Slide(Page page, int index = 0)
-        {
-            var slider = All(page).OfType<SlideToActView>().Where(v => ((Xamarin.Forms.View)v.Parent).IsVisible).ElementAt(index);
-            var pan = (IPanGestureController)slider.GestureRecognizers.OfType<PanGestureRecognizer>().First();
-            pan.SendPanStarted(slider, 1);
-            pan.SendPan(slider, 1000, 0, 1);
-            pan.SendPanCompleted(slider, 1);
-        }
-
-        static T Next<T>(Phone phone) where T : Page
-        {
-            var page = phone.WaitFor<T>();
-            Looper.RunFor(TimeSpan.FromMilliseconds(300));
-            return page;
-        }
 
         static void MoveTo(double lat, double lon) => Geolocation.DeviceLocation = new Location(lat, lon);
 

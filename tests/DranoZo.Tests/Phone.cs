@@ -101,7 +101,6 @@ namespace DranoZo.Tests
         /// dashboard map, accepts the job in the list, starts the pickup and confirms the vehicle.</summary>
         public DranoZo.View.StoreRoutePage SignInAndAcceptJob(string jobId, string email = "driver@dranozo.test")
         {
-            static System.Collections.Generic.IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
             Xamarin.Essentials.Geolocation.DeviceLocation ??= new Xamarin.Essentials.Location(30.2672, -97.7431);
             var login = Start().WaitFor<DranoZo.View.LoginPage>();
             login.FindByName<Entry>("entryUsername").Text = email;
@@ -116,11 +115,11 @@ namespace DranoZo.Tests
             Looper.RunUntil(() => Visible is DranoZo.ViewPages.LocationPermissionInstructionPage, TimeSpan.FromSeconds(3));
             (Visible as DranoZo.ViewPages.LocationPermissionInstructionPage)?.FindByName<Button>("btnOk").SendClicked();
             var row = (ViewCell)WaitFor<DranoZo.View.JobListPage>().FindByName<ListView>("joblist").TemplatedItems[jobs.FindIndex(j => j.JobId == jobId)];
-            All(row.View).OfType<Button>().First().SendClicked();
-            All(WaitFor<DranoZo.View.OrderListPage>()).OfType<Button>().First(b => b.Text == DranoZo.Resx.AppResources.OrderListStartPickup).SendClicked();
+            Ui.All(row.View).OfType<Button>().First().SendClicked();
+            Ui.All(WaitFor<DranoZo.View.OrderListPage>()).OfType<Button>().First(b => b.Text == DranoZo.Resx.AppResources.OrderListStartPickup).SendClicked();
             var vehicle = WaitFor<DranoZo.View.ConfirmVehicleDetailsPage>();
-            Looper.RunUntil(() => All(vehicle).OfType<Button>().Any(b => b.Text == DranoZo.Resx.AppResources.LabelConfirm), TimeSpan.FromSeconds(5));
-            All(vehicle).OfType<Button>().First(b => b.Text == DranoZo.Resx.AppResources.LabelConfirm).SendClicked();
+            Looper.RunUntil(() => Ui.All(vehicle).OfType<Button>().Any(b => b.Text == DranoZo.Resx.AppResources.LabelConfirm), TimeSpan.FromSeconds(5));
+            Ui.All(vehicle).OfType<Button>().First(b => b.Text == DranoZo.Resx.AppResources.LabelConfirm).SendClicked();
             return WaitFor<DranoZo.View.StoreRoutePage>();
         }
 

@@ -7,6 +7,7 @@ using DranoZo.View;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
+using static DranoZo.Tests.Ui;
 
 namespace DranoZo.Tests
 {
@@ -116,7 +117,6 @@ namespace DranoZo.Tests
         static List<StackLayout> Days(TimeMangementPage page) => page.FindByName<StackLayout>("stkdateList").Descendants().OfType<StackLayout>()
             .Where(x => x.GestureRecognizers.OfType<TapGestureRecognizer>().Any()).ToList();
 
-        static void Tap(Xamarin.Forms.View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
 
         [Fact]
         public void ShiftSlotPushOpensTheBookingPageWhereSlotsAreBookedAndCancelledWithinTheDailyMaximum()
@@ -338,24 +338,17 @@ namespace DranoZo.Tests
         public void TheChatIconAfterADeliveryOpensTheChatPageForTheJob()
         {
             using var phone = new Phone();
-            static void Slide(Page page, int index = 0)
-            {
-                var slider = page.Descendants().OfType<DranoZo.Controls.SlideToActView>().Where(v => ((Xamarin.Forms.View)v.Parent).IsVisible).ElementAt(index);
-                var pan = (IPanGestureController)slider.GestureRecognizers.OfType<PanGestureRecognizer>().First();
-                pan.SendPanStarted(slider, 1); pan.SendPan(slider, 1000, 0, 1); pan.SendPanCompleted(slider, 1);
-            }
-            T Next<T>() where T : Page { var page = phone.WaitFor<T>(); Android.OS.Looper.RunFor(TimeSpan.FromMilliseconds(300)); return page; }
             Slide(phone.SignInAndAcceptJob("501"));
-            var pickup = Next<JobPickUpPage>();
+            var pickup = Next<JobPickUpPage>(phone);
             Slide(pickup);
             Android.OS.Looper.RunUntil(() => phone.Server.Data.Job(501).ArrivedAtStore && !Phone.Loading, TimeSpan.FromSeconds(5));
             foreach (var box in pickup.Descendants().OfType<CheckBox>()) box.IsChecked = true;
             Slide(pickup);
-            Slide(Next<OrderDetailsPage>());
-            var drop = Next<OrderDropConfirmationPage>();
+            Slide(Next<OrderDetailsPage>(phone));
+            var drop = Next<OrderDropConfirmationPage>(phone);
             drop.Descendants().OfType<SignaturePad.Forms.SignaturePadView>().First().AddStroke(new[] { new Point(1, 1), new Point(40, 20), new Point(80, 5) });
             Slide(drop, 1);
-            var icon = Next<ThankYouPage>().Descendants().OfType<Image>().Single(i => i.Source is FileImageSource f && f.File == "icon_chat.png");
+            var icon = Next<ThankYouPage>(phone).Descendants().OfType<Image>().Single(i => i.Source is FileImageSource f && f.File == "icon_chat.png");
             icon.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(icon);
 
             var web = phone.WaitFor<FreshChatPage>().FindByName<WebView>("freshChatWebViewWithScrollview");

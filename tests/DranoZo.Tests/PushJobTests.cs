@@ -10,6 +10,7 @@ using Firebase.Messaging;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using static DranoZo.Tests.Ui;
 
 namespace DranoZo.Tests
 {
@@ -47,17 +48,14 @@ namespace DranoZo.Tests
         /// <summary>Signs in, taps the store's pin, accepts its first job and taps Start pickup.</summary>
         static void StartPickup(Phone phone, string store)
         {
-            var map = Tree(SignIn(phone)).OfType<Xamarin.Forms.GoogleMaps.Map>().First();
+            var map = All(SignIn(phone)).OfType<Xamarin.Forms.GoogleMaps.Map>().First();
             map.SendPinClicked(map.Pins.First(p => p.Label == store));
             phone.WaitFor<LocationPermissionInstructionPage>().FindByName<Button>("btnOk").SendClicked();
             var cell = (ViewCell)phone.WaitFor<JobListPage>().FindByName<ListView>("joblist").TemplatedItems[0];
-            Tree(cell.View).OfType<Button>().First().SendClicked();
+            All(cell.View).OfType<Button>().First().SendClicked();
             var orders = phone.WaitFor<OrderListPage>();
-            Tree(orders).OfType<Button>().First(b => b.Text == DranoZo.Resx.AppResources.OrderListStartPickup).SendClicked();
+            All(orders).OfType<Button>().First(b => b.Text == DranoZo.Resx.AppResources.OrderListStartPickup).SendClicked();
         }
-
-        static System.Collections.Generic.IEnumerable<Element> Tree(Element e) =>
-            new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Tree));
 
         [Fact]
         public void B10_ReplaceDriverEndsTheMatchingDeliveryOnlyWithAnAlertAndTheDashboard()

@@ -8,32 +8,13 @@ using DranoZo.View;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using static DranoZo.Tests.Ui;
 
 namespace DranoZo.Tests
 {
     /// <summary>The end of a job: finishing it, resuming it after the app was stopped, and events sent again later.</summary>
     public class ResumeJobTests
     {
-        static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
-
-        static void Slide(Page page, int index = 0)
-        {
-            var slider = All(page).OfType<SlideToActView>().Where(v => ((Xamarin.Forms.View)v.Parent).IsVisible).ElementAt(index);
-            var pan = (IPanGestureController)slider.GestureRecognizers.OfType<PanGestureRecognizer>().First();
-            pan.SendPanStarted(slider, 1);
-            pan.SendPan(slider, 1000, 0, 1);
-            pan.SendPanCompleted(slider, 1);
-        }
-
-        static T Next<T>(Phone phone) where T : Page
-        {
-            var page = phone.WaitFor<T>();
-            Looper.RunFor(TimeSpan.FromMilliseconds(300));   // its OnAppearing work
-            return page;
-        }
-
-        static void Tap(Xamarin.Forms.View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
-
         /// <summary>Job 501 with its first order only, picked up: the driver is on the way to Maria.</summary>
         static OrderDetailsPage OnTheWay(Phone phone)
         {

@@ -9,34 +9,13 @@ using DranoZo.View;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using static DranoZo.Tests.Ui;
 
 namespace DranoZo.Tests
 {
     /// <summary>An order the driver cannot deliver: closed at the door (J22) or taken back to the store (J23).</summary>
     public class ReturnJobTests
     {
-        static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
-
-        /// <summary>Drags the visible slide bar whose text is the given one all the way to the right.</summary>
-        static void Slide(Page page, string text = null)
-        {
-            var slider = All(page).OfType<SlideToActView>().Where(v => ((Xamarin.Forms.View)v.Parent).IsVisible)
-                .First(v => text == null || All(v).OfType<Label>().Any(l => l.Text == text));
-            var pan = (IPanGestureController)slider.GestureRecognizers.OfType<PanGestureRecognizer>().First();
-            pan.SendPanStarted(slider, 1);
-            pan.SendPan(slider, 1000, 0, 1);
-            pan.SendPanCompleted(slider, 1);
-        }
-
-        static T Next<T>(Phone phone) where T : Page
-        {
-            var page = phone.WaitFor<T>();
-            Looper.RunFor(TimeSpan.FromMilliseconds(300));   // its OnAppearing work
-            return page;
-        }
-
-        static void Tap(Xamarin.Forms.View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
-
         /// <summary>A driver (not a contractor, so earnings show) who picked up the job and stands at the first customer's door.</summary>
         static OrderDropConfirmationPage AtTheDoor(Phone phone, int jobId)
         {
