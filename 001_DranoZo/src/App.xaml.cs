@@ -78,8 +78,8 @@ namespace DranoZo
 #else
                 Mode = AppConfig.LiveRelease,
 #endif
-                Version = typeof(App).Assembly.GetName().Version.ToString(3),
-                BuildNumber = typeof(App).Assembly.GetName().Version.Revision
+                Version = AppInfo.VersionString,
+                BuildNumber = int.Parse(AppInfo.BuildString)
             };
             SetLanguage();
             EventTrackereventTracker = eventTracker = new EventTracker();

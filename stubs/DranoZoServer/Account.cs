@@ -477,12 +477,14 @@ public static partial class Program
         app.MapPost(A + "MobileVersion/CheckUpdate", async (HttpRequest r) =>
         {
             var b = await Body(r);
-            return Open(r, db, () =>
+            // It answers every build, one below the minimum too: that one is told where to update.
+            if (!AppOk(r, db)) return Fail("invalidapptoken", "The app token is missing or wrong.", null, 401);
+            lock (db.Gate)
             {
                 var build = I(b, "BuildNumber");
                 var latest = (int)Num(db.Config("LatestBuildNumber", "0"));
                 return Ok(new { UpdateAvaliable = latest > build, ForceUpdate = db.Seed.MinBuildNumber > build, DownloadUrl = db.Seed.DownloadUrl.StartsWith("/") ? SelfBase(r).TrimEnd('/') + db.Seed.DownloadUrl : db.Seed.DownloadUrl });
-            });
+            }
         });
         // #27 dashboard (the app discards the result)
         app.MapGet(A + "MobileDashboard/GetDashboard", (HttpRequest r) => Authed(r, db, d => Ok(new

@@ -1,7 +1,6 @@
 // Stand-in for Xamarin.Essentials' DeviceInfo, DevicePlatform and AppInfo: the platform is the one Xamarin.Forms runs
-// on (Device.RuntimePlatform), the device is this machine, and the app's version is that of the Forms application's assembly.
+// on (Device.RuntimePlatform), the device is this machine, and the app's package and version are those the Android host's package manager gives.
 using System;
-using System.Reflection;
 using Xamarin.Forms;
 
 namespace Xamarin.Essentials
@@ -53,20 +52,11 @@ namespace Xamarin.Essentials
 
     public static class AppInfo
     {
-        static Version AppVersion
-        {
-            get
-            {
-                Assembly app = Application.Current?.GetType().Assembly ?? Assembly.GetEntryAssembly();
-                return app?.GetName().Version ?? new Version(1, 0, 0, 0);
-            }
-        }
+        /// <summary>The package's version name: the Android half (Platform.Init) gives it.</summary>
+        public static string VersionString { get; set; }
 
-        /// <summary>The app's version, "major.minor.build".</summary>
-        public static string VersionString => AppVersion.ToString(3);
-
-        /// <summary>The app's build number (the version's revision).</summary>
-        public static string BuildString => Math.Max(AppVersion.Revision, 0).ToString();
+        /// <summary>The package's version code: the Android half (Platform.Init) gives it.</summary>
+        public static string BuildString { get; set; }
     }
 }
 

@@ -314,5 +314,17 @@ namespace DranoZo.Tests
             Assert.True(Alerted(R.UpdateAppMessage));
             Assert.True(Until(() => Xamarin.Essentials.Launcher.Opened.Any(u => u.ToString() == phone.Server.Url + "pages/download")));
         }
+
+        [Fact]
+        public void J35_ABuildBelowTheServersMinimumIsToldToUpdateAtSignInAndTheStoreOpens()
+        {
+            using var phone = new Phone();
+            phone.Server.Data.Seed.MinBuildNumber = Android.App.AndroidHost.VersionCode + 1;
+            Xamarin.Essentials.Launcher.ClearOpened();
+            Login(phone.Start().WaitFor<LoginPage>(), "driver@dranozo.test", Password);
+            Assert.True(Alerted("A newer version of the app is required. Please update."));
+            Assert.True(Until(() => Xamarin.Essentials.Launcher.Opened.Any(u => u.ToString() == phone.Server.Url + "pages/download")));
+            Assert.IsType<LoginPage>(phone.Visible);
+        }
     }
 }

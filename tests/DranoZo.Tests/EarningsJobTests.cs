@@ -152,6 +152,7 @@ namespace DranoZo.Tests
             editBank.FindByName<Entry>("entCnfrmAccountNumber").Text = "000999888777";
             editBank.FindByName<Button>("btnSubmit").SendClicked();
             Shown<AccountInfo>();
+            Assert.DoesNotContain(Application.Current.MainPage.Navigation.NavigationStack, p => p is EditYourInfo || p is EditBankAccountInfo);
             Assert.Equal("Round Rock", payout.City);
             Assert.Equal("8777", payout.BankLast4);
         }

@@ -49,7 +49,12 @@ namespace DranoZo.Tests
             img.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(img);
             Android.OS.Looper.RunUntil(() => img.Source is FileImageSource f && f.File.Contains("DriverProfile"), TimeSpan.FromSeconds(5));
             var entries = page.Descendants().OfType<Entry>().ToList();
-            entries.Single(e => e.Text == "Toyota").Text = "Honda";
+            var make = entries.Single(e => e.Text == "Toyota");
+            make.Text = "";
+            page.FindByName<Button>("btnUpdate").SendClicked();
+            var layout = (StackLayout)make.Parent;
+            Assert.EndsWith(string.Format(DranoZo.Resx.AppResources.FieldRequired, ""), ((Label)layout.Children[layout.Children.IndexOf(make) + 1]).Text);
+            make.Text = "Honda";
             entries.Single(e => e.Keyboard == Keyboard.Telephone).Text = "(512) 555-0177";
             page.FindByName<Button>("btnUpdate").SendClicked();
 
@@ -57,7 +62,7 @@ namespace DranoZo.Tests
             var driver = phone.Server.Data.Drivers.Single(d => d.Driverid == 1);
             Assert.Equal("Honda", driver.Vehicles[0].Make);
             Assert.False(string.IsNullOrEmpty(driver.ProfileImage));
-            Assert.Equal("+15125550101", driver.MobileNo);
+            Assert.Equal("5125550101", driver.MobileNo);
             verify.FindByName<Entry>("entryAutoFillOTP").Text = phone.Server.LastOtp("1");
             verify.FindByName<Button>("btnProceed").SendClicked();
             phone.WaitFor<MyDashboardPage>();

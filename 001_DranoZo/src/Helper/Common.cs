@@ -854,7 +854,11 @@ namespace DranoZo.Helper
             {
                 UserDialogs.Instance.HideLoading();
                 await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, string.IsNullOrEmpty(message) ? AppResources.UpdateAppMessage : message, AppResources.LabelUpdate);
-                DevicesHelper.Instance.OpenAppStore(App.CurrentDriver?.AppUpdateUrl ?? "");
+                // Only the dashboard and the menu's check keep a download address; else the server is asked for it.
+                string url = App.CurrentDriver?.AppUpdateUrl;
+                if (string.IsNullOrEmpty(url))
+                    url = (await RestService.Instance.UpdateApplicationVersionAsync())?.Result?.DownloadUrl;
+                DevicesHelper.Instance.OpenAppStore(url ?? "");
                 return true;
             }
             catch (Exception ex)
@@ -913,7 +917,7 @@ namespace DranoZo.Helper
 
         #region Pages
 
-        /// <summary>Removes the first page of the given type name from the navigation stack (not the one shown).</summary>
+        /// <summary>Removes the first page of the given type name from the navigation stack, the one shown too.</summary>
         public void RemovePage(string pageName)
         {
             try
@@ -922,7 +926,7 @@ namespace DranoZo.Helper
                     return;
                 INavigation navigation = Application.Current.MainPage.Navigation;
                 var stack = navigation.NavigationStack;
-                var page = stack.Take(Math.Max(0, stack.Count - 1)).FirstOrDefault(p => p.GetType().Name == pageName);
+                var page = stack.FirstOrDefault(p => p.GetType().Name == pageName);
                 if (page != null)
                     navigation.RemovePage(page);
             }

@@ -62,7 +62,14 @@ namespace Xamarin.Essentials
         public static Activity CurrentActivity => AndroidHost.CurrentActivity ?? initActivity;
         static Activity initActivity;
 
-        public static void Init(Activity activity, Bundle bundle) => initActivity = activity;
+        /// <summary>Remembers the activity and gives AppInfo the package's version from the package manager.</summary>
+        public static void Init(Activity activity, Bundle bundle)
+        {
+            initActivity = activity;
+            var package = activity.PackageManager.GetPackageInfo(activity.PackageName, 0);
+            AppInfo.VersionString = package.VersionName;
+            AppInfo.BuildString = package.VersionCode.ToString();
+        }
         public static void Init(Android.App.Application application) { }
 
         /// <summary>Permission answers received (request code, permissions, results), in order.</summary>

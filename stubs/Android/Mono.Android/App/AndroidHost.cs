@@ -30,9 +30,14 @@ namespace Android.App
         static int transitionDepth;
         static int nextStartId;
 
-        public static string PackageName { get; set; } = "com.dranozo.driver";
-        public static string VersionName { get; set; } = "1.0";
-        public static int VersionCode { get; set; } = 1;
+        /// <summary>The app's manifest (its Properties/AndroidManifest.xml, copied beside the app), where the package's name and version are read.</summary>
+        static readonly System.Xml.Linq.XElement manifest = System.IO.File.Exists(System.IO.Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml"))
+            ? System.Xml.Linq.XElement.Load(System.IO.Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")) : null;
+        static readonly System.Xml.Linq.XNamespace android = "http://schemas.android.com/apk/res/android";
+
+        public static string PackageName { get; set; } = (string)manifest?.Attribute("package");
+        public static string VersionName { get; set; } = (string)manifest?.Attribute(android + "versionName");
+        public static int VersionCode { get; set; } = (int?)manifest?.Attribute(android + "versionCode") ?? 0;
         /// <summary>The signing certificate(s) the package manager reports for the app.</summary>
         public static IList<Signature> Signatures { get; set; } = new List<Signature> { new Signature(System.Text.Encoding.UTF8.GetBytes("DranoZo host stand-in certificate")) };
 
