@@ -125,9 +125,8 @@ public static partial class Program
 
     static object PayoutJson(PayoutRecord p) => new
     {
-        PayoutId = p.PayoutId, Amount = p.Amount, Fee = p.Fee, Status = p.Status, PayOutInfo = p.PayOutInfo,
+        PayoutId = p.PayoutId, Amount = Money(p.Amount), Fee = p.Fee, Status = p.Status, PayOutInfo = p.PayOutInfo,   // the app shows Amount as it comes
         PayOutDateTime = Utc(p.PayOutDateTime), StrPayOutDateTime = p.PayOutDateTime.ToLocalTime().ToString("MMM dd, yyyy h:mm tt", CultureInfo.InvariantCulture),
-        StrAmount = Money(p.Amount),
     };
 
     static object StripeJson(DataStore db, DriverData d)

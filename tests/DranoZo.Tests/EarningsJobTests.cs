@@ -50,6 +50,13 @@ namespace DranoZo.Tests
 
         static string Text(Page page, string name) => page.FindByName<Label>(name).Text;
 
+        static readonly System.Globalization.CultureInfo Inv = System.Globalization.CultureInfo.InvariantCulture;
+        static string Money(double amount) => "$" + amount.ToString("0.00", Inv);
+
+        /// <summary>The texts of a list's only row, as its cell shows them.</summary>
+        static string[] Row(Page page, string list) =>
+            Views(((ViewCell)((ITemplatedItemsView<Cell>)page.FindByName<ListView>(list)).TemplatedItems.Single()).View).OfType<Label>().Select(l => l.Text).ToArray();
+
         [Fact]
         public void EarningsShowTheServersWeekNavigateWeeksAndCashOutPaysTheUnpaidBalance()
         {
@@ -71,7 +78,12 @@ namespace DranoZo.Tests
             Assert.Equal(7, days.Count);
             Tap(days.Single(l => l.Text == DateTime.Today.ToString("ddd").ToUpper()));   // today's bar: its deliveries
             Looper.RunUntil(() => page.FindByName<StackLayout>("listStack").IsVisible, TimeSpan.FromSeconds(5));
-            Assert.Single(page.FindByName<ListView>("listDelInfo").ItemsSource.Cast<object>());
+            var store = data.Store(job.StoreId);
+            double miles = 0, lat = store.Latitude, lon = store.Longitude;   // store, then each drop-off in turn
+            foreach (var o in job.Orders) { miles += Xamarin.Essentials.Location.CalculateDistance(lat, lon, o.Latitude, o.Longitude, Xamarin.Essentials.DistanceUnits.Miles); lat = o.Latitude; lon = o.Longitude; }
+            double fee = job.Orders.Sum(o => o.Fee), tip = job.Orders.Sum(o => o.Tip), extra = job.Orders.Sum(o => o.Extra) + job.PeakHourBonus;   // 501's fees are above its guarantee rate
+            Assert.Equal(new[] { store.BrandName, $"{job.DeliveredAt.Value.ToLocalTime():h:mm tt} · {miles.ToString("0.0", Inv)} mi",
+                AppResources.Delivery, Money(fee), AppResources.EarningsTips, Money(tip), AppResources.EarningsExtras, Money(extra), Money(fee + tip + extra) }, Row(page, "listDelInfo"));
 
             Tap(page.FindByName<Image>("leftArrow"));
             Looper.RunUntil(() => Text(page, "lblWeekTotalAmount") == "$12.00", TimeSpan.FromSeconds(5));
@@ -91,6 +103,7 @@ namespace DranoZo.Tests
             Assert.Equal(29, paid.Amount);   // unpaid 30 less the instant payout fee of 1
             Assert.Contains("$29.00", PageAlerts.Shown.Single());
             Assert.True(page.FindByName<StackLayout>("listStack_StripePayouts").IsVisible);
+            Assert.Equal(new[] { paid.PayOutInfo, paid.PayOutDateTime.ToLocalTime().ToString("MMM dd, yyyy h:mm tt", Inv), Money(paid.Amount), paid.Status }, Row(page, "listStripePayouts"));
             Assert.IsType<EarningsPage>(phone.Visible);
         }
 

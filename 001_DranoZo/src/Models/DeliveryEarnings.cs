@@ -1,4 +1,5 @@
 using System;
+using DranoZo.Resx;
 
 namespace DranoZo.Models
 {
@@ -13,5 +14,14 @@ namespace DranoZo.Models
         public double DelExtraAmount { get; set; }
         public double DelTipAmount { get; set; }
         public double DelTotalAmount { get; set; }
+        public string BrandName { get; set; }
+        public string StrDelTimeMiles { get; set; }
+        public string StrDelAmount { get; set; }
+        public string StrDelTipAmount { get; set; }
+        public string StrDelExtraAmount { get; set; }
+        public string StrDelTotalAmount { get; set; }
+        public string StrlblDelDelivery => AppResources.Delivery;
+        public string StrlblTips => AppResources.EarningsTips;
+        public string StrlblAdditional => AppResources.EarningsExtras;
     }
 }

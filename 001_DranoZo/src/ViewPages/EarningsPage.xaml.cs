@@ -32,6 +32,7 @@ namespace DranoZo.ViewPages
             try
             {
                 InitializeComponent();
+                listStripePayouts.ItemTemplate = new DataTemplate(new PayOutCellTemplate().LoadDataTemplate);
 
                 Title = AppResources.EarningsTitle;
                 // _pageWidth is still 0 here, so SetLabelText leaves the button widths at their
@@ -56,6 +57,7 @@ namespace DranoZo.ViewPages
             try
             {
                 InitializeComponent();
+                listStripePayouts.ItemTemplate = new DataTemplate(new PayOutCellTemplate().LoadDataTemplate);
 
                 Title = AppResources.EarningsTitle;
                  
