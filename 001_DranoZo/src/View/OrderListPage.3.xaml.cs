@@ -105,6 +105,7 @@ namespace DranoZo.View
                 VerticalOptions = LayoutOptions.FillAndExpand
             };
             Grid.SetRow(orderlist, 0);
+            orderlist.ItemTemplate = new DataTemplate(CreateOrderCell);
             orderlist.ItemTapped += orderlst_Tapped;
             listLayout.Children.Add(orderlist);
             mainGrid.Children.Add(listLayout);

@@ -1,7 +1,6 @@
 using Rg.Plugins.Popup.Services;
 using DranoZo.Controls;
 using DranoZo.Resx;
-using DranoZo.ViewModel;
 using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -9,11 +8,11 @@ using Xamarin.Forms.Xaml;
 
 namespace DranoZo.View
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OrderListPage : ContentPage
     {
         static readonly Color SeparatorColor = Color.FromRgb(143, 143, 143);
 
+#if false // repeats OrderListPage.xaml.cs: the page is built by OrderListPage(JobViewModel, bool), and it has ClipboardGestureRecognizer_Tapped
         public OrderListPage()
         {
             InitializeComponent();
@@ -45,6 +44,7 @@ namespace DranoZo.View
                 PopupNavigation.Instance.PushAsync(new LocationCopyPopup());
             }
         }
+#endif
 
         ViewCell CreateOrderCell()
         {
