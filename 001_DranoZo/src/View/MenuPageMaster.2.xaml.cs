@@ -33,7 +33,7 @@ namespace DranoZo.View
                     // with no separator, so the logged text cannot be split back into its parts.
                     string checkRequest = "driveravailable" + App.CurrentDriver.Driverid + "" + lastsynctime;
                     Common.Instance.WriteDriverActionLog(_strModuleName, "availableButton_Clicked", "baseUrl/Event/driverPost", "requestparams:" + checkRequest, false);
-                    ResponseViewModel<Dictionary<string, object>> response = await RestService.Instance.DriverEventsAsync("driveravailable", App.CurrentDriver.Driverid, lastsynctime, App.UserCurrentLocation?.Latitude ?? 0, App.UserCurrentLocation?.Longitude ?? 0);
+                    ResponseViewModel<Dictionary<string, object>> response = await RestService.Instance.DriverEventsAsync("driveravailable", App.CurrentDriver.Driverid, lastsynctime);
                     Common.Instance.WriteDriverActionLog(_strModuleName, "AvailableButton_Clicked", "Response" + JsonConvert.SerializeObject(response), "", false);
                     if (response != null)
                     {
@@ -122,7 +122,7 @@ namespace DranoZo.View
                     string lastsynctime = Common.Instance.ConvertUtcWithMillisecondTImeZoneFormat(DateTime.UtcNow);
                     string checkRequest = "driverbusy" + App.CurrentDriver.Driverid + "" + lastsynctime;
                     Common.Instance.WriteDriverActionLog(_strModuleName, "busyButton_Clicked", "baseUrl/Event/driverPost", "requestparams:" + checkRequest, false);
-                    ResponseViewModel<Dictionary<string, object>> response = await RestService.Instance.DriverEventsAsync("driverbusy", App.CurrentDriver.Driverid, lastsynctime, App.UserCurrentLocation?.Latitude ?? 0, App.UserCurrentLocation?.Longitude ?? 0);
+                    ResponseViewModel<Dictionary<string, object>> response = await RestService.Instance.DriverEventsAsync("driverbusy", App.CurrentDriver.Driverid, lastsynctime);
                     Common.Instance.WriteDriverActionLog(_strModuleName, "busyButton_Clicked", "Response" + JsonConvert.SerializeObject(response), "", false);
                     if (response != null)
                     {

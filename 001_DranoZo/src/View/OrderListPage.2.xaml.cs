@@ -235,5 +235,9 @@ namespace DranoZo.View
                 Common.Instance.SendExceptionMail(_strModuleName, ex, "", "D:\\Projects\\DranoZo\\View\\OrderListPage.xaml.cs", "AcceptDeliveryNotSuccessCallback", 675);
             }
         }
+
+        void orderlst_Tapped(object sender, ItemTappedEventArgs e)
+        {
+        }
     }
 }

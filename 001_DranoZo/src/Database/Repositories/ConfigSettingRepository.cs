@@ -63,7 +63,7 @@ namespace DranoZo.Database.Repositories
             {
                 DeleteAreaRecord().Wait();
 
-                return _conn.InsertAllAsync(entityList, "OR REPLACE");
+                return _conn.InsertAllAsync(entityList);
             }
         }
 
