@@ -69,6 +69,7 @@ namespace DranoZo.ViewModels
         public DateTime OrderPickupEnableTimeAtStore => MinutesBeforeStart(Settings?.DriverCanPickupBeforeTime ?? 0);
 
         // Row labels of the job list (JobListPage binds them).
+        [JsonIgnore] public string LblNoOfOrders => AppResources.JobListNoOfOrders;
         [JsonIgnore] public string LblStartTime => AppResources.TitlePickupBy;
         [JsonIgnore] public string LblEndTime => AppResources.TitleDropOff;
         [JsonIgnore] public string LblEarningEstimate => AppResources.DeliveryListEarningEstimate;
