@@ -162,9 +162,19 @@ namespace DranoZo.Tests
             ((TapGestureRecognizer)pickup.GestureRecognizers[0]).SendTapped(pickup);
             Assert.True(Until(() => Clipboard.GetTextAsync().Result == "410 Congress Ave, Austin, TX 78701", 3));
 
-            StartPickup(AcceptFirstJob(phone, list));
-            var vehicle = phone.WaitFor<ConfirmVehicleDetailsPage>();
+            Assert.Contains(All(cell.View).OfType<Label>(), l => l.Text == "Number of orders");
+
+            // J12: each order's row shows its window, earning and addresses.
+            var orders = AcceptFirstJob(phone, list);
             var job = phone.Server.Data.Job(501);
+            string Time(DateTime? at) => at.Value.ToLocalTime().ToString("hh:mm tt");
+            var row = All(((ViewCell)Find<ListView>(orders).TemplatedItems[0]).View).OfType<Label>().Select(l => l.Text).ToHashSet();
+            Assert.Subset(row, new HashSet<string> { Time(job.JobStart), Time(job.JobEnd), "8", "410 Congress Ave, Austin, TX 78701", "1100 E 5th St" });
+            // An order the store adds before the pickup starts is taken along.
+            lock (phone.Server.Data.Gate) job.Orders.Add(new DranoZoServer.OrderData { OrderId = 9009, PartnerOrderId = "FM-9009", FirstName = "Noah", LastName = "Gray",
+                Address1 = "600 W 6th St", City = "Austin", State = "TX", Zip = "78701", Latitude = 30.27, Longitude = -97.75 });
+            StartPickup(orders);
+            var vehicle = phone.WaitFor<ConfirmVehicleDetailsPage>();
             Assert.Equal(("confirmed", (int?)1), (job.JobStatus, job.DriverId));
             Assert.Equal("501", App.Database.Job.GetDataAsync().Result.Single().JobId.ToString());
 
@@ -182,6 +192,17 @@ namespace DranoZo.Tests
             Find<Button>(vehicle, b => b.Text == DranoZo.Resx.AppResources.LabelUpdate).SendClicked();
             Assert.True(Until(() => phone.Visible is StoreRoutePage));
             Assert.Equal("Honda", phone.Server.Data.Driver(1).Vehicles[0].Make);
+
+            Slide(Next<StoreRoutePage>(phone));
+            var store = Next<JobPickUpPage>(phone);
+            Assert.Contains(All(((ViewCell)Find<ListView>(store).TemplatedItems[0]).View).OfType<Label>(), l => l.Text == "Customer 3: Noah G");
+            Slide(store);
+            Assert.True(Until(() => job.ArrivedAtStore && !Phone.Loading, 5));
+            foreach (var box in All(store).OfType<CheckBox>()) box.IsChecked = true;
+            Slide(store);
+            // The delivery page's title ends with the order's window.
+            Assert.EndsWith(" by " + Time(job.JobEnd), Next<OrderDetailsPage>(phone).Title);
+            DranoZo.Services.UpdateDriverLocationBeconTimer.Instance.StopLocationBeconTimer();
         }
 
         [Fact]

@@ -1317,10 +1317,21 @@ namespace DranoZo.Helper
         }
 
         /// <summary>
+        /// The job's orders read again, only when the server's count is above the orders held;
+        /// null otherwise, so the orders held (and labelled by the page) stay.
+        /// </summary>
+        public async Task<List<Orders>> IsNewOrderAvailable(JobViewModel jobViewModel, int orderCount)
+        {
+            if (orderCount <= (jobViewModel?.ListOfOrders?.Count ?? 0))
+                return null;
+            return await ReadJobOrders(jobViewModel, orderCount);
+        }
+
+        /// <summary>
         /// Reads the job again from the server (GET Jobs/{id}); when it has orders, they are stored
         /// and the job's stored orders are returned. Null when the job could not be read.
         /// </summary>
-        public async Task<List<Orders>> IsNewOrderAvailable(JobViewModel jobViewModel, int orderCount)
+        async Task<List<Orders>> ReadJobOrders(JobViewModel jobViewModel, int orderCount)
         {
             try
             {
@@ -1338,7 +1349,12 @@ namespace DranoZo.Helper
                 var orders = await App.Database.Order.GetOrderListByJobId(jobViewModel.JobIdInt);
                 // The customers' masked numbers come with the job's events, not with the job: keep those already known.
                 foreach (var o in orders ?? new List<Orders>())
+                {
                     o.CustomerMaskPhoneNumber = o.CustomerMaskPhoneNumber ?? jobViewModel.ListOfOrders?.FirstOrDefault(x => x.OrderID == o.OrderID)?.CustomerMaskPhoneNumber;
+                    // Each order shows the job's window, as the job list and the order list label them.
+                    o.LblDeliveryWindowStartAt = jobViewModel.JobStart;
+                    o.LblDeliveryWindowEndtAt = jobViewModel.JobEnd;
+                }
                 return orders;
             }
             catch (Exception ex)
@@ -1360,7 +1376,7 @@ namespace DranoZo.Helper
                     await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, message, AppResources.Ok);
                 if (isShowLoading)
                     UserDialogs.Instance.ShowLoading(AppResources.MsgPbLoading);
-                List<Orders> orders = await IsNewOrderAvailable(jobViewModel, jobViewModel?.ListOfOrders?.Count ?? 0);
+                List<Orders> orders = await ReadJobOrders(jobViewModel, jobViewModel?.ListOfOrders?.Count ?? 0);
                 if (orders != null && isRemoveCancelledOrders)
                 {
                     var cancelled = orders.Where(o => o.Status == AppConfig.OrderStatus_Cancelled).ToList();

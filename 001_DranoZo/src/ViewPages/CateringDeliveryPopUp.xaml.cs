@@ -47,6 +47,8 @@ namespace DranoZo.ViewPages
             _pageHeight = pageHeight;
             LoadUI();
             _jobViewModel = jobViewModel;
+            // The job's orders, as OrderListPage holds them; replaced below only when the server has more.
+            order = new ObservableCollection<Orders>(jobViewModel.ListOfOrders);
             lblTitle.Text = AppResources.CateringDelivery;
             lblInfo.Text = AppResources.CateringDeliveryInfo;
             lblInfo1.Text = AppResources.CateringDeliveryInfo1;
