@@ -1,6 +1,7 @@
 // Stand-in for the Firebase (Core, Analytics, Iid, Messaging, RemoteConfig), Fabric/Crashlytics
 // and Azure Notification Hubs bindings. Pushes are delivered by a test (or the host) through
-// FirebaseMessaging.Deliver, which reaches the app's FirebaseMessagingService as FCM would.
+// FirebaseMessaging.Deliver, which reaches the app's FirebaseMessagingService as FCM would; the
+// install's registration token is issued on the app's first start, as FCM does.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,7 +15,22 @@ namespace Firebase
     public class FirebaseApp : Java.Lang.Object
     {
         public static FirebaseApp Instance { get; private set; }
-        public static FirebaseApp InitializeApp(Context context) => Instance ??= new FirebaseApp();
+        /// <summary>
+        /// On the app's first start (no token kept in its data folder yet) FCM issues the install's
+        /// registration token: it reaches the app's messaging service once the starting activity is up.
+        /// </summary>
+        public static FirebaseApp InitializeApp(Context context)
+        {
+            var kept = Messaging.FirebaseMessaging.TokenFile;
+            if (System.IO.File.Exists(kept)) Iid.FirebaseInstanceId.Instance.Token = System.IO.File.ReadAllText(kept);
+            else if (Messaging.FirebaseMessaging.Instance.AutoInitEnabled)
+            {
+                var token = "fcm-" + Guid.NewGuid().ToString("N");
+                System.IO.File.WriteAllText(kept, token);
+                Looper.Post(() => Messaging.FirebaseMessaging.DeliverNewToken(token));
+            }
+            return Instance ??= new FirebaseApp();
+        }
     }
 }
 
@@ -116,10 +132,14 @@ namespace Firebase.Messaging
         public static FirebaseMessagingService DeliverNewToken(string token)
         {
             Firebase.Iid.FirebaseInstanceId.Instance.Token = token;
+            System.IO.File.WriteAllText(TokenFile, token);
             var service = CreateService();
             service.OnNewToken(token);
             return service;
         }
+
+        /// <summary>Where FCM keeps the install's token: in the app's data folder.</summary>
+        internal static string TokenFile => System.IO.Path.Combine(AndroidHost.DataDirectory, "fcm-token");
 
         public static Type FindServiceType()
         {
