@@ -1,5 +1,5 @@
 // Stand-in for Plugin.Media's CrossMedia: the camera "takes" the picture file a test (HeadlessMedia.CameraPicture)
-// or the setting DRANOZO_CAMERA_PICTURE names, storing a copy under the app's pictures folder as the package does.
+// or the setting DRANOZO_CAMERA_PICTURE names, storing a copy in the app's pictures folder (in its data folder) as the package does.
 using System;
 using System.IO;
 using System.Threading;
@@ -23,10 +23,10 @@ namespace Plugin.Media
         /// <summary>Picture file the camera takes; when null, the setting DRANOZO_CAMERA_PICTURE. No picture: the user backs out (null).</summary>
         public string CameraPicture { get; set; }
 
-        /// <summary>Where taken photos are stored (default: DranoZo/Pictures under the local application data folder).</summary>
+        /// <summary>Where taken photos are stored (default: Pictures in the app's data folder).</summary>
         public string StorageDirectory
         {
-            get => _storageDirectory ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DranoZo", "Pictures");
+            get => _storageDirectory ?? Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "Pictures");
             set => _storageDirectory = value;
         }
 
