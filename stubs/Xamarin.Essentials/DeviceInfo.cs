@@ -1,5 +1,6 @@
-// Stand-in for Xamarin.Essentials' DeviceInfo, DevicePlatform and AppInfo: the platform is the one Xamarin.Forms runs
-// on (Device.RuntimePlatform), the device is this machine, and the app's version is that of the Forms application's assembly.
+// Stand-in for Xamarin.Essentials' DeviceInfo, DevicePlatform, AppInfo and DeviceDisplay: the platform is the one Xamarin.Forms
+// runs on (Device.RuntimePlatform), the device is this machine, the app's version is that of the Forms application's assembly,
+// and the screen is the one the Android host gives Forms.
 using System;
 using System.Reflection;
 using Xamarin.Forms;
@@ -72,13 +73,37 @@ namespace Xamarin.Essentials
 
 namespace Xamarin.Essentials
 {
-    /// <summary>The screen a headless host has: none, so its metrics are empty.</summary>
+    /// <summary>The phone's screen, as the Android host's display gives it (through Forms' device info); none before Forms starts.</summary>
     public static class DeviceDisplay
     {
-        public static DisplayInfo MainDisplayInfo => default(DisplayInfo);
+        public static DisplayInfo MainDisplayInfo
+        {
+            get
+            {
+                try
+                {
+                    return new DisplayInfo(Device.Info.PixelScreenSize.Width, Device.Info.PixelScreenSize.Height, Device.Info.ScalingFactor);
+                }
+                catch (InvalidOperationException)
+                {
+                    return default(DisplayInfo);
+                }
+            }
+        }
     }
 
-    public struct DisplayInfo
+    public readonly struct DisplayInfo
     {
+        public DisplayInfo(double width, double height, double density)
+        {
+            Width = width;
+            Height = height;
+            Density = density;
+        }
+
+        /// <summary>Width and height in pixels; Density is pixels per device-independent unit.</summary>
+        public double Width { get; }
+        public double Height { get; }
+        public double Density { get; }
     }
 }

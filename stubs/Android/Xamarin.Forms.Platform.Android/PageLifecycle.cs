@@ -2,9 +2,13 @@
 // detached from the window: Page.SendAppearing / SendDisappearing. The pages on screen are the main
 // page (or the top modal page) and what it shows (a NavigationPage's current page, a FlyoutPage's
 // flyout and detail, a TabbedPage's current tab); after each navigation change, on the main loop,
-// pages that came on screen become platform-enabled and appear, and pages that left it disappear.
+// pages that came on screen become platform-enabled and appear, and pages that left it disappear;
+// the views on screen are platform-enabled (each has a renderer; a list's makes its rows' cells),
+// and the main page and modal pages are laid out at the screen's size (Device.Info, as
+// Xamarin.Essentials' DeviceDisplay gives it).
 // Popups do their own.
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using ALooper = global::Android.OS.Looper;
 
@@ -16,6 +20,7 @@ namespace Xamarin.Forms.Platform.Android
         static List<Page> shown = new List<Page>();
         static bool posted;
         static HashSet<NavigationPage> followed = new HashSet<NavigationPage>();
+        static HashSet<ListView> lists = new HashSet<ListView>();
 
         /// <summary>Follows the application's pages from now on (the one the activity loads).</summary>
         public static void Attach(Application application)
@@ -62,6 +67,22 @@ namespace Xamarin.Forms.Platform.Android
                 page.IsPlatformEnabled = true;
                 page.SendAppearing();
             }
+            foreach (var view in now.SelectMany(Descendants).OfType<VisualElement>()) view.IsPlatformEnabled = true;
+            var screen = new Rectangle(Point.Zero, Device.Info.ScaledScreenSize);
+            foreach (var flyout in now.OfType<FlyoutPage>()) { ((IFlyoutPageController)flyout).FlyoutBounds = screen; ((IFlyoutPageController)flyout).DetailBounds = screen; }
+            if (root != null) foreach (var page in root.Navigation.ModalStack.Prepend(root)) page.Layout(screen);
+        }
+
+        static IEnumerable<Element> Descendants(Element e)
+        {
+            var under = ((IElementController)e).LogicalChildren.AsEnumerable();
+            if (e is ListView list)
+            {
+                // A list's renderer makes the cells of its rows, again when its items change.
+                if (lists.Add(list)) ((INotifyCollectionChanged)list.TemplatedItems).CollectionChanged += OnChanged;
+                under = under.Concat(Enumerable.Range(0, list.TemplatedItems.Count).Select(i => list.TemplatedItems[i]));
+            }
+            return under.SelectMany(c => Descendants(c).Prepend(c));
         }
 
         static void Collect(Page page, List<Page> into)
