@@ -67,7 +67,7 @@ namespace Xamarin.Forms.Platform.Android
                 page.IsPlatformEnabled = true;
                 page.SendAppearing();
             }
-            foreach (var view in now.SelectMany(Descendants).OfType<VisualElement>()) view.IsPlatformEnabled = true;
+            foreach (var view in now.SelectMany(Descendants).OfType<VisualElement>().ToList()) view.IsPlatformEnabled = true;
             var screen = new Rectangle(Point.Zero, Device.Info.ScaledScreenSize);
             foreach (var flyout in now.OfType<FlyoutPage>()) { ((IFlyoutPageController)flyout).FlyoutBounds = screen; ((IFlyoutPageController)flyout).DetailBounds = screen; }
             if (root != null) foreach (var page in root.Navigation.ModalStack.Prepend(root)) page.Layout(screen);

@@ -1,5 +1,5 @@
 // Stand-in for Rg.Plugins.Popup's popup navigation: a real popup stack (nothing is drawn). Push adds the
-// page on top and sends it Appearing; Pop/PopAll/Remove take pages off and send them Disappearing.
+// page on top, lays it out over the screen and sends it Appearing; Pop/PopAll/Remove take pages off and send them Disappearing.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -38,6 +38,8 @@ namespace Rg.Plugins.Popup.Services
             // Shown over the application, so the app's resources and styles reach it.
             if (page.Parent == null && Application.Current != null)
                 page.Parent = Application.Current;
+            // A popup covers the screen, as the main page does.
+            page.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
             page.SendAppearing();
             return Task.CompletedTask;
         }
