@@ -31,8 +31,8 @@ namespace Android.App
         static int nextStartId;
 
         /// <summary>The app's manifest (its Properties/AndroidManifest.xml, copied beside the app), where the package's name and version are read.</summary>
-        static readonly System.Xml.Linq.XElement manifest = System.IO.File.Exists(System.IO.Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml"))
-            ? System.Xml.Linq.XElement.Load(System.IO.Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")) : null;
+        static readonly string manifestFile = System.IO.Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml");
+        static readonly System.Xml.Linq.XElement manifest = System.IO.File.Exists(manifestFile) ? System.Xml.Linq.XElement.Load(manifestFile) : null;
         static readonly System.Xml.Linq.XNamespace android = "http://schemas.android.com/apk/res/android";
 
         public static string PackageName { get; set; } = (string)manifest?.Attribute("package");

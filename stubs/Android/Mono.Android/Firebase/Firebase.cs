@@ -26,8 +26,7 @@ namespace Firebase
             else if (Messaging.FirebaseMessaging.Instance.AutoInitEnabled)
             {
                 var token = "fcm-" + Guid.NewGuid().ToString("N");
-                System.IO.File.WriteAllText(kept, token);
-                Looper.Post(() => Messaging.FirebaseMessaging.DeliverNewToken(token));
+                Looper.Post(() => Messaging.FirebaseMessaging.DeliverNewToken(token));   // which keeps it
             }
             return Instance ??= new FirebaseApp();
         }
