@@ -256,7 +256,7 @@ namespace Android.Launcher
             Editor ed => ed.Text ?? (ed.Placeholder == null ? "" : $"[{ed.Placeholder}]"),
             Button b => b.Text,
             SearchBar sb => sb.Text,
-            Picker p => p.SelectedItem?.ToString() ?? (p.Title == null ? "" : $"[{p.Title}]"),
+            Picker p => p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : (p.Title == null ? "" : $"[{p.Title}]"),
             Switch sw => sw.IsToggled ? "on" : "off",
             CheckBox cb => cb.IsChecked ? "checked" : "unchecked",
             DatePicker dp => dp.Date.ToString(dp.Format),
@@ -316,7 +316,7 @@ namespace Android.Launcher
             foreach (var e in Shown(page))
             {
                 if (e is Cell) Console.WriteLine("  row: " + Says(e));
-                else if (!named.Contains(e) && !e.GetType().IsSubclassOf(typeof(Layout)) && (Tappable(e) || e is Entry || e is Editor || e is Picker) && !InRow(e))
+                else if (!named.Contains(e) && !e.GetType().IsSubclassOf(typeof(Layout)) && (Tappable(e) || e is Entry || e is Editor || e is Picker || e is Label && !string.IsNullOrWhiteSpace(TextOf(e))) && !InRow(e))
                     Console.WriteLine($"  ({e.GetType().Name}): {TextOf(e)}");
                 foreach (var pin in (e as Xamarin.Forms.GoogleMaps.Map)?.Pins ?? Enumerable.Empty<Xamarin.Forms.GoogleMaps.Pin>()) Console.WriteLine("  pin: " + pin.Label);
                 foreach (var pin in (e as Xamarin.Forms.Maps.Map)?.Pins ?? Enumerable.Empty<Xamarin.Forms.Maps.Pin>()) Console.WriteLine("  pin: " + pin.Label);
