@@ -306,13 +306,14 @@ namespace Android.Launcher
             var page = VisiblePage();
             Console.WriteLine("page: " + Describe(page));
             if (page == null) return;
-            foreach (var (name, e) in NamedViews(page))
+            var views = NamedViews(page).ToList();
+            foreach (var (name, e) in views)
             {
                 if (!IsShown(e)) continue;
                 var text = TextOf(e);
                 Console.WriteLine($"  {name} ({e.GetType().Name})" + (text == null ? "" : ": " + text));
             }
-            var named = new HashSet<Element>(NamedViews(page).Select(v => v.element));
+            var named = new HashSet<Element>(views.Select(v => v.element));
             foreach (var e in Shown(page))
             {
                 if (e is Cell) Console.WriteLine("  row: " + Says(e));

@@ -482,9 +482,9 @@ public static partial class Program
             lock (db.Gate)
             {
                 var build = I(b, "BuildNumber");
-                var latest = (int)Num(db.Config("LatestBuildNumber", "0"));
-                return Ok(new { UpdateAvaliable = latest > build, ForceUpdate = db.Seed.MinBuildNumber > build, DownloadUrl = db.Seed.DownloadUrl.StartsWith("/") ? SelfBase(r).TrimEnd('/') + db.Seed.DownloadUrl : db.Seed.DownloadUrl },
-                    latest > build ? "" : "You are using the latest version of the app.");
+                bool newer = (int)Num(db.Config("LatestBuildNumber", "0")) > build;
+                return Ok(new { UpdateAvaliable = newer, ForceUpdate = db.Seed.MinBuildNumber > build, DownloadUrl = db.Seed.DownloadUrl.StartsWith("/") ? SelfBase(r).TrimEnd('/') + db.Seed.DownloadUrl : db.Seed.DownloadUrl },
+                    newer ? "" : "You are using the latest version of the app.");
             }
         });
         // #27 dashboard (the app discards the result)

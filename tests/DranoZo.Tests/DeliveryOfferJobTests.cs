@@ -258,11 +258,7 @@ namespace DranoZo.Tests
             var first = Seconds();
             Assert.True(first <= 30 && Until(() => Seconds() > 0 && Seconds() < first, 4));
 
-            var slider = Find<SlideToActView>(offer);
-            var pan = (IPanGestureController)slider.GestureRecognizers.OfType<PanGestureRecognizer>().Single();
-            pan.SendPanStarted(slider, 1);
-            pan.SendPan(slider, 400, 0, 1);
-            pan.SendPanCompleted(slider, 1);
+            Ui.Slide(offer);
             Assert.True(Until(() => phone.Visible is StoreRoutePage));
             Assert.Equal((int?)1, phone.Server.Data.Job(501).DriverId);
         }
