@@ -34,7 +34,11 @@ namespace DranoZo.Attributes
                     // Values longer than 10 characters are taken as a year-first timestamp, e.g.
                     // "2030-05-01T00:00:00" parses from "2030-05-01"; shorter ones must be exactly
                     // "MM-dd-yyyy".
-                    if (ActualDate.Length > 10)
+                    if (value is DateTime)
+                    {
+                        ValueTime = (DateTime)value;
+                    }
+                    else if (ActualDate.Length > 10)
                     {
                         ActualDate = ActualDate.Substring(0, 10);
                         ValueTime = DateTime.ParseExact(ActualDate, "yyyy-MM-dd", CultureInfo.InvariantCulture);
@@ -42,7 +46,7 @@ namespace DranoZo.Attributes
                     else
                     {
                         // A date rendered in a culture format such as "5/1/2030 12:00:00 AM" is
-                        // longer than 10, fails ParseExact, and then passes through the catch.
+                        // longer than 10, fails ParseExact, and is then rejected in the catch.
                         ValueTime = DateTime.ParseExact(ActualDate, "MM-dd-yyyy", CultureInfo.InvariantCulture);
                     }
 
@@ -62,7 +66,7 @@ namespace DranoZo.Attributes
             {
                 Helper.Common.Instance.SendExceptionMail(_strModuleName, ex);
             }
-            return ValidationResult.Success;
+            return new ValidationResult(string.Format(this.ErrorMessageString, validationContext.DisplayName));
         }
     }
 }
