@@ -9,7 +9,7 @@ using Xamarin.Forms;
 namespace DranoZo.Controls
 {
     /// <summary>
-    /// Lays out 15 grids in a vertical stack. Even positions are narrow spacers and odd positions
+    /// Lays out 15 grids in a horizontal stack. Even positions are narrow spacers and odd positions
     /// hold bars, so at most 7 data columns are shown, matching BarCount.
     /// </summary>
     public class BarChartView : StackLayout
@@ -56,7 +56,7 @@ namespace DranoZo.Controls
                 actulBarHeight = ViewHeight - (ParentViewPadding * 2);
                 DataModel = data;
 
-                Orientation = StackOrientation.Vertical;
+                Orientation = StackOrientation.Horizontal;
                 Spacing = 0;
                 Padding = 0;
 
