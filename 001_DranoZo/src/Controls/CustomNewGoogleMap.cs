@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Globalization;
 using System.Threading.Tasks;
 
 using Xamarin.Forms;
@@ -213,8 +214,8 @@ namespace DranoZo.Controls
                             pin.Type = PinType.Place;
                             if ((!string.IsNullOrEmpty(store.latitude)) && (!string.IsNullOrEmpty(store.longitude)))
                             {
-                                var lat = double.Parse(store.latitude);
-                                var lon = double.Parse(store.longitude);
+                                var lat = double.Parse(store.latitude, CultureInfo.InvariantCulture);
+                                var lon = double.Parse(store.longitude, CultureInfo.InvariantCulture);
                                 pin.Position = new Position(lat, lon);
                             }
                             pin.Label = store.name;
@@ -408,6 +409,10 @@ namespace DranoZo.Controls
 
             // Intersects the edge line with the horizontal line through tap. Example: A(0,0),
             // B(2,2) gives m = 1 and bee = 0. With pY = 1, x = 1, so the edge counts when pX < 1.
+            if (aX == bX)
+            {
+                return aX > pX;
+            }
             double m = (aY - bY) / (aX - bX); // Rise over run
             double bee = (-aX) * m + aY; // y = mx + b
             double x = (pY - bee) / m; // algebra is neat!
