@@ -60,9 +60,8 @@ namespace DranoZo.Database.Repositories
                 if (_conn.Table<Announcements>().Where(x => x.AnnouncementId == entity.AnnouncementId).FirstOrDefaultAsync().Result == null)
                 {
 
-                    // Not awaited. It runs before the insert only because the connection queues
-                    // work in order.
-                    DeleteAannouncementRecord();
+                    // Waited on so the table is cleared before the insert runs.
+                    DeleteAannouncementRecord().Wait();
                     return _conn.InsertAsync(entity);
                 }
 
