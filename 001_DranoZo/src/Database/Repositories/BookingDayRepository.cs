@@ -69,8 +69,8 @@ namespace DranoZo.Database.Repositories
         }
 
         /// <summary>
-        /// When IsFirstClearRecords is true the table is cleared first. The delete is not awaited
-        /// and relies on the connection running queued work in order ahead of the bulk insert.
+        /// When IsFirstClearRecords is true the table is cleared first. The delete completes
+        /// before the bulk insert is started.
         /// </summary>
         public Task<int> InsertAllAsync(List<BookingDay> entityList, bool IsFirstClearRecords)
         {
@@ -78,7 +78,7 @@ namespace DranoZo.Database.Repositories
             {
                 if (IsFirstClearRecords)
                 {
-                    DeleteAreaRecord();
+                    DeleteAreaRecord().Wait();
                 }
                
                 return _conn.InsertAllAsync(entityList);
