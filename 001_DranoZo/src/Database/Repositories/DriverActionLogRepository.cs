@@ -97,9 +97,9 @@ namespace DranoZo.Database.Repositories
         {
             lock (syncRoot)
             {
-                // The delete is started but never awaited, so the inserts below can begin before
+                // The delete is waited on, so the inserts below begin only after
                 // it finishes.
-                DeleteDriverActionLog();
+                DeleteDriverActionLog().Wait();
                 return _conn.InsertAllAsync(Logs, true);
             }
         }
