@@ -137,14 +137,19 @@ namespace DranoZo.Database.Repositories
             }
         }
         /// <summary>
-        /// Passes the whole list as one entity, not row by row.
+        /// Deletes the listed jobs row by row.
         /// </summary>
         public Task<int> DeleteJobListAsync(List<Job> entityList)
         {
             lock (syncRoot)
             {
                 //Delete The Record from Table.
-                return _conn.DeleteAsync(entityList);
+                int count = 0;
+                foreach (var entity in entityList)
+                {
+                    count += _conn.DeleteAsync(entity).Result;
+                }
+                return Task.FromResult(count);
             }
         }
     }
