@@ -119,6 +119,7 @@ namespace DranoZo.Database.Repositories
             }
             catch (Exception ex)
             {
+                imove = false;
             }
 
             return imove;
