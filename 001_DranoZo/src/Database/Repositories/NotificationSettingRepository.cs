@@ -52,10 +52,9 @@ namespace DranoZo.Database.Repositories
         {
             lock (syncRoot)
             {
-                // Clears every existing row so the new entity becomes the only one; the returned
-                // task is not awaited, so the delete and the insert are both queued on the
-                // connection without waiting for the delete to finish.
-                DeleteNotificationTokenRecord();
+                // Clears every existing row so the new entity becomes the only one; the insert
+                // starts only after the delete has finished.
+                DeleteNotificationTokenRecord().Wait();
                 return _conn.InsertAsync(entity);
             }
            
@@ -97,7 +96,7 @@ namespace DranoZo.Database.Repositories
 
             // Deletes every row, not only token records.
             var sql = @"Delete from NotificationSetting";
-            var deleteCount = await _conn.ExecuteAsync(sql);
+            var deleteCount = await _conn.ExecuteAsync(sql).ConfigureAwait(false);
             return deleteCount;
         }
 
