@@ -84,9 +84,9 @@ namespace DranoZo.Database.Repositories
         {
             lock (syncRoot)
             {
-                // Checks for any order whose Status is "new", not for this entity, so the entity
-                // is updated whenever such a row exists.
-                var record = _conn.Table<Orders>().FirstOrDefaultAsync(x => x.Status == "new").Result;
+                // Checks for this entity's OrderID, so the entity is updated only when its own row
+                // exists.
+                var record = _conn.Table<Orders>().FirstOrDefaultAsync(x => x.OrderID == entity.OrderID).Result;
 
                 if (record == null)
                     return _conn.InsertAsync(entity);
