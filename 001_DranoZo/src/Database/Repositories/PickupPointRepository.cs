@@ -50,10 +50,13 @@ namespace DranoZo.Database.Repositories
             lock (syncRoot)
             {
                 var record = _conn.Table<PickupPoint>().FirstOrDefaultAsync(x => x.pickupAddress == entity.pickupAddress).Result;
-                // Match is by address, but UpdateAsync targets the entity's own key, so the entity
-                // must carry the existing row's key for the update to change it.
+                // Match is by address, but UpdateAsync targets the entity's own key, so the existing
+                // row's key is copied onto the entity before the update.
                 if (record != null)
+                {
+                    entity.id = record.id;
                     return _conn.UpdateAsync(entity);
+                }
                 else
                     return _conn.InsertAsync(entity);
             }
