@@ -76,15 +76,15 @@ namespace DranoZo.Database.Repositories
             }
         }
         /// <summary>
-        /// When IsFirstClearRecords is true, the delete is started but not awaited. The insert is
-        /// queued right after it, and both run on the same connection.
+        /// When IsFirstClearRecords is true, the delete is waited on before the insert is
+        /// queued, and both run on the same connection.
         /// </summary>
         public Task<int> InsertAllAsync(List<Slot> entityList, bool IsFirstClearRecords)
         {
             lock (syncRoot)
             {
                 if (IsFirstClearRecords)
-                    DeleteSlotsRecord();
+                    DeleteSlotsRecord().Wait();
 
                 // Passing true runs the whole list inside one transaction, so either every row is
                 // inserted or none is.
@@ -109,7 +109,7 @@ namespace DranoZo.Database.Repositories
 
             try
             {
-                DeleteSlotsRecord();
+                DeleteSlotsRecord().Wait();
                 // The slots must be converted before they are stored, so the saved rows already
                 // hold local times and display text.
                 UpdateSlotsUTCtoLocalTime(Slots, BookingId);
@@ -141,7 +141,7 @@ namespace DranoZo.Database.Repositories
             {
                 // This clears the table a second time when called from InsertSlotsInLocalDB. It
                 // also means any direct caller wipes the cached slots.
-                DeleteSlotsRecord();
+                DeleteSlotsRecord().Wait();
              
                 //AvailableSlots object
                 foreach (Slot objSlot in Slots)
