@@ -202,7 +202,7 @@ namespace DranoZo.DependencyServices.Devices
 
         public void ShowToasMessage(string Message, double DelayTime)
         {
-            Message = Resx.AppResources.MsgCopyText; ServiceDevices.Show(Message, DelayTime);
+            ServiceDevices.Show(Message, DelayTime);
         }
     }
 }
