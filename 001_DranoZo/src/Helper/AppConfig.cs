@@ -73,7 +73,7 @@ namespace DranoZo.Helper
 
             public const string LastSyncConfigSettingDateFormat = "yyyy-MM-dd HH:mm:ss";
             public const string LastFaqUpdateDateFormat = "yyyy-MM-dd HH:mm:ss";
-            public const string ManageSlotApiRequestDateFormat = "yyyy-MM-dd HH:MM";
+            public const string ManageSlotApiRequestDateFormat = "yyyy-MM-dd HH:mm";
 
             public const string YMDDateFormat = "yyyy-MM-dd";
             public const string WeekStartDay = "MMM dd";
