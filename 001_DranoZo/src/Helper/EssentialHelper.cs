@@ -163,6 +163,7 @@ namespace DranoZo.Helper
                     if (lstRequestedFeedback != null && lstRequestedFeedback.Any())
                     {
                         App.UserRequestedFeedbackList = true;
+                        IsFeedback = true;
 
                         // Feedback is collected from all job sources, only in case of new jobs.
                         int jobSourceStartsAt = Convert.ToInt32(Common.Instance.GetPreferenceConfig(PreferenceConfigConstants.FeedbackJobSourceStartsAt));
