@@ -226,9 +226,10 @@ namespace DranoZo.Helper
                                 await App.Current.MainPage.Navigation.PushAsync(new TimeMangementPage(timeManagementViewModel));
                             }
                             MessagingCenter.Send(new IntentMessage(), "MasterDetailPageMessage");
-                            // The success path ends without calling HideLoading, unlike
+                            // The success path ends by calling HideLoading, like
                             // BookingSlotsAvailableAction.
                             Common.Instance.WriteDriverActionLog(_strModuleName, "TimeMangementMenu_tap", "timeManagementViewModel.FeatchBookingDays()", (lstBookingDayVModel == null) ? "0" : lstBookingDayVModel.Count.ToString(), false);
+                            UserDialogs.Instance.HideLoading();
 
                         }
                         else
@@ -799,6 +800,7 @@ namespace DranoZo.Helper
                             await App.Current.MainPage.Navigation.PushAsync(new TimeMangementPage(timeManagementViewModel));
                             MessagingCenter.Send(new IntentMessage(), "MasterDetailPageMessage");
                             Common.Instance.WriteDriverActionLog(_strModuleName, "TimeMangementMenu_tap", "timeManagementViewModel.FeatchBookingDays()", (lstBookingDayVModel == null) ? "0" : lstBookingDayVModel.Count.ToString(), false);
+                            UserDialogs.Instance.HideLoading();
                         }
                         else
                         {
