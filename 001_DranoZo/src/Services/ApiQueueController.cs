@@ -37,11 +37,18 @@ namespace DranoZo.Services
                 queueItem.Status = "InProgress";
                 if (isInternetOn)
                 {
-                    // If the post throws, the catch only logs, and the item is not inserted.
-                    var response = await restService.PostRequest<ResponseViewModel<T>>(callDetails.RequestUrl, callDetails.RequestParams, false, false);
-                    if (response.Status)
+                    // If the post throws, the error is logged and the item is stored as "InProgress".
+                    try
                     {
-                        queueItem.Status = "Complete";
+                        var response = await restService.PostRequest<ResponseViewModel<T>>(callDetails.RequestUrl, callDetails.RequestParams, false, false);
+                        if (response != null && response.Status)
+                        {
+                            queueItem.Status = "Complete";
+                        }
+                    }
+                    catch (Exception postEx)
+                    {
+                        Common.Instance.WriteOutputLog(postEx.Message);
                     }
                     await AppData.Instance.ApiQueue.InsertAsync(queueItem);
                 }
