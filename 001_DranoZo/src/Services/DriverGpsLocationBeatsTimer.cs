@@ -171,17 +171,8 @@ namespace DranoZo.Services
             {
                 if (App.AppConfigSetting != null)
                 {
-                    // The setting is used only when it differs from the current interval; when
-                    // they are equal, 30 is used. Example: a setting of 60 gives 60 on the first
-                    // start, 30 on the next, then 60 again.
-                    if (App.AppConfigSetting.UpdateDriverLocationTimeInterval != _beconTime)
-                    {
-                        _beconTime = App.AppConfigSetting.UpdateDriverLocationTimeInterval;
-                    }
-                    else
-                    {
-                        _beconTime = 30;
-                    }
+                    // The setting is used as the interval on every start.
+                    _beconTime = App.AppConfigSetting.UpdateDriverLocationTimeInterval;
                 }
                 else
                 {
