@@ -513,8 +513,8 @@ namespace DranoZo.Services
 										jobEvent.ExceptionalEvent = string.Empty;
 									}
 									// Timestamps have millisecond precision, so this removes
-									// duplicates only when they share both time and event name.
-									if (!jobEventList.Any(req => req.EventDatetime.Equals(jobEvent.EventDatetime) && req.EventName.Equals(jobEvent.EventName)))
+									// duplicates only when they share time, event name and order.
+									if (!jobEventList.Any(req => req.EventDatetime.Equals(jobEvent.EventDatetime) && req.EventName.Equals(jobEvent.EventName) && object.Equals(req.OrderId, jobEvent.OrderId)))
 									{
 										jobEventList.Add(jobEvent);
 									}
