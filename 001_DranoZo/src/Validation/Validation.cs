@@ -41,9 +41,12 @@ namespace DranoZo.Validation
 
             if (errors.Any())
             {
-                // A BorderEffect is added on every change whose list is non-empty, with no check
-                // for one already attached.
-                view.Effects.Add(new BorderEffect());
+                // A BorderEffect is added on a change whose list is non-empty, unless one is
+                // already attached.
+                if (!view.Effects.Any(e => e is BorderEffect))
+                {
+                    view.Effects.Add(new BorderEffect());
+                }
                 return;
             }
 
