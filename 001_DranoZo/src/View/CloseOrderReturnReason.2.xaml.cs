@@ -351,6 +351,13 @@ namespace DranoZo.View
             }
             catch (Exception ex)
             {
+                UserDialogs.Instance.HideLoading();
+                Common.Instance.SendExceptionMail(_strModuleName + ":CloseOrderEventOnRetailerCancel", ex);
+                if (Xamarin.Forms.Application.Current.MainPage != null)
+                {
+                    await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(Resx.AppResources.TitleAlert,
+                        Resx.AppResources.cannotConnectToServer, Resx.AppResources.Ok);
+                }
             }
         }
 
@@ -394,7 +401,7 @@ namespace DranoZo.View
                     byte[] ByteData = null;
                     foreach (var item in list)
                     {
-                        if (item.System_Name.Contains(imageName))
+                        if (item.System_Name == imageName)
                         {
                             if (item != null)
                             {
