@@ -60,7 +60,7 @@ namespace DranoZo.View
 			SubscribeMessage();
 			// The map is built only when StackMap has no children yet, so coming back to the page
 			// keeps the existing map.
-			if (StackMap.Children.Count < 1)
+			if (StackMap.Children.Count < 1 && _currentOrder != null)
 			{
 				SetGoogleMap(StackMap, _currentOrder.DeliveryMapAddress);
 			}
@@ -252,12 +252,20 @@ namespace DranoZo.View
 									string message = string.IsNullOrEmpty(eventResponse.Message) ? "" : eventResponse.Message;
 									await _jobViewModel.CancelDeliveryByStore(eventResponse.Result, _jobViewModel, false, message, "");
 								}
+								else
+								{
+									UserDialogs.Instance.HideLoading();
+								}
 								// This log line runs for both a successful response and a store
 								// cancellation. A failed status with a null Result changes no
-								// state and only writes this log.
+								// state, only hides the loading dialog and writes this log.
 								string responseLog = string.Concat(new object[] { "Status:", eventResponse.Status, ":: ", "Result:", eventResponse.Result, "Message:", eventResponse.Message });
 								Common.Instance.WriteDriverActionLog(_strModuleName, "btnSendNotification_Clicked", "baseUrl/Event", responseLog, false);
 								return;
+							}
+							else
+							{
+								UserDialogs.Instance.HideLoading();
 							}
 						}
 						else
