@@ -318,11 +318,11 @@ namespace DranoZo.View
 			if (jvm.ListOfOrders != null && jvm.ListOfOrders.Count > 0)
 			{
 				// After a job cancellation, orders still in progress must be returned. The return
-				// page is opened with the first order in the list, whatever its status.
+				// page is opened with the first order that is still in progress.
 				List<Orders> notFullfilledOrder = jvm.ListOfOrders.Where(x => x.Status == "order_Ongoing" || x.Status == "confirmed" || x.Status == "out_for_delivery").ToList();
 				if (notFullfilledOrder != null && notFullfilledOrder.Count > 0)
 				{
-					await Application.Current.MainPage.Navigation.PushAsync(new OrderReturnReasonPage(jvm, jvm.ListOfOrders[0].OrderID,false,"",""));
+					await Application.Current.MainPage.Navigation.PushAsync(new OrderReturnReasonPage(jvm, notFullfilledOrder[0].OrderID,false,"",""));
 					return;
 				}
 			}
@@ -599,6 +599,10 @@ namespace DranoZo.View
                         {
                             CountDownText.Text = hms;
                             await OrderAutoDeliveredAction(IsApponForeground, false);
+                            if (!EssentialHelper.Instance.IsNetworkAvailable())
+                            {
+                                this.ButtonStack.IsVisible = true;
+                            }
                             StopDeliveryWindowTimer();
                             // The busy flag is cleared after the action returns, so a later tick,
                             // resume or button press can retry. This matters because the offline
@@ -612,6 +616,10 @@ namespace DranoZo.View
                         // The start time passed between ticks, so delivery is triggered without
                         // waiting for the display to reach zero.
                         await OrderAutoDeliveredAction(IsApponForeground, false);
+                        if (!EssentialHelper.Instance.IsNetworkAvailable())
+                        {
+                            this.ButtonStack.IsVisible = true;
+                        }
                         StopDeliveryWindowTimer();
                         _isBusy = false;
                     }
