@@ -448,7 +448,7 @@ namespace DranoZo.View
                             int OrderCount = _jobViewModel.ListOfOrders.Count;
                             if (EssentialHelper.Instance.IsNetworkAvailable())
                             {
-                                // Start-delivery is blocked until every pickup item of the current
+                                // Start-delivery is blocked until every pickup item of every listed
                                 // order is ticked. An order without item lines passes this check.
                                 if (IsAllitemChecked())
                                 {
@@ -1181,11 +1181,11 @@ namespace DranoZo.View
                         count++;
                     }
                     // One shared stackViewCell holds the views for every order. The template
-                    // returns that same instance for each row, so the card's content does not
-                    // change with the row's item.
+                    // returns that same instance, so the list is given a single row that shows
+                    // the whole card.
                     template = new DataTemplate(() => new ViewCell { View = stackViewCell });
                     orderListView.ItemTemplate = template;
-                    orderListView.ItemsSource = orderList;
+                    orderListView.ItemsSource = orderList.Take(1).ToList();
                     // The row height grows by 50 for each pickup item line on top of a 120 base.
                     // For example, 3 items across all orders give 120 + 3 × 50 = 270.
                     orderListView.RowHeight = totalHeightOfAddress;
@@ -1305,9 +1305,9 @@ namespace DranoZo.View
             var checkItem = false;
             try
             {
-                if (_currentOrder?.PickupItemsList?.Count > 0)
+                if (_order?.Count > 0)
                 {
-                    checkItem = !_currentOrder.PickupItemsList.Any(x => !x.IsChecked);
+                    checkItem = !_order.Any(o => o?.PickupItemsList?.Any(x => !x.IsChecked) == true);
                 }
                 else
                 {
