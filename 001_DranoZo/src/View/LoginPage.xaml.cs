@@ -159,7 +159,14 @@ namespace DranoZo.View
                         // Reads MobileSignUpUrl right after the config refresh above; if that
                         // refresh leaves App.AppConfigSetting null, this throws and the popup is
                         // not shown.
-                        await PopupNavigation.Instance.PushAsync(new ViewPages.SignUpWebView(App.AppConfigSetting.MobileSignUpUrl), true);
+                        try
+                        {
+                            await PopupNavigation.Instance.PushAsync(new ViewPages.SignUpWebView(App.AppConfigSetting.MobileSignUpUrl), true);
+                        }
+                        catch (Exception innerEx)
+                        {
+                            Common.Instance.SendExceptionMail(_strModuleName, innerEx);
+                        }
                     });
                     UserDialogs.Instance.HideLoading();
                 }
@@ -170,6 +177,7 @@ namespace DranoZo.View
             }
             catch (Exception ex)
             {
+                UserDialogs.Instance.HideLoading();
                 Common.Instance.SendExceptionMail(_strModuleName, ex);
             }
         }
