@@ -149,7 +149,7 @@ namespace DranoZo.View
                     areaModel.Regionid = _driverSelectedRegionId;
                     // Matching is an exact string comparison of Areaid against the split ids, so
                     // "12" does not match " 12".
-                    if (_arrayFountainAreaIds.Contains(areaModel.Areaid))
+                    if (_arrayFountainAreaIds != null && _arrayFountainAreaIds.Contains(areaModel.Areaid))
                     {
                         areaModel.IsSelected = "true";
                         _fountainSelectedAreaList.Add(areaModel);
@@ -164,7 +164,8 @@ namespace DranoZo.View
                 if (_vm.SelectedArea == null)
                 {
                     // This branch runs only when the view model has no selected collection yet.
-                    _vm.SelectedArea = new ObservableCollection<AreaViewModel>(_fountainSelectedAreaList);
+                    _vm.SelectedArea = new ObservableCollection<AreaViewModel>();
+                    ListViewSelectedStore.ItemsSource = _vm.SelectedArea;
                 }
                 foreach (var item in _fountainSelectedAreaList)
                 {
@@ -268,6 +269,7 @@ namespace DranoZo.View
                 {
                     pg = new NavigationPage(new LoginPage());
                 }
+                UserDialogs.Instance.HideLoading();
                 // Assigning MainPage discards this page and its navigation stack.
                 Application.Current.MainPage = pg;
             }
