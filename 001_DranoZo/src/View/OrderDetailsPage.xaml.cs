@@ -395,6 +395,10 @@ namespace DranoZo.View
                                                 }
                                             }
                                         }
+                                        else
+                                        {
+                                            UserDialogs.Instance.HideLoading();
+                                        }
                                     }
                                 }
                                 else
