@@ -226,7 +226,7 @@ namespace DranoZo.View
             var Timestamp = Common.Instance.ConvertUtcWithMillisecondTImeZoneFormat(DateTime.UtcNow);
 
             var apiRes = await RestService.Instance.JobEvents_ResponseAsync("delivered", _currentOrder.JobID, App.CurrentDriver.Driverid, _currentOrder.OrderID, "delivered", Timestamp, App.CurrentDriver.DriverToken, lat, lon, "", "", "", _currentOrder, _jobViewModel);
-            if (apiRes == null)
+            if (apiRes != null && apiRes.Status)
             {
                 await OrderDeliveredDone(apiRes, jvm);
             }
