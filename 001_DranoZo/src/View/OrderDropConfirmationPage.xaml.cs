@@ -86,7 +86,7 @@ namespace DranoZo.View
                         // The first of them becomes the current order.
                         var orders = _jobViewModel.ListOfOrders.Where(x => x.Status == "picked" || x.Status == "order_Ongoing").ToList();
                         _orderList = new ObservableCollection<Orders>(orders);
-                        _currentOrder = _orderList.FirstOrDefault();
+                        _currentOrder = _orderList.FirstOrDefault() ?? _jobViewModel.ListOfOrders[_jobViewModel.ListOfOrders.Count - 1];
                         orderIndex = _jobViewModel.ListOfOrders.FindIndex(a => a.OrderID == _currentOrder.OrderID);
                     }
                     else
@@ -398,14 +398,14 @@ namespace DranoZo.View
 
             UserDialogs.Instance.HideLoading();
             // When orders are still "order_Ongoing", "confirmed" or "out_for_delivery", the driver
-            // goes to the return reason page for the first order in the job. Otherwise the driver
+            // goes to the return reason page for the first of those orders. Otherwise the driver
             // goes back to the menu.
             if (jvm.ListOfOrders != null && jvm.ListOfOrders.Count > 0)
             {
                 var orderList1 = jvm.ListOfOrders.Where(x => x.Status == "order_Ongoing" || x.Status == "confirmed" || x.Status == "out_for_delivery").ToList();
                 if (orderList1 != null && orderList1.Count > 0)
                 {
-                    await Application.Current.MainPage.Navigation.PushAsync(new OrderReturnReasonPage(jvm, jvm.ListOfOrders[0].OrderID, false));
+                    await Application.Current.MainPage.Navigation.PushAsync(new OrderReturnReasonPage(jvm, orderList1[0].OrderID, false));
                 }
                 else
                 {
