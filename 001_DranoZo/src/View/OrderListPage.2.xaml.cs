@@ -39,8 +39,7 @@ namespace DranoZo.View
                             JobEventResponseViewModel jobEventResponse = JobEventResponse.Result;
 
                             // The guard covers only the mask numbers; OrderCount below reads
-                            // jobEventResponse again and throws if it is null, which ends in the
-                            // catch block.
+                            // jobEventResponse with a null-conditional, so a null result gives 0.
                             if (jobEventResponse != null)
                             {
                                 Common.Instance.GetCustomerMaskNumber(jobEventResponse.CustomerMaskNumbers, _jobViewModel);
@@ -48,7 +47,7 @@ namespace DranoZo.View
 
                             // Convert.ToInt32 gives 0 for a null value, so a missing count still
                             // reaches IsNewOrderAvailable.
-                            int OrderCount = Convert.ToInt32(jobEventResponse.OrderCount);
+                            int OrderCount = Convert.ToInt32(jobEventResponse?.OrderCount);
                             List<Orders> lstOrders =  await Common.Instance.IsNewOrderAvailable(_jobViewModel, OrderCount);
 
                             if(lstOrders != null)
@@ -83,17 +82,15 @@ namespace DranoZo.View
                                 }
                             }
                             #region  Insert In Ongoing Delivery
-                            // ConfigureAwait(false) means the rest of this method, including the
-                            // dialogs and PushAsync below, is not guaranteed to resume on the
-                            // captured UI context.
+                            // ConfigureAwait(true) resumes the rest of this method, including the
+                            // dialogs and PushAsync below, on the captured UI context.
                             await Common.Instance.SetOngoingDeliveryDetails(_jobViewModel, nameof(StoreRoutePage), _jobViewModel.ListOfOrders, false, false,
-                                false, false, -1,"","","","","", null, new DateTime(),"").ConfigureAwait(false);
+                                false, false, -1,"","","","","", null, new DateTime(),"").ConfigureAwait(true);
                             #endregion
 
                             // Reads the field, not lstOrders: when the refresh returns null, order
                             // keeps the list held before this call, so navigation can still happen
-                            // on stale orders. Because of ConfigureAwait(false) on the call above,
-                            // this point may run off the UI thread.
+                            // on stale orders.
                             if (order.Count > 0)
                             {
                                 UserDialogs.Instance.HideLoading();
