@@ -353,7 +353,7 @@ namespace DranoZo.View
                                                 Common.Instance.GetCustomerMaskNumber(result.CustomerMaskNumbers, _jobViewModel);
                                             }
 
-                                            var iOrderCount = Convert.ToInt32(result.OrderCount);
+                                            var iOrderCount = Convert.ToInt32(result?.OrderCount);
 
                                             // If the server reports more orders than are held
                                             // locally, the refreshed list replaces both the view
@@ -394,7 +394,7 @@ namespace DranoZo.View
                                             // The ongoing delivery is recorded against
                                             // "StoreRoutePage" so the app can resume on the route
                                             // screen.
-                                            await Common.Instance.SetOngoingDeliveryDetails(_jobViewModel, "StoreRoutePage", _jobViewModel.ListOfOrders).ConfigureAwait(false);
+                                            await Common.Instance.SetOngoingDeliveryDetails(_jobViewModel, "StoreRoutePage", _jobViewModel.ListOfOrders);
 
                                             if (order.Count > 0)
                                             {
@@ -406,7 +406,7 @@ namespace DranoZo.View
                                                 // pickup address is used as the destination.
                                                 if (order[0].PickupLatitude != 0 && order[0].PickupLongitude != 0)
                                                 {
-                                                    pickupDestination = string.Format("{0},{1}", order[0].PickupLatitude, order[0].PickupLongitude);
+                                                    pickupDestination = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1}", order[0].PickupLatitude, order[0].PickupLongitude);
                                                 }
 
                                                 Page storeRoutePage = null;
