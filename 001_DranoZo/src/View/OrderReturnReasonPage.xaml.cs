@@ -394,8 +394,8 @@ namespace DranoZo.View
                     if (EssentialHelper.Instance.IsNetworkAvailable())
                     {
                         // Automatic cases preset the reason in LoadReasonDropDown. Otherwise it is
-                        // read from the picker on the first tap and kept for later taps.
-                        if (_selectedReason == null)
+                        // read from the picker and kept for later taps once it is valid.
+                        if (_selectedReason == null || _selectedReason.ReturnReasonId <= 0)
                         {
                             _selectedReason = GetReturnReason();
                         }
@@ -478,7 +478,7 @@ namespace DranoZo.View
                     Common.Instance.WriteDriverActionLog(_strModuleName, "StartNextorder button Click", "StartNextorder button enable", "action Start", false);
                     if (EssentialHelper.Instance.IsNetworkAvailable())
                     {                      
-                        if (_selectedReason == null)
+                        if (_selectedReason == null || _selectedReason.ReturnReasonId <= 0)
                         {
                             _selectedReason = GetReturnReason();
                         }
