@@ -363,9 +363,10 @@ namespace DranoZo.View
                 Helper.Common.Instance.WriteDriverActionLog(_strModuleName, AppResources.OrderDropCompleteActionLog, response.Message);
 
 
-                // Continues to the next page or completes the job depending on what is left in
-                // ListOfOrders.
-                await StartNextOrderAction(_jobViewModel);
+                // Only the handler that finds no return order left continues to the next page or
+                // completes the job, depending on what is left in ListOfOrders.
+                if (_orderList == null || !_orderList.Any(x => x.Status == "ReturnOrder"))
+                    await StartNextOrderAction(_jobViewModel);
 
             }
             catch (Exception ex)
