@@ -153,7 +153,7 @@ namespace DranoZo.View
                 Common.Instance.WriteDriverActionLog(_strModuleName, "btnResumeDelivery_Click", "Button Resume Delivery Click", "", false);
                 Button button = sender as Button;
                 var vm = button.BindingContext as ResumeOrders;
-                SetResumeButtonText(button);
+                SetResumeButtonText(button, _pendingDelivery != null && "ThankYouPage".Equals(_pendingDelivery.CurrentUIScreen));
 
                 // The branch follows the button text just refreshed above. Resume text resumes the
                 // job; anything else is the back-to-dashboard path.
@@ -399,8 +399,10 @@ namespace DranoZo.View
                     await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.SelectOptionMsg, AppResources.Ok);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                UserDialogs.Instance.HideLoading();
+                Common.Instance.SendExceptionMail(_strModuleName, ex);
                 
             }
         }
