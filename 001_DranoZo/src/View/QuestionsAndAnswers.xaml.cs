@@ -51,6 +51,7 @@ namespace DranoZo.View
 
                 ListData = await App.Database.Faq.GetDataAsync();
 
+                EntriesStackLayout.Children.Clear();
                 LoadUI(ListData);
                 // Hidden only after the rows are built, so the indicator covers both the read and
                 // the layout.
@@ -60,6 +61,7 @@ namespace DranoZo.View
             {
                 // The method is async void, so an exception is caught here; no caller could
                 // observe it.
+                Acr.UserDialogs.UserDialogs.Instance.HideLoading();
                 Common.Instance.SendExceptionMail(this._strModuleName, ex);
             }
         }
