@@ -47,7 +47,7 @@ namespace DranoZo.View
 						SetAppBuildParameter("Pilot");
 						break;
 					case 3:
-						SetAppBuildParameter("LOADTEST_");
+						SetAppBuildParameter("LoadTest");
 						break;
 					case 4:
 						SetAppBuildParameter("Staging");
