@@ -422,7 +422,7 @@ namespace DranoZo.View
             Common.Instance.WriteDriverActionLog(_strModuleName, "SetGoogleMap", "StoreAddress" + StoreAddress);
 
             // A null location becomes "0,0" rather than an empty string.
-            string strCurrentAddress = (App.UserCurrentLocation != null ? App.UserCurrentLocation.Latitude.ToString() : "0") + "," + (App.UserCurrentLocation != null ? App.UserCurrentLocation.Longitude.ToString() : "0");
+            string strCurrentAddress = (App.UserCurrentLocation != null ? App.UserCurrentLocation.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture) : "0") + "," + (App.UserCurrentLocation != null ? App.UserCurrentLocation.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture) : "0");
 
             Common.Instance.RemoveChildViewFromStackLayout(StackMap, 0, true);
 
@@ -476,7 +476,7 @@ namespace DranoZo.View
             // Callers wait a fixed two seconds here after the map is added.
             await Task.Delay(2000);
 
-            if (string.IsNullOrEmpty(strCurrentAddress == null ? "" : strCurrentAddress.Replace(",", "")))
+            if (App.UserCurrentLocation == null)
             {
                 await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.StoreRoutePageCouldNotGetCurrentLocation, AppResources.Ok);
             }
