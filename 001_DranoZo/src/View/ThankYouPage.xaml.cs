@@ -159,9 +159,9 @@ namespace DranoZo.View
             try
             {
                 Common.Instance.WriteDriverActionLog(_strModuleName, "StartJob_Clicked", "Start Job clicked","", false);
-                // Disabled to stop a second tap starting the same step twice; only the failure
-                // paths of UpdateJobCompleteEvent turn it back on, and OnAppearing does so when
-                // the page shows again.
+                // Disabled to stop a second tap starting the same step twice; the failure paths
+                // of UpdateJobCompleteEvent and the catch below turn it back on, and OnAppearing
+                // does so when the page shows again.
                 btnStartNextDelivery.IsEnabled = false;
                 App.IsSyncJobList = true;
                 if (_currentOrder != null)
@@ -189,6 +189,8 @@ namespace DranoZo.View
             }
             catch (Exception ex)
             {
+                UserDialogs.Instance.HideLoading();
+                btnStartNextDelivery.IsEnabled = true;
                 Common.Instance.SendExceptionMail(_strModuleName, ex);
             }
         }
