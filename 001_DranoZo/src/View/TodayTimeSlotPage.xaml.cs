@@ -292,6 +292,10 @@ namespace DranoZo.View
                             UserDialogs.Instance.HideLoading();
                             await Application.Current.MainPage.DisplayAlert(AppResources.TitleError, Common.Instance.GetValueFromKeyError(response.Errors), AppResources.Ok);
                         }
+                        else
+                        {
+                            UserDialogs.Instance.HideLoading();
+                        }
                     }
                     else
                     {
