@@ -265,6 +265,7 @@ namespace DranoZo.View
                         Common.Instance.WriteDriverActionLog(_strModuleName, "btnProceed_Clicked", "baseUrl/Driver/VerifySmsCode", log, false);
                         UserDialogs.Instance.HideLoading();
                     }
+                    UserDialogs.Instance.HideLoading();
                 }
                 else
                 {
@@ -332,6 +333,7 @@ namespace DranoZo.View
 
                         string log = "Status:" + response.Status + ":: " + "Result:" + response.Result + "Message:" + response.Message;
                         Common.Instance.WriteDriverActionLog(_strModuleName, "btnProceed1_Clicked", "baseUrl/Driver/ForgotPassword", log, false);
+                        UserDialogs.Instance.HideLoading();
                     }
                     else
                     {
@@ -442,7 +444,7 @@ namespace DranoZo.View
                         await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.VerifyPhoneNumberVerificationCodeSent, AppResources.Ok);
                         UserDialogs.Instance.HideLoading();
                     }
-                    else if (!string.IsNullOrEmpty(response.Errors[0].Message))
+                    else if (response.Errors?.Count > 0 && !string.IsNullOrEmpty(response.Errors[0].Message))
                     {
                         UserDialogs.Instance.HideLoading();
                         await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, response.Errors[0].Message, AppResources.Ok);
@@ -452,6 +454,7 @@ namespace DranoZo.View
                     string log = "Status:" + response.Status + ":: " + "Result:" + response.Result + "Message:" + response.Message;
                     Common.Instance.WriteDriverActionLog(_strModuleName, "ForgetpasswordOtp_Tapped", "baseUrl/Driver/ForgotPassword", log, false);
                 }
+                UserDialogs.Instance.HideLoading();
             }
         }
 
@@ -518,8 +521,8 @@ namespace DranoZo.View
                 if (EssentialHelper.Instance.IsNetworkAvailable())
                 {
                     string imgPath = "" ;
-                    // Photos are matched by a "<driverid>_DriverProfile" name prefix. Example:
-                    // driver 57 gives "57_DriverProfile". With no current driver, the prefix
+                    // Photos are matched by the name "<driverid>_DriverProfile". Example:
+                    // driver 57 gives "57_DriverProfile". With no current driver, the name
                     // "0_DriverProfile" is used.
                     string OldImgPath = (App.CurrentDriver == null ? "0" : App.CurrentDriver.Driverid.ToString()) + "_DriverProfile";
                     UserDialogs.Instance.ShowLoading(AppResources.MsgPbLoading);
@@ -528,7 +531,7 @@ namespace DranoZo.View
                     Models.Photo selectedPhoto = null;
                     // When several photos match, the last one in the list wins.
                     foreach (Models.Photo item in photos){
-                        if (item.System_Name.Contains(OldImgPath)){
+                        if (item.System_Name == OldImgPath){
                             selectedPhoto = item;
                         }
                     }
