@@ -207,9 +207,10 @@ namespace DranoZo.ViewModels
             }
             catch (Exception ex)
             {
-                // Exceptions are only reported; the loading dialog is not hidden here, so a throw
-                // after ShowLoading leaves the spinner showing.
+                // Exceptions are reported, and the loading dialog is hidden so a throw after
+                // ShowLoading does not leave the spinner showing.
                 Common.Instance.SendExceptionMail(_strModuleName, ex);
+                UserDialogs.Instance.HideLoading();
             }
         }
 
