@@ -113,8 +113,8 @@ namespace DranoZo.ViewModels
         private static string _strModuleName = "AddDebitDetailsPageViewModel";
 
         /// <summary>
-        /// Every failure branch hides the loading dialog before it shows its alert; a thrown
-        /// exception skips this, so the spinner stays up.
+        /// Every failure branch hides the loading dialog before it shows its alert; the catch
+        /// hides it too when an exception is thrown.
         /// </summary>
         private async Task AddDebitCardInfoSubmit()
         {
@@ -225,6 +225,7 @@ namespace DranoZo.ViewModels
             }
             catch (Exception ex)
             {
+                UserDialogs.Instance.HideLoading();
                 Common.Instance.SendExceptionMail(_strModuleName, ex);
             }
         }
@@ -258,13 +259,12 @@ namespace DranoZo.ViewModels
         }
 
         /// <summary>
-        /// Builds the expiry as the current day of the month in the given month of 20YY, clamped to
-        /// the last day of that month. Example: today is the 31st and the input is "02"/"27", which
-        /// gives 28 Feb 2027. The card passes only while that moment is later than now.
+        /// Builds the expiry as the start of the day after the last day of the given month of 20YY.
+        /// Example: the input "02"/"27" gives 1 Mar 2027. The card passes only while that moment is
+        /// later than now.
         /// </summary>
         private bool ValidateExpiryDate()
         {
-            int dayOfMonth = DateTime.Now.Day;
             if (!string.IsNullOrEmpty(Month) && !string.IsNullOrEmpty(Year))
             {
                 DateTime dtExpiry = new DateTime();
@@ -278,7 +278,7 @@ namespace DranoZo.ViewModels
                 int year = Convert.ToInt32("20" + Year);
                 if (month >= 1 && month <= 12)
                 {
-                    dtExpiry = new DateTime(year, month, Math.Min(dayOfMonth, DateTime.DaysInMonth(year, month)));
+                    dtExpiry = new DateTime(year, month, DateTime.DaysInMonth(year, month)).AddDays(1);
                     IsMonthvalidated = true;
                 }
                 else
