@@ -197,6 +197,10 @@ string description;
             {
                 Common.Instance.SendExceptionMail(_strModuleName, ex);
             }
+            finally
+            {
+                UserDialogs.Instance.HideLoading();
+            }
         }
 
         /// <summary>
@@ -226,10 +230,9 @@ string description;
                             {
                                 resultAreaVmList = reponse.Result.Regionarea;
                                 var areaData = ConvertListToAreaTableList(resultAreaVmList);
-                                // The insert task is not awaited: this logs the task object rather
-                                // than a count, and an insert failure is never caught here. The
-                                // loading dialog is hidden only on a successful status.
-                                Common.Instance.WriteOutputLog(App.Database.Area.InsertAllAsync(areaData) + " Area added in local db");
+                                // The insert is awaited so the count is logged and an insert
+                                // failure is caught below. The loading dialog is always hidden on exit.
+                                Common.Instance.WriteOutputLog(await App.Database.Area.InsertAllAsync(areaData) + " Area added in local db");
                             }
                         }
                         string str = "Status:" + reponse.Status + ":: " + "Result:" + reponse.Result + "Message:" + reponse.Message;
@@ -240,6 +243,10 @@ string description;
             catch (Exception ex)
             {
                 Common.Instance.SendExceptionMail(_strModuleName, ex);
+            }
+            finally
+            {
+                UserDialogs.Instance.HideLoading();
             }
             return resultAreaVmList;
         }
