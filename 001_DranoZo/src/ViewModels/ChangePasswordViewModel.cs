@@ -156,6 +156,11 @@ namespace DranoZo.ViewModels
                                 }
                             }
                         }
+                        else
+                        {
+                            UserDialogs.Instance.HideLoading();
+                            await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.cannotConnectToServer, AppResources.Ok);
+                        }
                     }
                     else
                     {
