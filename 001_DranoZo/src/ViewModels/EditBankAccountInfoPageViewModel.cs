@@ -36,8 +36,8 @@ namespace DranoZo.ViewModels
         private bool isShowBankName;
         private DriverStripeNotification _driverStripeNotification;
         /// <summary>
-        /// True when any field still holds an "X". The masked prefix from the constructor contains
-        /// one, so it stays true until the driver retypes the values.
+        /// True when the routing or account number still holds an "X". The masked account number
+        /// from the constructor contains one, so it stays true until the driver retypes it.
         /// </summary>
         private bool IsContainsEncodedValue;
 
@@ -166,8 +166,8 @@ namespace DranoZo.ViewModels
 
         /// <summary>
         /// Each branch that ends the flow hides the loading dialog before showing its alert, so the
-        /// spinner never covers the alert. The catch block only reports the exception and does not
-        /// hide the spinner.
+        /// spinner never covers the alert. The catch block reports the exception and also hides
+        /// the spinner.
         /// </summary>
         private async Task BankAccountSubmit()
         {
@@ -279,7 +279,7 @@ namespace DranoZo.ViewModels
                                         }
                                         else if (responseViewModel.Status == false)
                                         {
-
+                                            UserDialogs.Instance.HideLoading();
                                             await App.Current.MainPage.DisplayAlert(AppResources.TitleAlert, responseViewModel.Message, AppResources.Ok);
                                         }
                                     }
@@ -287,6 +287,7 @@ namespace DranoZo.ViewModels
                                     {
                                         // A null response is treated as a network failure rather
                                         // than a server rejection.
+                                        UserDialogs.Instance.HideLoading();
                                         await App.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.MsgCheckInternet, AppResources.Ok);
                                     }
                                 }
@@ -319,6 +320,7 @@ namespace DranoZo.ViewModels
             catch (Exception ex)
             {
                 Common.Instance.SendExceptionMail(_strModuleName, ex);
+                UserDialogs.Instance.HideLoading();
             }
         }
         /// <summary>
@@ -336,9 +338,9 @@ namespace DranoZo.ViewModels
                     if (AccountNumber == CnfrmAccountNumber) IsAccNumberValidated = true;
                     else IsAccNumberValidated = false;
 
-                    // Only an uppercase "X" counts, since Contains is case-sensitive. Because the
-                    // holder name is checked too, any real name with a capital X is rejected.
-                    if (RoutingNumber.Contains("X") || AccountNumber.Contains("X") || AccountHolderName.Contains("X"))
+                    // Only an uppercase "X" counts, since Contains is case-sensitive. The holder
+                    // name is not checked, so a real name with a capital X is accepted.
+                    if (RoutingNumber.Contains("X") || AccountNumber.Contains("X"))
                         IsContainsEncodedValue = true;
                     else
                         IsContainsEncodedValue = false;
