@@ -391,13 +391,11 @@ namespace DranoZo.ViewModels
                         var photoList = App.Database.Photo.GetDataAsync().Result;
                         Models.Photo driverProfilePhoto = null;
 
-                        // Every photo whose System_Name contains "<driverId>_DriverProfile"
-                        // matches, and the last match in list order wins. A driver id that is a
-                        // prefix of another, such as 1 and 11, can therefore match the other
-                        // driver's photo.
+                        // Only a photo whose System_Name equals "<driverId>_DriverProfile"
+                        // matches, and the last match in list order wins.
                         foreach (var photo in photoList)
                         {
-                            if (photo.System_Name.Contains(System_Name))
+                            if (photo.System_Name == System_Name)
                             {
                                 driverProfilePhoto = photo;
                             }
