@@ -173,6 +173,7 @@ namespace DranoZo.ViewModels
         }
 
         DriverStripeNotification _driverStripeNotification;
+        string _storedSSNLast4;
         /// <summary>
         /// The three validation flags are recomputed only inside ValidateFields, so they reflect
         /// the state at the last submit, not the current field values.
@@ -204,9 +205,10 @@ namespace DranoZo.ViewModels
                     // filled.
                     this.FirstName = _driverStripeNotification.StripeAccountDetails.FirstName;
                     this.LastName = _driverStripeNotification.StripeAccountDetails.LastName;
-                    // The stored tax number is overwritten with a nine-character mask before being
-                    // copied into SSN, so the field starts at the nine characters the length check
-                    // expects.
+                    // The stored tax number is kept aside, then overwritten with a nine-character
+                    // mask before being copied into SSN, so the field starts at the nine characters
+                    // the length check expects.
+                    _storedSSNLast4 = _driverStripeNotification.StripeAccountDetails.SSNLast4;
                     _driverStripeNotification.StripeAccountDetails.SSNLast4 = "XXXXXXXXX";
                     this.City = _driverStripeNotification.StripeAccountDetails.City;
                     this.Zip = _driverStripeNotification.StripeAccountDetails.Zip;
@@ -261,9 +263,10 @@ namespace DranoZo.ViewModels
                         await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.SelectedStateError, AppResources.Ok);
                         return;
                     }
-                    // Takes the last four characters; for example a nine-character "123456789"
-                    // gives "6789". Input of three or fewer characters is passed through whole.
-                    var last4SSn = SSN.Length > 3 ? SSN.Substring(SSN.Length - 4, 4) : SSN;
+                    // When the number was changed, takes the last four characters; for example a
+                    // nine-character "123456789" gives "6789". Input of three or fewer characters
+                    // is passed through whole. Otherwise the stored last four are kept.
+                    var last4SSn = IsSSNChanged ? (SSN.Length > 3 ? SSN.Substring(SSN.Length - 4, 4) : SSN) : _storedSSNLast4;
                     var state = Common.Instance.GetStateCode(SelectedState);
                     StripeTokenHelper stripeTokenHelper = new StripeTokenHelper();
 
@@ -363,6 +366,7 @@ namespace DranoZo.ViewModels
                                     }
                                     else
                                     {
+                                        UserDialogs.Instance.HideLoading();
                                         await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, responseViewModel.Message, AppResources.Ok);
                                     }
                                 }
@@ -371,6 +375,7 @@ namespace DranoZo.ViewModels
                             {
                                 // A null response from AddAccount is treated as a connectivity
                                 // failure.
+                                UserDialogs.Instance.HideLoading();
                                 await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.MsgCheckInternet, AppResources.Ok);
                             }
                         }
@@ -385,7 +390,9 @@ namespace DranoZo.ViewModels
             }
             catch (Exception exp)
             {
+                UserDialogs.Instance.HideLoading();
                 Common.Instance.SendExceptionMail(_strModuleName, exp, "", "");
+                await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.cannotConnectToServer, AppResources.Ok);
             }
         }
 

@@ -63,13 +63,11 @@ namespace DranoZo.ViewPages
                     }
                     if (driverStripeNotification.StripeAccountDetails != null)
                     {
-                        // The stored SSNLast4 on the shared notification object is overwritten
-                        // with a fixed mask, so the real value never reaches txtSSN, and any later
-                        // reader of this object, including EditYourInfo, sees only the mask.
-                        _driverStripeNotification.StripeAccountDetails.SSNLast4 = "XXX-XX-XXXX";
+                        // Only the field shows the fixed mask; the stored SSNLast4 stays on the
+                        // shared object for EditYourInfo.
                         txtFirstName.Text = _driverStripeNotification.StripeAccountDetails.FirstName;
                         txtLastName.Text = _driverStripeNotification.StripeAccountDetails.LastName;
-                        txtSSN.Text = _driverStripeNotification.StripeAccountDetails.SSNLast4;
+                        txtSSN.Text = "XXX-XX-XXXX";
                         // A missing birth date leaves the field null rather than failing; a
                         // present one shows as month/day/year, e.g. 03/07/1990.
                         txtDOB.Text = _driverStripeNotification.StripeAccountDetails.DateOfBirth?.ToString("MM/dd/yyyy");
