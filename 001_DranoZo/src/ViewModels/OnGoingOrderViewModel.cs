@@ -97,18 +97,20 @@ namespace DranoZo.ViewModels
                     // words are replaced.
                     duration = duration.Replace(" ", "");
 
-                    if (duration.Contains("hours"))
+                    bool isHours = false;
+                    if (duration.Contains("hour"))
                     {
-                        duration = duration.Replace("hours", "@");
+                        isHours = true;
+                        duration = duration.Replace("hours", "@").Replace("hour", "@");
                     }
-                    if (duration.Contains("mins"))
+                    if (duration.Contains("min"))
                     {
-                        duration = duration.Replace("mins", "@");
+                        duration = duration.Replace("mins", "@").Replace("min", "@");
                     }
 
                     string[] arrString = duration.Split(new char[] { '@' });
                     // Three or more parts mean hours and minutes; two parts mean a single number,
-                    // which is added as minutes even when its unit was "hours".
+                    // which is added as hours or minutes according to its unit.
                     if (arrString.Length > 2)
                     {
                         if (!string.IsNullOrEmpty(arrString[0]))
@@ -124,7 +126,7 @@ namespace DranoZo.ViewModels
                     else if (arrString.Length > 1)
                     {
 
-                        totalMin = totalMin + Common.Instance.ConvertStringToInt(arrString[0]);
+                        totalMin = totalMin + Common.Instance.ConvertStringToInt(arrString[0]) * (isHours ? 60 : 1);
                     }
 
                     // With no unit word found, totalMin stays 0 and the ETA is the current time.
