@@ -5,6 +5,7 @@ using DranoZo.Services;
 using DranoZo.Validation;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
@@ -206,8 +207,8 @@ namespace DranoZo.ViewModels
                 orders.Priority = orderDetails.Priority;
                 orders.Market = String.IsNullOrEmpty(orderDetails.Market) ? "" : orderDetails.Market;
                 orders.Status = orderDetails.Status.name;
-                orders.DeliveryLatitude = string.IsNullOrEmpty(orderDetails.Dropoff_latitude) ? 0 : Convert.ToDouble(orderDetails.Dropoff_latitude);
-                orders.DeliveryLongitude = string.IsNullOrEmpty(orderDetails.Dropoff_longitude) ? 0 : Convert.ToDouble(orderDetails.Dropoff_longitude);
+                orders.DeliveryLatitude = string.IsNullOrEmpty(orderDetails.Dropoff_latitude) ? 0 : Convert.ToDouble(orderDetails.Dropoff_latitude, CultureInfo.InvariantCulture);
+                orders.DeliveryLongitude = string.IsNullOrEmpty(orderDetails.Dropoff_longitude) ? 0 : Convert.ToDouble(orderDetails.Dropoff_longitude, CultureInfo.InvariantCulture);
                 orders.DropoffAddress = String.IsNullOrEmpty(orderDetails.Dropoff_address) ? string.Empty : orderDetails.Dropoff_address;
                 orders.DropoffAddressNavigation = String.IsNullOrEmpty(orderDetails.Dropoff_address_navigation) ? string.Empty : orderDetails.Dropoff_address_navigation;
                 orders.PeakHourBonus = String.IsNullOrEmpty(orderDetails.PeakHourBonus) ? "0" : orderDetails.PeakHourBonus;
@@ -277,8 +278,8 @@ namespace DranoZo.ViewModels
                 }
                 orders.PickupAddress = orderDetails.Pickup_address;
                 orders.PickupAddressNavigation = orderDetails.Pickup_address_navigation;
-                orders.PickupLatitude = string.IsNullOrEmpty(orderDetails.Pickup_latitude) ? 0 : Convert.ToDouble(orderDetails.Pickup_latitude);
-                orders.PickupLongitude = string.IsNullOrEmpty(orderDetails.Pickup_longitude) ? 0 : Convert.ToDouble(orderDetails.Pickup_longitude);
+                orders.PickupLatitude = string.IsNullOrEmpty(orderDetails.Pickup_latitude) ? 0 : Convert.ToDouble(orderDetails.Pickup_latitude, CultureInfo.InvariantCulture);
+                orders.PickupLongitude = string.IsNullOrEmpty(orderDetails.Pickup_longitude) ? 0 : Convert.ToDouble(orderDetails.Pickup_longitude, CultureInfo.InvariantCulture);
                
                 if (orderDetails.Return_Notes != null)
                 {
