@@ -58,10 +58,10 @@ namespace DranoZo.ViewModels
                     }
                     if (EssentialHelper.Instance.IsNetworkAvailable())
                     {
-                        // Cast runs before the null checks used further down for selectedRegion,
-                        // so a null region throws here and ends in the catch block without any
-                        // alert.
-                        App.DriverSelectedRegionId = (int)selectedRegion.RegionId;
+                        // The region id is stored only when a region was chosen; the request
+                        // below sends an empty regionid otherwise.
+                        if (selectedRegion != null)
+                            App.DriverSelectedRegionId = (int)selectedRegion.RegionId;
                         // Every exit path below must call HideLoading, including the exception
                         // handler, or the spinner stays on screen.
                         UserDialogs.Instance.ShowLoading(AppResources.MsgPbLoading);
@@ -604,6 +604,7 @@ namespace DranoZo.ViewModels
                 if (photos != null && photos.Count > 0)
                 {
                     string driverId = driver == null ? "0" : driver.Driverid.ToString();
+                    int uploadedCount = 0;
                     foreach (Models.Photo photo in photos)
                     {
                         // Called before the null check on photo, so a null entry throws inside
@@ -629,19 +630,19 @@ namespace DranoZo.ViewModels
                                         string strStatus = response.Status.ToString();
                                         photo.DriverId = driverId;
                                         photo.UploadStatus = strStatus;
-                                        // UpdateAsync is not awaited, so the row update and the
-                                        // table deletion on the next line may run in either order.
-                                        App.Database.Photo.UpdateAsync(photo);
-                                        // Runs after the first successful upload. Later photos in
-                                        // this loop are still sent from the list already in
-                                        // memory.
-                                        App.Database.Photo.DeletePhotoTable();
+                                        // Awaited so the row update completes before the table
+                                        // can be cleared.
+                                        await App.Database.Photo.UpdateAsync(photo);
+                                        uploadedCount++;
                                         Common.Instance.WriteDriverActionLog(_strModuleName, AppResources.SignupActionLog, response.Message);
                                     }
                                 }
                             }
                         }
                     }
+                    // Cleared only once every stored photo has uploaded, so unsent photos remain.
+                    if (uploadedCount == photos.Count)
+                        App.Database.Photo.DeletePhotoTable();
                 }
             }
             catch (Exception ex)
