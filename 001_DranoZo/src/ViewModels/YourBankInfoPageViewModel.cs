@@ -325,6 +325,8 @@ namespace DranoZo.ViewModels
             catch (Exception ex)
             {
                 Common.Instance.SendExceptionMail(_strModuleName, ex, "", "D:\\NorlelixData\\Projects\\Dranozo_2017\\DranoZo\\DranoZo\\ViewModels\\YourBankInfoPageViewModel.cs", nameof(YourInfoNextCommand), 230);
+                UserDialogs.Instance.HideLoading();
+                await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.SomethingWentWrongPleaseTryAgain, AppResources.Ok);
             }
         }
 
