@@ -136,8 +136,8 @@ namespace DranoZo.ViewPages
                                 // A missing location becomes "0", and the check below treats "0"
                                 // in either coordinate as no GPS fix. A real coordinate of exactly
                                 // zero is handled the same way.
-                                var driverLatitude = driverLocation == null ? "0" : Convert.ToString(driverLocation.Latitude);
-                                var driverLongitude = driverLocation == null ? "0" : Convert.ToString(driverLocation.Longitude);
+                                var driverLatitude = driverLocation == null ? "0" : Convert.ToString(driverLocation.Latitude, System.Globalization.CultureInfo.InvariantCulture);
+                                var driverLongitude = driverLocation == null ? "0" : Convert.ToString(driverLocation.Longitude, System.Globalization.CultureInfo.InvariantCulture);
                                 if (!driverLatitude.Equals("0") && !driverLongitude.Equals("0"))
                                 {
                                     var datetime = Helper.Common.Instance.ConvertUtcWithMillisecondTImeZoneFormat(DateTime.UtcNow);
@@ -164,7 +164,7 @@ namespace DranoZo.ViewPages
                                                 // model only when the result is present.
                                                 Helper.Common.Instance.GetCustomerMaskNumber(eventResponseResult.CustomerMaskNumbers, _jobViewModel);
                                             }
-                                            var orderCount = Convert.ToInt32(eventResponseResult.OrderCount);
+                                            var orderCount = Convert.ToInt32(eventResponseResult?.OrderCount);
                                             // The server's order count is passed along with the
                                             // job to fetch the order list; a null list leaves both
                                             // ListOfOrders and the order field unchanged.
@@ -197,7 +197,7 @@ namespace DranoZo.ViewPages
                                                 }
                                             }
                                             //Insert Current Order
-                                            await Helper.Common.Instance.SetOngoingDeliveryDetails(_jobViewModel, "StoreRoutePage", _jobViewModel.ListOfOrders).ConfigureAwait(false);
+                                            await Helper.Common.Instance.SetOngoingDeliveryDetails(_jobViewModel, "StoreRoutePage", _jobViewModel.ListOfOrders);
 
                                             // Navigation to pickup needs at least one order;
                                             // otherwise the driver gets an alert and stays where
@@ -211,7 +211,7 @@ namespace DranoZo.ViewPages
                                                 // as "51.5,-0.12".
                                                 if (order[0].PickupLatitude != 0 && order[0].PickupLongitude != 0)
                                                 {
-                                                    destinationAddress = $"{order[0].PickupLatitude},{order[0].PickupLongitude}";
+                                                    destinationAddress = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1}", order[0].PickupLatitude, order[0].PickupLongitude);
                                                 }
                                                 Page storeRoutePage = null;
                                                 // Drivers allowed to edit vehicle details confirm
