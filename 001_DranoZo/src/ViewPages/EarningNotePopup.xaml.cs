@@ -80,10 +80,16 @@ namespace DranoZo.ViewPages
                     // When the support URL is not yet known, this tap only refreshes the settings
                     // and does not open anything; the user must tap again once the URL is loaded.
                     UserDialogs.Instance.ShowLoading(AppResources.MsgPbLoading);
-                    await Common.Instance.UpdateConfigSettingsAsync();
-                    // Skipped if the refresh throws, since the catch below does not hide the
-                    // loading indicator.
-                    UserDialogs.Instance.HideLoading();
+                    try
+                    {
+                        await Common.Instance.UpdateConfigSettingsAsync();
+                    }
+                    finally
+                    {
+                        // Runs even if the refresh throws, so the loading indicator is always
+                        // hidden.
+                        UserDialogs.Instance.HideLoading();
+                    }
                 }
             }
             catch (Exception ex)
