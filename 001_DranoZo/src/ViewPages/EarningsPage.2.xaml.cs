@@ -329,6 +329,7 @@ namespace DranoZo.ViewPages
             }
             catch (Exception exp)
             {
+                Acr.UserDialogs.UserDialogs.Instance.HideLoading();
             }
         }
 
