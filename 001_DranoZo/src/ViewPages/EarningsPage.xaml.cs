@@ -94,6 +94,7 @@ namespace DranoZo.ViewPages
                     stackMessageDataNotAvailable.IsVisible = true;
                     lblMessageDataNotAvailable.Text = AppResources.NoEarningsAvailableMessage;
                 }
+                BindingContext = vm;
                 SubscribeMessage();
             }
             catch (Exception ex)
@@ -115,11 +116,10 @@ namespace DranoZo.ViewPages
                 if (vm != null && _isConstructorCall)
                 {
                     SetUiAttributes();
-                    // The chart is sized from _pageHeight as it stands before SetPageSize below
-                    // refreshes it. It therefore uses the height given to the constructor, which
-                    // is 0 for the parameterless one.
-                    LoadCustomeEarningBarGraph();
+                    // The chart is sized from _pageHeight after SetPageSize refreshes it from
+                    // MainPage, so the parameterless constructor also gets a real height.
                     SetPageSize();
+                    LoadCustomeEarningBarGraph();
                     _isConstructorCall = false;
 
                     double framePadding = 25;
