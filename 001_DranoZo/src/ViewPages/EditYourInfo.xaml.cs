@@ -71,7 +71,7 @@ namespace DranoZo.ViewPages
         protected override async void OnAppearing()
         {
             base.OnAppearing();
-            await Init(_driverStripeNotification.StripeAccountDetails);
+            await Init(_driverStripeNotification?.StripeAccountDetails);
         }
 
         protected override void OnDisappearing()
