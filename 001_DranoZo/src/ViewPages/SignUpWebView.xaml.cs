@@ -83,12 +83,13 @@ namespace DranoZo.ViewPages
                 // starts.
                 await Task.Delay(500);
                 await PopupNavigation.Instance.PopAsync();
-                // If PopAsync throws, this line is skipped and the loading dialog stays up; the
-                // catch only mails the error.
+                // If PopAsync throws, this line is skipped and the catch hides the loading dialog
+                // and mails the error.
                 UserDialogs.Instance.HideLoading();
             }
             catch (Exception ex)
             {
+                UserDialogs.Instance.HideLoading();
                 Common.Instance.SendExceptionMail(_strModuleName, ex);
             }
         }
