@@ -72,7 +72,7 @@ namespace DranoZo.ViewPages {
         async void btnRetake_Clicked(object sender, EventArgs e) {
             try {
                 // This name must keep the "{Driverid}_StripeProof" form, because Submit finds the
-                // stored photo by a Contains match on it.
+                // stored photo by matching on it.
                 string strFileName = ((App.CurrentDriver == null ? "0" : Convert.ToString(App.CurrentDriver.Driverid)) + "_StripeProof");
                 // The capture is requested at the preview's current rendered size.
                 ImageSource img = await Common.Instance.CatchProofImageAsync(strFileName, (int)ImgDriversLicense.Width, (int)ImgDriversLicense.Height);
@@ -109,7 +109,7 @@ namespace DranoZo.ViewPages {
                             // none match, imgbyte ends as an empty array, and if the list is empty
                             // it stays null. Both cases fail the length check below.
                             foreach (var img in imgList) {
-                                if (img.System_Name.Contains(strFileName)) {
+                                if (IsProofFor(img.System_Name, strFileName)) {
                                     selectedImage = img;
                                     imageNaem = img.System_Name;
                                 }
@@ -190,6 +190,17 @@ namespace DranoZo.ViewPages {
             }
         }
 
+
+        private static bool IsProofFor(string systemName, string fileName) {
+            int i = systemName.IndexOf(fileName, StringComparison.Ordinal);
+            while (i >= 0) {
+                if (i == 0 || !char.IsDigit(systemName[i - 1])) {
+                    return true;
+                }
+                i = systemName.IndexOf(fileName, i + 1, StringComparison.Ordinal);
+            }
+            return false;
+        }
 
         /// <summary>
         /// Public entry for replacing the preview from outside this page. A null source keeps the
