@@ -250,8 +250,7 @@ namespace DranoZo.Droid
         /// </summary>
         protected override async void OnResume()
         {
-            // The receiver is registered on every resume but not unregistered in OnPause, so
-            // repeated resumes register it again.
+            // The receiver is registered on every resume and unregistered in OnPause.
             base.OnResume();
             // The receiver registration waits for this call to finish.
             await Common.Instance.CheckForNewDeliveryArriveForAndroid();
@@ -264,6 +263,13 @@ namespace DranoZo.Droid
         protected override void OnPause()
         {
             base.OnPause();
+            try
+            {
+                UnregisterReceiver(broadcastReceiver);
+            }
+            catch (Exception ex)
+            {
+            }
         }
 
 
@@ -332,8 +338,7 @@ namespace DranoZo.Droid
         }
 
         /// <summary>
-        /// Unsubscribes first so calling this twice does not add duplicate handlers for the two
-        /// location messages.
+        /// Unsubscribes first so calling this twice does not add duplicate handlers.
         /// </summary>
         private void SubscribeMessage()
         {
@@ -422,13 +427,18 @@ namespace DranoZo.Droid
 
         #region Methods For Popup Notification
         /// <summary>
-        /// Only the two location messages are removed; the other subscriptions from
-        /// SubscribeMessage remain on this instance.
+        /// Removes all subscriptions made in SubscribeMessage from this instance.
         /// </summary>
         private void UnsubscribeMessage()
         {
             MessagingCenter.Unsubscribe<IntentMessage>(this, "StartLocationBeatsService");
             MessagingCenter.Unsubscribe<IntentMessage>(this, "StopLocationBeatsService");
+            MessagingCenter.Unsubscribe<IntentMessage>(this, "StartSmsRetriever");
+            MessagingCenter.Unsubscribe<IntentMessage>(this, "OpenPermissionSetting");
+            MessagingCenter.Unsubscribe<IntentMessage>(this, "Android_API29");
+            MessagingCenter.Unsubscribe<IntentMessage>(this, "GenrateAndroidHashKey");
+            MessagingCenter.Unsubscribe<IntentMessage>(this, "ClearAppCache");
+            MessagingCenter.Unsubscribe<IntentMessage>(this, "BringAppBackGroundToForGround");
 
         }
 
@@ -733,9 +743,8 @@ namespace DranoZo.Droid
             var formattedValue = Newtonsoft.Json.JsonConvert.SerializeObject(messageDetails);
             intent.PutExtra("Data", formattedValue);
             intent.AddFlags(ActivityFlags.SingleTop);
-            // SetFlags replaces all flags, so the SingleTop added just before is dropped and only
-            // NewTask remains.
-            intent.SetFlags(ActivityFlags.NewTask);
+            // NewTask is added alongside SingleTop, so both flags are kept.
+            intent.AddFlags(ActivityFlags.NewTask);
             StartActivity(intent);
         }
         #endregion
