@@ -50,8 +50,11 @@ namespace DranoZo.Droid.Renderer
                     // Every editor gets the add-comment hint, whatever it is used for.
                     Control.Hint = AppResources.OrderDropConfirmationPageAddCommentPlaceholder;
                     // Clears the initial text so the placeholder shows as a hint. Any other
-                    // starting text is discarded as well.
-                    e.NewElement.Text = null;
+                    // starting text is kept.
+                    if (HaveComment)
+                    {
+                        e.NewElement.Text = null;
+                    }
                 }
 
             }
