@@ -23,7 +23,10 @@ namespace DranoZo.Droid.Services
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
             // Creates a new source on every start command and replaces the field.
-            _cts = new CancellationTokenSource();
+            var cts = new CancellationTokenSource();
+            var previous = _cts;
+            _cts = cts;
+            previous?.Cancel();
 
             Task.Run(() =>
             {
@@ -32,7 +35,7 @@ namespace DranoZo.Droid.Services
                     var countDown = new TaskCounter();
                     // Ticks once per second until one hour from now. Wait blocks this pool thread
                     // for the whole countdown.
-                    countDown.RunCounter(_cts.Token, TimeSpan.FromSeconds(1), DateTime.Now.AddMinutes(60)).Wait();
+                    countDown.RunCounter(cts.Token, TimeSpan.FromSeconds(1), DateTime.Now.AddMinutes(60)).Wait();
                 }
                 catch (OperationCanceledException)
                 {
@@ -41,7 +44,7 @@ namespace DranoZo.Droid.Services
                 {
                     // StopCountDown is sent only when cancellation was requested (by OnDestroy). A
                     // countdown that runs to the end sends nothing.
-                    if (_cts.IsCancellationRequested)
+                    if (cts.IsCancellationRequested && cts == _cts)
                     {
                         var message = new IntentMessage();
                         // Marshalled to the UI thread because MessagingCenter subscribers may
@@ -49,7 +52,7 @@ namespace DranoZo.Droid.Services
                         Device.BeginInvokeOnMainThread(() => { MessagingCenter.Send(message, "StopCountDown"); });
                     }
                 }
-            }, _cts.Token);
+            }, cts.Token);
             // Sticky asks Android to recreate the service after it is killed. A restart then calls
             // OnStartCommand again with a null intent.
             return StartCommandResult.Sticky;
