@@ -529,9 +529,9 @@ namespace XamSvg
             // preview has the image before it paints.
             if (IsLoadAsync && Site?.DesignMode != true)
             {
-                // The drawables are built on a thread-pool thread. Only the layout request is
-                // posted back to the UI thread through InvalidateLayout. The fields themselves are
-                // assigned on this worker thread.
+                // The drawables are built on a thread-pool thread. The fields are assigned on the
+                // UI thread through Post, and the layout request is then posted through
+                // InvalidateLayout.
                 Task.Run(() =>
                 {
                     var drawables = LoadDrawable(context, cancellationToken);
@@ -552,15 +552,20 @@ namespace XamSvg
                     // newer Load never overwrites that newer result.
                     if (!cancellationToken.IsCancellationRequested && drawables != null)
                     {
-                        // The state drawables are assigned before SetImage, because SetImage runs
-                        // ConfigureBounds, which sizes all three drawables to the same rectangle.
-                        ImageDisabledDrawable = drawables.Item3;
-                        ImageSelectedDrawable = drawables.Item2;
-                        var change2 = SetImage(drawables.Item1);
-                        // Drawables created after layout direction was resolved have to be told
-                        // the direction now, or mirroring would not apply to them.
-                        ResolveLayoutDirection();
-                        InvalidateLayout(change2, cancellationToken);
+                        Post(() =>
+                        {
+                            if (cancellationToken.IsCancellationRequested)
+                                return;
+                            // The state drawables are assigned before SetImage, because SetImage runs
+                            // ConfigureBounds, which sizes all three drawables to the same rectangle.
+                            ImageDisabledDrawable = drawables.Item3;
+                            ImageSelectedDrawable = drawables.Item2;
+                            var change2 = SetImage(drawables.Item1);
+                            // Drawables created after layout direction was resolved have to be told
+                            // the direction now, or mirroring would not apply to them.
+                            ResolveLayoutDirection();
+                            InvalidateLayout(change2, cancellationToken);
+                        });
                     }
                 });
             }
