@@ -163,7 +163,7 @@ namespace XamSvg
 
 			Log?.LogTrace("Resource ID: {SvgId}, Svg Serial: {Serial} - Draw invoked, fillMode {FillMode}, width {Width}, height {Height}, x {X}, y {Y}, w {SvgWidth}, h {SvgHeight}, rtlMirror {RtlMirror}, autoMirrored {AutoMirrored}, layoutDirection {LayoutDirection}", SvgId, _serial, this.FillMode, this._scaledWidth, this._scaledHeight, this._x, this._y, this._svgBounds.Width(), this._svgBounds.Height(), autoMirror, this._autoMirrored, this.MyLayoutDirection);
 
-			// RestoreToCount at the end undoes the mirroring matrix set below.
+			// RestoreToCount at the end undoes the mirroring matrix concatenated below.
 			var saveCount = canvas.Save ();
 
 			if (autoMirror)
@@ -173,7 +173,7 @@ namespace XamSvg
 				this._matrix.Reset();
 				this._matrix.PostTranslate(_bounds.Width(), 0);
 				this._matrix.PreScale(-1, 1);
-				canvas.Matrix = this._matrix;
+				canvas.Concat(this._matrix);
 			}
 
 			//HACK: on hardware-accelerated canvases before Android P the picture is
