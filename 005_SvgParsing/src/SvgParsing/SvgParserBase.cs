@@ -310,7 +310,7 @@ namespace SvgParsing
 			{
 				// With a split limit of 4, any extra values stay joined to the fourth part, which
 				// then fails to parse and leaves the height unset.
-				string[] parts = viewBox.Split(new char[] { ' ' }, 4, StringSplitOptions.RemoveEmptyEntries);
+				string[] parts = viewBox.Split(new char[] { ' ', ',', '\t', '\n', '\r' }, 4, StringSplitOptions.RemoveEmptyEntries);
 				if (parts != null && parts.Length == 4)
 				{
 					if (float.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float value))
@@ -442,8 +442,8 @@ namespace SvgParsing
 		{
 			GradientStop stop = shapeFactory.ReadGradientStop(CreateContext(attributes, false));
 			// A stop outside any gradient, or inside one without an id, leaves currentShape null,
-			// and adding to it then throws.
-			currentShape.A(stop);
+			// and the stop is then dropped.
+			currentShape?.A(stop);
 		}
 
 		private void OnSymbolOpen(Dictionary<string, string> attributes)
