@@ -54,16 +54,24 @@ namespace SvgParsing
 		{
 			if (x < contentBounds.Left)
 			{
+				if (contentBounds.Left < float.MaxValue)
+				{
+					contentBounds.Width = contentBounds.Right - x;
+				}
 				contentBounds.X = x;
 			}
-			// Width and height are recomputed from the current origin, so moving X or Y left or up
-			// also grows the size on the next point.
+			// Moving X or Y left or up keeps the right and bottom edges; width and height are
+			// recomputed from the current origin when a point lies further right or down.
 			if (x > contentBounds.Right)
 			{
 				contentBounds.Width = x - contentBounds.X;
 			}
 			if (y < contentBounds.Top)
 			{
+				if (contentBounds.Top < float.MaxValue)
+				{
+					contentBounds.Height = contentBounds.Bottom - y;
+				}
 				contentBounds.Y = y;
 			}
 			if (y > contentBounds.Bottom)
