@@ -613,17 +613,15 @@ namespace DranoZo.Droid.Renderer
             // between split the route into extra legs.
             var objPointRoute = objRoutes.routes[0].legs[0];
             int LastElement = objRoutes.routes[0].legs.Count - 1;
-            // Round-tripping through an invariant string leaves the value unchanged but fails in
-            // cultures that use a decimal comma.
-            double sourceLat = Convert.ToDouble(objPointRoute.start_location.lat.ToString(CultureInfo.InvariantCulture));
-            double sourceLong = Convert.ToDouble(objPointRoute.start_location.lng.ToString(CultureInfo.InvariantCulture));
+            double sourceLat = Convert.ToDouble(objPointRoute.start_location.lat.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
+            double sourceLong = Convert.ToDouble(objPointRoute.start_location.lng.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
             latLngSource = new LatLng(sourceLat, sourceLong);
 
             if (LastElement < objRoutes.routes[0].legs.Count)
                 objPointRoute = objRoutes.routes[0].legs[LastElement];
 
-            double destinationLat = Convert.ToDouble(objPointRoute.end_location.lat.ToString(CultureInfo.InvariantCulture));
-            double destinationLong = Convert.ToDouble(objPointRoute.end_location.lng.ToString(CultureInfo.InvariantCulture));
+            double destinationLat = Convert.ToDouble(objPointRoute.end_location.lat.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
+            double destinationLong = Convert.ToDouble(objPointRoute.end_location.lng.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
             latLngDestination = new LatLng(destinationLat, destinationLong);
 
             if (map == null)
