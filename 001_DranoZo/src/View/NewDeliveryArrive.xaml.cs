@@ -185,7 +185,7 @@ namespace DranoZo.View
             {
                 // The driver position becomes a "lat,lon" string, with "0" for each part when no
                 // location is known yet.
-                string geoPoint1 = ((App.UserCurrentLocation != null) ? App.UserCurrentLocation.Latitude.ToString() : "0") + "," + ((App.UserCurrentLocation != null) ? App.UserCurrentLocation.Longitude.ToString() : "0");
+                string geoPoint1 = ((App.UserCurrentLocation != null) ? App.UserCurrentLocation.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture) : "0") + "," + ((App.UserCurrentLocation != null) ? App.UserCurrentLocation.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture) : "0");
                 Common.Instance.RemoveChildViewFromStackLayout(StackMap, 0, true);
 
                 switch (Device.RuntimePlatform)
@@ -240,9 +240,7 @@ namespace DranoZo.View
                 await Task.Delay(2000);
                 if (App.UserCurrentLocation == null)
                     await DranoZo.Helper.Geolocalisation.GeoEssentials.Instance.GetDriverCurrentLocation(false);
-                // geoPoint1 is always built from parts joined with a comma, so it is never empty
-                // and this alert is not reached.
-                if (string.IsNullOrEmpty(geoPoint1))
+                if (App.UserCurrentLocation == null)
                 {
                     await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.StoreRoutePageCouldNotGetCurrentLocation, AppResources.Ok);
                 }
