@@ -433,9 +433,7 @@ namespace DranoZo.View
                     byte[] ByteData = null;
                     foreach (var photoSingle in allPhotos)
                     {
-                        // The match is a substring test, so if another order id's name contains
-                        // this one, its photo could be picked up.
-                        if (photoSingle.System_Name.Contains(ContactLessProofImageName) && photoSingle != null)
+                        if (photoSingle.System_Name == ContactLessProofImageName && photoSingle != null)
                         {
                             ByteData = DependencyService.Get<IImageResize>().GetBytes(photoSingle.ImagePath).Result;
                             break;
