@@ -33,8 +33,17 @@ namespace DranoZo.Tests
             Slide(pickup);
             Assert.True(Looper.RunUntil(() => phone.Server.Data.Job(501).ArrivedAtStore && !Phone.Loading, TimeSpan.FromSeconds(5)));
 
+            // The items come ticked; the driver unticks the second order's one: the delivery does not start.
+            var orders = All(pickup).OfType<ListView>().Single(l => l.ClassId == "orderListView");
+            var boxes = All(((ViewCell)orders.TemplatedItems[0]).View).OfType<CheckBox>().ToList();
+            Assert.Equal(3, boxes.Count);
+            boxes.Last().IsChecked = false;
+            Slide(pickup);
+            Assert.True(Looper.RunUntil(() => Xamarin.Forms.Platform.Android.PageAlerts.Shown.Contains(AppResources.SelectAllItemsMessage) && !Phone.Loading, TimeSpan.FromSeconds(5)));
+            Assert.NotEqual("out_for_delivery", phone.Server.Data.Job(501).JobStatus);
+            Assert.IsType<JobPickUpPage>(phone.Visible);
 
-            foreach (var box in All(pickup).OfType<CheckBox>()) box.IsChecked = true;
+            boxes.Last().IsChecked = true;
             Slide(pickup);
             var details = Next<OrderDetailsPage>(phone);
             Assert.Equal("Maria L", details.FindByName<Label>("textCustomerName").Text);

@@ -143,6 +143,21 @@ namespace DranoZo.Tests
         }
 
         [Fact]
+        public void J10_WithADecimalCommaLanguageTheMapStillShowsTheStoresWhereTheyAre()
+        {
+            using var phone = new Phone();
+            var (culture, uiCulture) = (System.Globalization.CultureInfo.CurrentCulture, System.Globalization.CultureInfo.CurrentUICulture);
+            SecureStorage.SetAsync("Language", "fr-CA").Wait();
+            try
+            {
+                var dash = SignIn(phone);
+                Assert.True(Until(() => Pins(dash).Length == 3));
+                Assert.All(Find<CustomNewGoogleMap>(dash).Pins, p => Assert.InRange(p.Position.Latitude, 30.2, 30.6));   // the seed's stores
+            }
+            finally { (System.Globalization.CultureInfo.CurrentCulture, System.Globalization.CultureInfo.CurrentUICulture) = (culture, uiCulture); }
+        }
+
+        [Fact]
         public void J11_J12_J14_APinListsTheStoreJobsAndStartPickupConfirmsTheJobAndTheVehicle()
         {
             using var phone = new Phone();

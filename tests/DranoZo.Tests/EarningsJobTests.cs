@@ -161,13 +161,17 @@ namespace DranoZo.Tests
             account = Shown<AccountInfo>();
             account.FindByName<Button>("btnEditBank").SendClicked();
             var editBank = Shown<EditBankAccountInfo>();
+            editBank.FindByName<Entry>("entAccountHolder").Text = "Xavier Reyes";   // a name with a capital X
             editBank.FindByName<Entry>("entAccountNumber").Text = "000999888777";
             editBank.FindByName<Entry>("entCnfrmAccountNumber").Text = "000999888777";
             editBank.FindByName<Button>("btnSubmit").SendClicked();
-            Shown<AccountInfo>();
+            account = Shown<AccountInfo>();
             Assert.DoesNotContain(Application.Current.MainPage.Navigation.NavigationStack, p => p is EditYourInfo || p is EditBankAccountInfo);
             Assert.Equal("Round Rock", payout.City);
+            Assert.Equal("6789", payout.SSNLast4);   // the edit left the SSN as it was
             Assert.Equal("8777", payout.BankLast4);
+            Assert.Equal("Xavier Reyes", payout.BankHolderName);
+            Assert.True(Looper.RunUntil(() => Text(account, "txtAccountHolder") == "Xavier Reyes", TimeSpan.FromSeconds(5)));
         }
 
         AddDebitDetailsPage OpenAddDebitCard()
@@ -203,11 +207,11 @@ namespace DranoZo.Tests
             invalid.FindByName<Button>("btnDissmiss").SendClicked();
             Looper.RunPending();
 
-            EnterCard(page, "4000056655665556", "12", nextYear.ToString("00"));
+            EnterCard(page, "4000056655665556", DateTime.Today.ToString("MM"), DateTime.Today.ToString("yy"));   // it expires at this month's end
             var setup = Shown<PaymentSetUpPage>();
             var payout = phone.Server.Data.Driver(1).Payout;
             Assert.Equal("5556", payout.CardLast4);
-            Assert.Equal("12", payout.CardMonth);
+            Assert.Equal(DateTime.Today.Month.ToString(), payout.CardMonth);
             Assert.True(setup.FindByName<Button>("btnEditInstantPay").IsVisible);
         }
 

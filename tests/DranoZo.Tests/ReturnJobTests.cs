@@ -115,8 +115,13 @@ namespace DranoZo.Tests
             Assert.DoesNotContain(job.Orders, o => o.Status == "returned");
 
             store.FindByName<SignaturePad.Forms.SignaturePadView>("signaturepadView").AddStroke(new[] { new Point(1, 1), new Point(40, 20), new Point(80, 5) });
+            var appeared = new List<Page>();
+            void Appearing(object sender, Page page) => appeared.Add(page);
+            Xamarin.Forms.Application.Current.PageAppearing += Appearing;
             Slide(store);
             Next<DranoZo.ViewPages.DeliveryEarningsPage>(phone);
+            Xamarin.Forms.Application.Current.PageAppearing -= Appearing;
+            Assert.DoesNotContain(appeared, p => p is ThankYouPage);   // no order is left to deliver
             Assert.Equal(("delivered", "returned", "returned"), (job.JobStatus, job.Orders[0].Status, job.Orders[1].Status));
             Assert.True(Looper.RunUntil(() => job.Orders[0].Proofs.Any(p => p.Length > 0), TimeSpan.FromSeconds(5)));
             Assert.Contains(events, e => (string)e["EventName"] == "delivery_proof_uploaded");
