@@ -177,7 +177,7 @@ namespace DranoZo.View
             Content = rootGrid;
         }
 
-#if false // another app's handlers, on types this project lacks (Order, OrderDetailPage, RouteDetailPage, ApplicationData, WebService, ConvertAction, FirebaseService); OrderListPage.xaml.cs has this page's AcceptDelivery_Clicked, ChatIcon_Clicked and SupportIcon_Clicked, and OrderListPage.2.xaml.cs its orderlst_Tapped(object, ItemTappedEventArgs)
+#if false // another app's handlers, on types this project lacks (Order, OrderDetailPage, RouteDetailPage, ApplicationData, WebService, ConvertAction, FirebaseService); OrderListPage.xaml.cs has this page's AcceptDelivery_Clicked, ChatIcon_Clicked and SupportIcon_Clicked, and OrderListPage.AcceptCallback.xaml.cs its orderlst_Tapped(object, ItemTappedEventArgs)
         void orderlst_Tapped(object sender, ItemTappedEventArgs ev)
         {
 
