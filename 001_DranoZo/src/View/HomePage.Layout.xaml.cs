@@ -285,7 +285,7 @@ namespace DranoZo.View
             Grid.SetRow(joblist, 2);
             Grid.SetRowSpan(joblist, 2);
             joblist.ItemTapped += joblist_Tapped;
-            var jobTemplateLoader = new dp();
+            var jobTemplateLoader = new JobCellTemplate();
             var jobTemplate = new DataTemplate(jobTemplateLoader.LoadDataTemplate);
             jobTemplateLoader.parentValues = new object[] { jobTemplate, joblist, mainGrid, pageStack, this };
             jobTemplateLoader.root = this;
@@ -305,7 +305,7 @@ namespace DranoZo.View
             };
             Grid.SetRow(oredrlist, 2);
             oredrlist.ItemTapped += joblist_Tapped;
-            var orderTemplateLoader = new dq();
+            var orderTemplateLoader = new OrderCellTemplate();
             var orderTemplate = new DataTemplate(orderTemplateLoader.LoadDataTemplate);
             orderTemplateLoader.parentValues = new object[] { orderTemplate, oredrlist, mainGrid, pageStack, this };
             orderTemplateLoader.root = this;
@@ -348,7 +348,7 @@ namespace DranoZo.View
         /// Job row template: pickup place, job number, pickup date and time, order count and the
         /// accept button, which runs Accept_Clicked(sender) on the page.
         /// </summary>
-        private sealed class dp
+        private sealed class JobCellTemplate
         {
             internal object[] parentValues;
             internal HomePage root;
@@ -377,7 +377,7 @@ namespace DranoZo.View
         /// Order row template: order number, meeting point, pickup place, the pickup tick box
         /// (checkButton_Clicked), job number, pickup and drop times.
         /// </summary>
-        private sealed class dq
+        private sealed class OrderCellTemplate
         {
             internal object[] parentValues;
             internal HomePage root;
