@@ -46,8 +46,8 @@ namespace DranoZo.Helper
         {
             try
             {
-              TimeSpan aa = end - DateTime.Now;
-              return aa.ToString(@"hh\:mm\:ss");
+              TimeSpan remaining = end - DateTime.Now;
+              return remaining.ToString(@"hh\:mm\:ss");
             }
             catch(Exception)
             { }
