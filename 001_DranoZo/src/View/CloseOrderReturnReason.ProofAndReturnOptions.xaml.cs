@@ -31,13 +31,13 @@ namespace DranoZo.View
                 // LoadContactLessProofImage matches stored photos on the same name, so both places
                 // must build it the same way. For example, order 1042 gives
                 // "1042_contactlessdeliveryproof".
-                string driverProfileImageName = string.Format("{0}_{1}", _currentOrder.OrderID, "contactlessdeliveryproof");
+                string proofImageName = string.Format("{0}_{1}", _currentOrder.OrderID, "contactlessdeliveryproof");
                 // The camera call and the view updates below must run on the UI thread. When the
                 // handler is already there, the work is awaited directly, so the semaphore is held
                 // until the capture finishes.
                 if (MainThread.IsMainThread)
                 {
-                    ImageSource img = await _jobViewModel.ContactLessProofFromCameraAsync(driverProfileImageName, _currentOrder.JobID, Convert.ToString(_currentOrder.OrderID));
+                    ImageSource img = await _jobViewModel.ContactLessProofFromCameraAsync(proofImageName, _currentOrder.JobID, Convert.ToString(_currentOrder.OrderID));
                     // The loading dialog is shown only after the camera returns, so it never
                     // covers the camera UI.
                     UserDialogs.Instance.ShowLoading(Resx.AppResources.MsgPbLoading);
@@ -63,7 +63,7 @@ namespace DranoZo.View
                     // Exceptions thrown inside the lambda are not caught by the surrounding catch.
                     MainThread.BeginInvokeOnMainThread(async () =>
                     {
-                        ImageSource img = await _jobViewModel.ContactLessProofFromCameraAsync(driverProfileImageName, _currentOrder.JobID, Convert.ToString(_currentOrder.OrderID));
+                        ImageSource img = await _jobViewModel.ContactLessProofFromCameraAsync(proofImageName, _currentOrder.JobID, Convert.ToString(_currentOrder.OrderID));
                         UserDialogs.Instance.ShowLoading(Resx.AppResources.MsgPbLoading);
                         if (img != null)
                         {

@@ -182,12 +182,12 @@ namespace DranoZo.View
                 // The file name is the order ID plus a fixed suffix. For OrderID 42 it is
                 // "42_contactlessdeliveryproof". The same suffix is passed to
                 // DeleteContactLessDeliveryProof elsewhere in this page.
-                var driverProfileImageName = string.Format("{0}_{1}", _currentOrder.OrderID, "contactlessdeliveryproof");
+                var proofImageName = string.Format("{0}_{1}", _currentOrder.OrderID, "contactlessdeliveryproof");
                 // The capture updates page controls, so it runs directly when already on the main
                 // thread and is dispatched to the main thread otherwise.
                 if (MainThread.IsMainThread)
                 {
-                    ImageSource result = await _jobViewModel.ContactLessProofFromCameraAsync(driverProfileImageName, _currentOrder.JobID, Convert.ToString(_currentOrder.OrderID));
+                    ImageSource result = await _jobViewModel.ContactLessProofFromCameraAsync(proofImageName, _currentOrder.JobID, Convert.ToString(_currentOrder.OrderID));
                     res = result;
                     UserDialogs.Instance.ShowLoading(AppResources.MsgPbLoading);
                     if (res != null)
@@ -202,7 +202,7 @@ namespace DranoZo.View
                 {
                     MainThread.BeginInvokeOnMainThread(async () =>
                     {
-                        res = await _jobViewModel.ContactLessProofFromCameraAsync(driverProfileImageName, _currentOrder.JobID, Convert.ToString(_currentOrder.OrderID));
+                        res = await _jobViewModel.ContactLessProofFromCameraAsync(proofImageName, _currentOrder.JobID, Convert.ToString(_currentOrder.OrderID));
                         UserDialogs.Instance.ShowLoading(AppResources.MsgPbLoading);
                         if (res != null)
                         {
