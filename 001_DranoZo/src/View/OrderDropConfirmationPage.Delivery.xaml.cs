@@ -251,8 +251,8 @@ namespace DranoZo.View
                 {
                     int OrderId = _currentOrder == null ? 0 : _currentOrder.OrderID;
                     int JobId = _currentOrder == null ? 0 : _currentOrder.JobID;
-                    string OpenEarlyDeliveryPreventedTime = Common.Instance.ConvertUtcWithMillisecondTImeZoneFormat(DateTime.UtcNow);
-                    await RestService.Instance.JobEvents_ResponseAsync("early_delivery_allowed", JobId, App.CurrentDriver.Driverid, OrderId, exceptionalEvant, OpenEarlyDeliveryPreventedTime, App.CurrentDriver.DriverToken, lat, lon, "", "", "", _currentOrder, _jobViewModel);
+                    string OpenEarlyDeliveryAllowedTime = Common.Instance.ConvertUtcWithMillisecondTImeZoneFormat(DateTime.UtcNow);
+                    await RestService.Instance.JobEvents_ResponseAsync("early_delivery_allowed", JobId, App.CurrentDriver.Driverid, OrderId, exceptionalEvant, OpenEarlyDeliveryAllowedTime, App.CurrentDriver.DriverToken, lat, lon, "", "", "", _currentOrder, _jobViewModel);
                 });
             }
             catch (Exception exp)
