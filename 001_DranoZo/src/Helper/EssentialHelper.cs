@@ -195,7 +195,7 @@ namespace DranoZo.Helper
 
                             if (objNextResDriOrderVM != null && objNextResDriOrderVM.Status && objNextResDriOrderVM.Result != null)
                             {
-                                List<DriverOrders> listDriverOrdersViewModel = (List<DriverOrders>)objNextResDriOrderVM.Result;
+                                List<DriverOrders> listDriverOrdersViewModel = objNextResDriOrderVM.Result;
                                 string jobRemainingTime = (listDriverOrdersViewModel.Any()) ? listDriverOrdersViewModel[0].JobStartsIn : "";
 
                                 await RestService.Instance.PostFeedbackComments(lstOrderedPendingFeedback[0].JobId, DranoZo.Helper.Common.Instance.GetDriverToken(), lstOrderedPendingFeedback[0].Comment, feedbackJobRating.Value, strExtraJsonFeedback, "", jobRemainingTime);
@@ -422,7 +422,7 @@ namespace DranoZo.Helper
 
                     if (objResponseViewModel != null && objResponseViewModel.Status && objResponseViewModel.Result != null)
                     {
-                        DriverPaymentReportCheckResViewModel objDriverPaymentCheckResViewModel = (DriverPaymentReportCheckResViewModel)objResponseViewModel.Result;
+                        DriverPaymentReportCheckResViewModel objDriverPaymentCheckResViewModel = objResponseViewModel.Result;
 
                         // Precedence is restriction, then payment block, then cancellation shift.
                         // Only the first branch that matches shows an alert.

@@ -139,7 +139,7 @@ namespace DranoZo.View
             AbsoluteLayout.SetLayoutBounds(ImgDeliveryProof, new Rectangle(0, 1, 1, 1));
             ImgContainer.Children.Add(ImgDeliveryProof);
 
-            string closeImage = ((IMarkupExtension<string>)new PlatformImageExtension { SourceImage = "white_close_button" }).ProvideValue(null);
+            string closeImage = new PlatformImageExtension { SourceImage = "white_close_button" }.ProvideValue(null);
             CloseButton = new Image
             {
                 Source = closeImage,

@@ -197,7 +197,7 @@ namespace DranoZo.View
             // Chat button
             ChatButton = new FloatingButton();
             ChatButton.IsVisible = false;
-            string chatIcon = ((IMarkupExtension<string>)new PlatformImageExtension { SourceImage = "freshchatlogo1" }).ProvideValue(null);
+            string chatIcon = new PlatformImageExtension { SourceImage = "freshchatlogo1" }.ProvideValue(null);
             ChatButton.SetValue(Image.SourceProperty, (ImageSource)chatIcon);
             AbsoluteLayout.SetLayoutFlags(ChatButton, AbsoluteLayoutFlags.PositionProportional);
             AbsoluteLayout.SetLayoutBounds(ChatButton, new Rectangle(1, 0.48, 95, 95));

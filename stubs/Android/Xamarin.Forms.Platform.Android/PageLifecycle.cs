@@ -79,7 +79,7 @@ namespace Xamarin.Forms.Platform.Android
             if (e is ListView list)
             {
                 // A list's renderer makes the cells of its rows, again when its items change.
-                if (lists.Add(list)) ((INotifyCollectionChanged)list.TemplatedItems).CollectionChanged += OnChanged;
+                if (lists.Add(list)) list.TemplatedItems.CollectionChanged += OnChanged;
                 under = under.Concat(Enumerable.Range(0, list.TemplatedItems.Count).Select(i => list.TemplatedItems[i]));
             }
             return under.SelectMany(c => Descendants(c).Prepend(c));

@@ -379,7 +379,7 @@ namespace DranoZo.Droid.Services.FirebaseNotification
                         .SetSound(null);
                 }
 
-                NotificationManager notificationManager = (NotificationManager)NotificationManager.FromContext(context);
+                NotificationManager notificationManager = NotificationManager.FromContext(context);
                 bool isNotificationEnabled = false;
                 try
                 {

@@ -234,7 +234,7 @@ namespace Android.Graphics
         Canvas recording;
         public int Width { get; private set; }
         public int Height { get; private set; }
-        public IReadOnlyList<string> Operations => recording?.Operations ?? (IReadOnlyList<string>)Array.Empty<string>();
+        public IReadOnlyList<string> Operations => recording?.Operations ?? Array.Empty<string>();
         public Canvas BeginRecording(int width, int height) { Width = width; Height = height; recording = new Canvas(width, height); return recording; }
         public void EndRecording() { }
         public void Draw(Canvas canvas) { if (recording != null) canvas.Replay(recording); }
