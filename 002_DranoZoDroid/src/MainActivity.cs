@@ -709,7 +709,6 @@ namespace DranoZo.Droid
             PendingIntent pendingIntentAM = PendingIntent.GetBroadcast(this, 0, alarmIntentAM, PendingIntentFlags.UpdateCurrent);
             DateTime now = DateTime.Now;
             var timespan = dt1 - now;
-            long timeInMinutes = (long)timespan.TotalMinutes;
             long timeInMilliseconds = (long)timespan.TotalMilliseconds;
             AlarmManager alarmManagerAM = (AlarmManager)GetSystemService(AlarmService);
             alarmManagerAM.Set(AlarmType.ElapsedRealtime, SystemClock.ElapsedRealtime() + timeInMilliseconds, pendingIntentAM);
@@ -727,7 +726,6 @@ namespace DranoZo.Droid
             PendingIntent pendingIntentAM = PendingIntent.GetBroadcast(this, 0, alarmIntentAM, PendingIntentFlags.UpdateCurrent);
             DateTime now = DateTime.Now;
             var timespan = dt1 - now;
-            long timeInMinutes = (long)timespan.TotalMinutes;
             long timeInMilliseconds = (long)timespan.TotalMilliseconds;
             AlarmManager alarmManagerAM = (AlarmManager)GetSystemService(AlarmService);
             alarmManagerAM.Set(AlarmType.ElapsedRealtime, SystemClock.ElapsedRealtime() + timeInMilliseconds, pendingIntentAM);

@@ -119,7 +119,6 @@ namespace DranoZo.View
                         if (OrderResult.JobStatus == "cancelled")
                         {
                             UserDialogs.Instance.HideLoading();
-                            string strCancelMsg = String.IsNullOrEmpty(eventResponse.Message) ? "" : eventResponse.Message;
                             await App.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.DeliveryCancelMsg, AppResources.Ok);
                             await Common.Instance.SetOngoingDeliveryDetails(_jobViewModel, "ThankYouPage", _jobViewModel.ListOfOrders, true, true, true);
                             _jobViewModel.JobStatus = "cancelled";

@@ -711,8 +711,6 @@ namespace DranoZo.View
             {
                 var totalOrder = returnOrders == null ? 0 : returnOrders.Count;
 
-                var imageWidth = _width * 0.95;
-
                 Label deliveryId = new Label
                 {
                     HorizontalOptions = LayoutOptions.StartAndExpand,

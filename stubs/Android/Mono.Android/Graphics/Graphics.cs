@@ -404,7 +404,6 @@ namespace Android.Graphics
         /// <summary>The (x, y, width, height) part of the source, transformed by the matrix (Android's rule: the result is the transformed bounds).</summary>
         public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height, Matrix m, bool filter)
         {
-            var bounds = new RectF(0, 0, width, height);
             var mapped = new RectF(0, 0, width, height);
             var matrix = m ?? new Matrix();
             matrix.MapRect(mapped);
