@@ -618,13 +618,13 @@ namespace DranoZo.Helper
                                     UserDialogs.Instance.HideLoading();
 
                                 }
-                                else if (result.StatusCode == 417)
+                                else if (result.StatusCode == AppConfig.Statuscode_ExpectationFailed)
                                 {
                                     UserDialogs.Instance.HideLoading();
                                     Common.Instance.SendEventToFirebase("server_timeout", "MakeDriverOfflineAction");
                                     await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.cannotConnectToServer, AppResources.Ok);
                                 }
-                                else if (result.StatusCode == 401)  //#Unauthorized error
+                                else if (result.StatusCode == AppConfig.Statuscode_UnauthorizedUser)  //#Unauthorized error
                                 {
                                     UserDialogs.Instance.HideLoading();
                                     await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.TokenExpiredMessage, AppResources.Ok);
@@ -632,7 +632,7 @@ namespace DranoZo.Helper
                                     // dismissed.
                                     await Common.Instance.LogOutUserAfterTokenChanged();
                                 }
-                                else if (result.StatusCode == 406) // # version mismatch error #acceptable
+                                else if (result.StatusCode == AppConfig.Statuscode_InvalidAppVersion) // # version mismatch error #acceptable
                                 {
                                     UserDialogs.Instance.HideLoading();
                                     await Common.Instance.ApplicationUpdateAlert(result.Message);

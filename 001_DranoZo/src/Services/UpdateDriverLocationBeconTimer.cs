@@ -387,7 +387,7 @@ namespace DranoZo.Services
 								} else {
 									// A 401 only marks the driver flow as changed; those events
 									// are not stored for a retry.
-									if (eventResponse.StatusCode == 401) {
+									if (eventResponse.StatusCode == AppConfig.Statuscode_UnauthorizedUser) {
 										App.CurrentDriver.IsAppFlowChanged = true;
 									} else {
 										JobEventsTracker.Instance.StoreUnFiredEventsAsync (listOfEvents);

@@ -177,7 +177,7 @@ namespace DranoZo.View
 									{
 										// A 401 means the driver token expired. The user is logged
 										// out and no error message is shown.
-										if (objResJobEventVM.StatusCode == 401)
+										if (objResJobEventVM.StatusCode == AppConfig.Statuscode_UnauthorizedUser)
 										{
 											UserDialogs.Instance.HideLoading();
 											await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.TokenExpiredMessage, AppResources.Ok);

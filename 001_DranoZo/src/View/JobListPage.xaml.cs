@@ -203,7 +203,7 @@ namespace DranoZo.View
                                 // A 401 means the token is no longer valid. The user is logged out
                                 // and the job is not accepted. In this branch the loading dialog
                                 // is hidden before the alert.
-                                if (response.StatusCode == 401)
+                                if (response.StatusCode == AppConfig.Statuscode_UnauthorizedUser)
                                 {
                                     UserDialogs.Instance.HideLoading();
                                     await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.TokenExpiredMessage, AppResources.Ok);

@@ -524,7 +524,7 @@ namespace DranoZo.View
                                         }
                                         else
                                         {
-                                            if (responseAPI.StatusCode == 401)
+                                            if (responseAPI.StatusCode == AppConfig.Statuscode_UnauthorizedUser)
                                             {
                                                 UserDialogs.Instance.HideLoading();
                                                 await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.TokenExpiredMessage, AppResources.Ok);
@@ -1482,7 +1482,7 @@ namespace DranoZo.View
                                     }
                                     UserDialogs.Instance.HideLoading();
                                 }
-                                else if (apiResponse.StatusCode == 401)
+                                else if (apiResponse.StatusCode == AppConfig.Statuscode_UnauthorizedUser)
                                 {
                                     UserDialogs.Instance.HideLoading();
                                     await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.TokenExpiredMessage, AppResources.Ok);

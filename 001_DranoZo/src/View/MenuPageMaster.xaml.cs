@@ -524,7 +524,7 @@ namespace DranoZo.View
                                     UserDialogs.Instance.HideLoading();
                                 }
                             }
-                            else if (response.StatusCode == 406)
+                            else if (response.StatusCode == AppConfig.Statuscode_InvalidAppVersion)
                             {
                                 UserDialogs.Instance.HideLoading();
                                 await Common.Instance.ApplicationUpdateAlert(response.Message);

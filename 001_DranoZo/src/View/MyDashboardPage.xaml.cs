@@ -450,20 +450,20 @@ namespace DranoZo.View
                                     // 417 is treated as a server timeout and keeps the driver
                                     // online locally. 401 logs the driver out. 406 asks for an app
                                     // update.
-                                    if (response.StatusCode == 417)
+                                    if (response.StatusCode == AppConfig.Statuscode_ExpectationFailed)
                                     {
                                         App.CurrentDriver.CurrentStatus = "available";
                                         UserDialogs.Instance.HideLoading();
                                         Helper.Common.Instance.SendEventToFirebase("server_timeout", "RefreashMap_Tapped");
                                         await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.cannotConnectToServer, AppResources.Ok);
                                     }
-                                    else if (response.StatusCode == 401)
+                                    else if (response.StatusCode == AppConfig.Statuscode_UnauthorizedUser)
                                     {
                                         UserDialogs.Instance.HideLoading();
                                         await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.TokenExpiredMessage, AppResources.Ok);
                                         await Helper.Common.Instance.LogOutUserAfterTokenChanged();
                                     }
-                                    else if (response.StatusCode == 406)
+                                    else if (response.StatusCode == AppConfig.Statuscode_InvalidAppVersion)
                                     {
                                         await Helper.Common.Instance.ApplicationUpdateAlert(true);
                                     }
@@ -1466,19 +1466,19 @@ namespace DranoZo.View
                         }
                         else
                         {
-                            if (response.StatusCode == 417)
+                            if (response.StatusCode == AppConfig.Statuscode_ExpectationFailed)
                             {
                                 UserDialogs.Instance.HideLoading();
                                 Helper.Common.Instance.SendEventToFirebase("server_timeout", "ChangeDriverWorkingStatus");
                                 await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.cannotConnectToServer, AppResources.Ok);
                             }
-                            else if (response.StatusCode == 401)
+                            else if (response.StatusCode == AppConfig.Statuscode_UnauthorizedUser)
                             {
                                 UserDialogs.Instance.HideLoading();
                                 await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.TokenExpiredMessage, AppResources.Ok);
                                 await Helper.Common.Instance.LogOutUserAfterTokenChanged();
                             }
-                            else if (response.StatusCode == 406)
+                            else if (response.StatusCode == AppConfig.Statuscode_InvalidAppVersion)
                             {
                                 UserDialogs.Instance.HideLoading();
                                 await Helper.Common.Instance.ApplicationUpdateAlert(response.Message);
@@ -1634,7 +1634,7 @@ namespace DranoZo.View
                         }
                         else
                         {
-                            if (response.StatusCode == 417)
+                            if (response.StatusCode == AppConfig.Statuscode_ExpectationFailed)
                             {
                                 // On any failure the local status goes back to "available",
                                 // because the server did not take the driver offline.
@@ -1643,7 +1643,7 @@ namespace DranoZo.View
                                 Helper.Common.Instance.SendEventToFirebase("server_timeout", "MakeDriverOffline");
                                 await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.cannotConnectToServer, AppResources.Ok);
                             }
-                            else if (response.StatusCode == 401)
+                            else if (response.StatusCode == AppConfig.Statuscode_UnauthorizedUser)
                             {
                                 App.CurrentDriver.CurrentStatus = "available";
                                 UserDialogs.Instance.HideLoading();
@@ -1651,7 +1651,7 @@ namespace DranoZo.View
                                 await Helper.Common.Instance.LogOutUserAfterTokenChanged();
 
                             }
-                            else if (response.StatusCode == 406)
+                            else if (response.StatusCode == AppConfig.Statuscode_InvalidAppVersion)
                             {
                                 App.CurrentDriver.CurrentStatus = "available";
                                 UserDialogs.Instance.HideLoading();
@@ -1805,20 +1805,20 @@ namespace DranoZo.View
                         }
                         else
                         {
-                            if (response.StatusCode == 417)
+                            if (response.StatusCode == AppConfig.Statuscode_ExpectationFailed)
                             {
                                 App.CurrentDriver.CurrentStatus = "available";
                                 UserDialogs.Instance.HideLoading();
                                 Helper.Common.Instance.SendEventToFirebase("server_timeout", "LoadLatestDeliveries_OnAppearing");
                                 await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.cannotConnectToServer, AppResources.Ok);
                             }
-                            else if (response.StatusCode == 401)
+                            else if (response.StatusCode == AppConfig.Statuscode_UnauthorizedUser)
                             {
                                 // On 401 the driver is only flagged for a flow change here, with
                                 // no logout.
                                 App.CurrentDriver.IsAppFlowChanged = true;
                             }
-                            else if (response.StatusCode == 406)
+                            else if (response.StatusCode == AppConfig.Statuscode_InvalidAppVersion)
                             {
                             }
                             else
@@ -2262,18 +2262,18 @@ namespace DranoZo.View
                         }
                         else
                         {
-                            if (response.StatusCode == 417)
+                            if (response.StatusCode == AppConfig.Statuscode_ExpectationFailed)
                             {
                                 App.CurrentDriver.CurrentStatus = "available";
                                 UserDialogs.Instance.HideLoading();
                                 Helper.Common.Instance.SendEventToFirebase("server_timeout", "LoadLatestDeliveries");
                                 await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.cannotConnectToServer, AppResources.Ok);
                             }
-                            else if (response.StatusCode == 401)
+                            else if (response.StatusCode == AppConfig.Statuscode_UnauthorizedUser)
                             {
                                 App.CurrentDriver.IsAppFlowChanged = true;
                             }
-                            else if (response.StatusCode == 406)
+                            else if (response.StatusCode == AppConfig.Statuscode_InvalidAppVersion)
                             {
                             }
                             else

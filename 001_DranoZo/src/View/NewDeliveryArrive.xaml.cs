@@ -445,7 +445,7 @@ namespace DranoZo.View
                                     UserDialogs.Instance.HideLoading();
                                     await Application.Current.MainPage.Navigation.PushAsync(page);
                                 }
-                                else if(res.StatusCode == 417)
+                                else if(res.StatusCode == AppConfig.Statuscode_ExpectationFailed)
                                 {
                                     bool allowProceed = false;
                                     // A retry is only offered with more than two seconds left;
@@ -570,7 +570,7 @@ namespace DranoZo.View
                             }
                             else
                             {
-                                if (res1.StatusCode == 417)
+                                if (res1.StatusCode == AppConfig.Statuscode_ExpectationFailed)
                                 {
                                     bool allowProceed = false;
                                     if (timeSpan > new TimeSpan(0, 0, 2))

@@ -131,7 +131,7 @@ namespace DranoZo.View
                         {
                             // 417 is treated as a server timeout, so the driver is offered a retry
                             // instead of a plain error.
-                            if (JobEventResponse.StatusCode == 417)
+                            if (JobEventResponse.StatusCode == AppConfig.Statuscode_ExpectationFailed)
                             {
                                 UserDialogs.Instance.HideLoading();
                                 Common.Instance.SendEventToFirebase("server_timeout", "AcceptDelivery_Clicked");
@@ -145,7 +145,7 @@ namespace DranoZo.View
                                 // argument.
                                 await AcceptDeliveryNotSuccessCallback(confirm, strLat, strLong, _jobViewModel);
                             }
-                            else if (JobEventResponse.StatusCode == 406)
+                            else if (JobEventResponse.StatusCode == AppConfig.Statuscode_InvalidAppVersion)
                             {
                                 UserDialogs.Instance.HideLoading();
                                 await Common.Instance.ApplicationUpdateAlert(JobEventResponse.Message);

@@ -443,7 +443,7 @@ namespace DranoZo.View
                                             // driver can retry or cancel, and
                                             // AcceptDeliveryNotSuccessCallback receives that
                                             // choice together with the same coordinates.
-                                            if(eventResponse.StatusCode == 417)
+                                            if(eventResponse.StatusCode == AppConfig.Statuscode_ExpectationFailed)
                                             {
                                                 UserDialogs.Instance.HideLoading();
                                                 Common.Instance.SendEventToFirebase("server_timeout", "AcceptDelivery_Clicked");
@@ -452,7 +452,7 @@ namespace DranoZo.View
                                                 return;
                                             }
                                             //Check if application is not updated.
-                                            else if (eventResponse.StatusCode == 406)
+                                            else if (eventResponse.StatusCode == AppConfig.Statuscode_InvalidAppVersion)
                                             {
                                                 // A 406 status means the app version is outdated.
                                                 // The update alert is shown and the job stays
@@ -460,7 +460,7 @@ namespace DranoZo.View
                                                 UserDialogs.Instance.HideLoading();
                                                 var appInfo = await Common.Instance.ApplicationUpdateAlert(eventResponse.Message);
                                             }
-                                            else if (eventResponse.StatusCode == 401)
+                                            else if (eventResponse.StatusCode == AppConfig.Statuscode_UnauthorizedUser)
                                             {
                                                 // A 401 status means the session token has expired.
                                                 // The driver is alerted and then logged out.

@@ -895,7 +895,7 @@ namespace DranoZo.View
                                                 // this loop.
                                                 OrderDeliveredAction(eventResponse, item);
                                             }
-                                            else if (eventResponse.StatusCode == 401)
+                                            else if (eventResponse.StatusCode == AppConfig.Statuscode_UnauthorizedUser)
                                             {
                                                 UserDialogs.Instance.HideLoading();
 

@@ -341,7 +341,7 @@ namespace DranoZo.View
                                         UserDialogs.Instance.HideLoading();
                                         return;
                                     }
-                                    else if (eventResponse.StatusCode == 401)
+                                    else if (eventResponse.StatusCode == AppConfig.Statuscode_UnauthorizedUser)
                                     {
                                         UserDialogs.Instance.HideLoading();
                                         await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.TokenExpiredMessage, AppResources.Ok);

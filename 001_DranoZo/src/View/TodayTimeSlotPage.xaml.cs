@@ -280,7 +280,7 @@ namespace DranoZo.View
                             // visibility stay as they were before this load.
                             UserDialogs.Instance.HideLoading();
                         }
-                        else if (response.StatusCode == 401)
+                        else if (response.StatusCode == AppConfig.Statuscode_UnauthorizedUser)
                         {
                             // A 401 does not log out here. It only sets a flag that OnAppearing
                             // checks after this load finishes, and the loading dialog is not

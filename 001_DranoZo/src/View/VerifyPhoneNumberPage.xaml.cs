@@ -600,7 +600,7 @@ namespace DranoZo.View
                         else {
                             // A 401 only flags the app flow as changed and shows no alert; the
                             // method still returns false.
-                            if (response.StatusCode == 401)
+                            if (response.StatusCode == AppConfig.Statuscode_UnauthorizedUser)
                             {
                                 UserDialogs.Instance.HideLoading();
                                 App.CurrentDriver.IsAppFlowChanged = true;

@@ -159,7 +159,7 @@ namespace DranoZo.ViewModels
                                         // flow passes its page name.
                                         await Xamarin.Forms.Application.Current.MainPage.Navigation.PushAsync(new PaymentSetUpPage(response.Result, ""));
                                     }
-                                    else if (response.StatusCode == 406)
+                                    else if (response.StatusCode == AppConfig.Statuscode_InvalidAppVersion)
                                     {
                                         UserDialogs.Instance.HideLoading();
                                         await Common.Instance.ApplicationUpdateAlert(response.Message);

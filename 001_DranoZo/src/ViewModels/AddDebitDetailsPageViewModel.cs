@@ -154,7 +154,7 @@ namespace DranoZo.ViewModels
                                                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(GetStringResourceByName("TitleAlert"), response.Message, GetStringResourceByName("Ok"));
                                                 await Xamarin.Forms.Application.Current.MainPage.Navigation.PushAsync(new PaymentSetUpPage(response.Result, "AddDebitDetailsPage"));
                                             }
-                                            else if (response.StatusCode == 406)
+                                            else if (response.StatusCode == AppConfig.Statuscode_InvalidAppVersion)
                                             {
                                                 UserDialogs.Instance.HideLoading();
                                                 await Common.Instance.ApplicationUpdateAlert(response.Message);

@@ -226,7 +226,7 @@ namespace DranoZo.ViewModels
                                 }
                             }
                         }
-                        else if (response.StatusCode == 401)
+                        else if (response.StatusCode == AppConfig.Statuscode_UnauthorizedUser)
                         {
                             App.CurrentDriver.IsAppFlowChanged = true;
                         }

@@ -231,7 +231,7 @@ namespace DranoZo.ViewModels
                                                         await App.Current.MainPage.Navigation.PushAsync(new AccountInfo(serviceProviderRegisterResponseViewModel.Result, null, "EditBankAccountInfo"));  // For Edit Account Info Page also
                                                     }
                                                 }
-                                                else if (serviceProviderRegisterResponseViewModel.StatusCode == 406)
+                                                else if (serviceProviderRegisterResponseViewModel.StatusCode == AppConfig.Statuscode_InvalidAppVersion)
                                                 {
                                                     UserDialogs.Instance.HideLoading();
                                                     await Common.Instance.ApplicationUpdateAlert(serviceProviderRegisterResponseViewModel.Message);
@@ -272,7 +272,7 @@ namespace DranoZo.ViewModels
                                                 }
                                             }
                                         }
-                                        else if (responseViewModel.StatusCode == 406)
+                                        else if (responseViewModel.StatusCode == AppConfig.Statuscode_InvalidAppVersion)
                                         {
                                             UserDialogs.Instance.HideLoading();
                                             await Common.Instance.ApplicationUpdateAlert(responseViewModel.Message);

@@ -325,7 +325,7 @@ namespace DranoZo.ViewModels
                             Acr.UserDialogs.UserDialogs.Instance.HideLoading();
                            
                         }
-                        else if (driverResponse.StatusCode == 401)
+                        else if (driverResponse.StatusCode == AppConfig.Statuscode_UnauthorizedUser)
                         {
                             Acr.UserDialogs.UserDialogs.Instance.HideLoading();
                             // A 401 only flags the app flow as changed here. Unlike UpdateInfo, it
@@ -521,7 +521,7 @@ namespace DranoZo.ViewModels
                                 // A 401 means the stored driver token is no longer accepted. The
                                 // flow is marked as changed and the user is logged out instead of
                                 // being shown an error.
-                                if (driverEditProfileResponse.StatusCode == 401)
+                                if (driverEditProfileResponse.StatusCode == AppConfig.Statuscode_UnauthorizedUser)
                                 {
                                     Acr.UserDialogs.UserDialogs.Instance.HideLoading();
                                     App.CurrentDriver.IsAppFlowChanged = true;

@@ -329,7 +329,7 @@ namespace DranoZo.ViewModels
                                             // Status code 406 means the server asks for an
                                             // application update; the update alert is shown and
                                             // the menu list is told to refresh.
-                                            if (response.StatusCode == 406)
+                                            if (response.StatusCode == AppConfig.Statuscode_InvalidAppVersion)
                                             {
                                                 UserDialogs.Instance.HideLoading();
                                                 await Common.Instance.ApplicationUpdateAlert(response.Message);
@@ -359,7 +359,7 @@ namespace DranoZo.ViewModels
                                 }
                                 else
                                 {
-                                    if (responseViewModel.StatusCode == 406)
+                                    if (responseViewModel.StatusCode == AppConfig.Statuscode_InvalidAppVersion)
                                     {
                                         UserDialogs.Instance.HideLoading();
                                         await Common.Instance.ApplicationUpdateAlert(responseViewModel.Message);

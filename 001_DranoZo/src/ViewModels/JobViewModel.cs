@@ -353,7 +353,7 @@ namespace DranoZo.ViewModels
 
         private async Task ShowEventError(ResponseViewModel<JobEventResponseViewModel> response)
         {
-            if (response != null && response.StatusCode == 401)
+            if (response != null && response.StatusCode == AppConfig.Statuscode_UnauthorizedUser)
             {
                 await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.TokenExpiredMessage, AppResources.Ok);
                 await Common.Instance.LogOutUserAfterTokenChanged();

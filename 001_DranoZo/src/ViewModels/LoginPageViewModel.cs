@@ -328,7 +328,7 @@ namespace DranoZo.ViewModels
                             {
                                 // Status code 406 is handled as a required app update, and the
                                 // server message is shown in the update alert.
-                                if (result.StatusCode == 406)
+                                if (result.StatusCode == AppConfig.Statuscode_InvalidAppVersion)
                                 {
                                     await Common.Instance.ApplicationUpdateAlert(result.Message);
                                 }

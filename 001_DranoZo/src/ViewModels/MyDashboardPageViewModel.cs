@@ -277,18 +277,18 @@ namespace DranoZo.ViewModels
                                 // On 417 the driver is set back to "available" and the loading
                                 // dialog is closed before the alert, so the alert is not hidden
                                 // behind it.
-                                if (DeliveriesResponse.StatusCode == 417)
+                                if (DeliveriesResponse.StatusCode == AppConfig.Statuscode_ExpectationFailed)
                                 {
                                     App.CurrentDriver.CurrentStatus = "available";
                                     UserDialogs.Instance.HideLoading();
                                     Common.Instance.SendEventToFirebase("server_timeout", "GetPickupPointListAsync");
                                     await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.cannotConnectToServer, AppResources.Ok);
                                 }
-                                else if (DeliveriesResponse.StatusCode == 401)
+                                else if (DeliveriesResponse.StatusCode == AppConfig.Statuscode_UnauthorizedUser)
                                 {
                                     App.CurrentDriver.IsAppFlowChanged = true;
                                 }
-                                else if (DeliveriesResponse.StatusCode == 406)
+                                else if (DeliveriesResponse.StatusCode == AppConfig.Statuscode_InvalidAppVersion)
                                 {
                                     // On 406 the response message is taken as the update link, not
                                     // as text to show.

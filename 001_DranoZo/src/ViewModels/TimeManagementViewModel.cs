@@ -274,7 +274,7 @@ namespace DranoZo.ViewModels
                         {
                             // On a 401, the current driver is flagged with IsAppFlowChanged and
                             // the returned list stays empty.
-                            if (dicResponse.StatusCode == 401)
+                            if (dicResponse.StatusCode == AppConfig.Statuscode_UnauthorizedUser)
                             {
                                 App.CurrentDriver.IsAppFlowChanged = true;
                             }

@@ -252,7 +252,7 @@ namespace DranoZo.ViewModels
                                                 {
                                                     // A 406 shows the application update alert with the
                                                     // server's message instead of the generic one.
-                                                    if (dicResponse.StatusCode == 406)
+                                                    if (dicResponse.StatusCode == AppConfig.Statuscode_InvalidAppVersion)
                                                     {
                                                         UserDialogs.Instance.HideLoading();
                                                          await Common.Instance.ApplicationUpdateAlert(dicResponse.Message);

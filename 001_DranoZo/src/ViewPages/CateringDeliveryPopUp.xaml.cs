@@ -238,12 +238,12 @@ namespace DranoZo.ViewPages
                                                 Helper.Common.Instance.WriteDriverActionLog(_strModuleName, AppResources.StartJobActionLog, eventResponse.Message);
                                             }
                                         }
-                                        else if (eventResponse.StatusCode == 406)
+                                        else if (eventResponse.StatusCode == AppConfig.Statuscode_InvalidAppVersion)
                                         {
                                             UserDialogs.Instance.HideLoading();
                                             await Helper.Common.Instance.ApplicationUpdateAlert(eventResponse.Message);
                                         }
-                                        else if (eventResponse.StatusCode == 401)
+                                        else if (eventResponse.StatusCode == AppConfig.Statuscode_UnauthorizedUser)
                                         {
                                             await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.TokenExpiredMessage, AppResources.Ok);
                                             await Helper.Common.Instance.LogOutUserAfterTokenChanged();

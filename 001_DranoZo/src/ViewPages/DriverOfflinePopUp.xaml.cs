@@ -136,19 +136,19 @@ namespace DranoZo.ViewPages
                             }
                             UserDialogs.Instance.HideLoading();
                         }
-                        else if (resultEventFromServer.StatusCode == 417)
+                        else if (resultEventFromServer.StatusCode == AppConfig.Statuscode_ExpectationFailed)
                         {
                             UserDialogs.Instance.HideLoading();
                             Common.Instance.SendEventToFirebase("server_timeout", "BtnStayOnline");
                             await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.cannotConnectToServer, AppResources.Ok);
                         }
-                        else if (resultEventFromServer.StatusCode == 401)
+                        else if (resultEventFromServer.StatusCode == AppConfig.Statuscode_UnauthorizedUser)
                         {
                             UserDialogs.Instance.HideLoading();
                             await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.TokenExpiredMessage, AppResources.Ok);
                             await Common.Instance.LogOutUserAfterTokenChanged();
                         }
-                        else if(resultEventFromServer.StatusCode == 406)
+                        else if(resultEventFromServer.StatusCode == AppConfig.Statuscode_InvalidAppVersion)
                         {
                             UserDialogs.Instance.HideLoading();
                             await Common.Instance.ApplicationUpdateAlert(resultEventFromServer.Message);
@@ -238,7 +238,7 @@ namespace DranoZo.ViewPages
                             }
                             UserDialogs.Instance.HideLoading();
                         }
-                        else if (resultEventFromServer.StatusCode == 417)
+                        else if (resultEventFromServer.StatusCode == AppConfig.Statuscode_ExpectationFailed)
                         {
                             UserDialogs.Instance.HideLoading();
                             // The method name passed here tells the two handlers apart in the
@@ -246,13 +246,13 @@ namespace DranoZo.ViewPages
                             Common.Instance.SendEventToFirebase("server_timeout", "BtnGoOffline");
                             await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.cannotConnectToServer, AppResources.Ok);
                         }
-                        else if (resultEventFromServer.StatusCode == 401)
+                        else if (resultEventFromServer.StatusCode == AppConfig.Statuscode_UnauthorizedUser)
                         {
                             UserDialogs.Instance.HideLoading();
                             await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.TokenExpiredMessage, AppResources.Ok);
                             await Common.Instance.LogOutUserAfterTokenChanged();
                         }
-                        else if (resultEventFromServer.StatusCode == 406)
+                        else if (resultEventFromServer.StatusCode == AppConfig.Statuscode_InvalidAppVersion)
                         {
                             UserDialogs.Instance.HideLoading();
                             await Common.Instance.ApplicationUpdateAlert(resultEventFromServer.Message);

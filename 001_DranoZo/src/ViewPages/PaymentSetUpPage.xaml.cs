@@ -203,7 +203,7 @@ namespace DranoZo.ViewPages
 
                               // 406 is handled as an app-version rejection. The update alert is
                               // awaited before the refresh message is sent.
-                              if(response.StatusCode == 406)
+                              if(response.StatusCode == AppConfig.Statuscode_InvalidAppVersion)
                             {
                                 UserDialogs.Instance.HideLoading();
                                 await Common.Instance.ApplicationUpdateAlert(response.Message);
@@ -318,7 +318,7 @@ namespace DranoZo.ViewPages
 						}
 						else
 						{
-                            if (response.StatusCode == 406)
+                            if (response.StatusCode == AppConfig.Statuscode_InvalidAppVersion)
                             {
                                 UserDialogs.Instance.HideLoading();
                                 await Common.Instance.ApplicationUpdateAlert(response.Message);
