@@ -113,9 +113,9 @@ namespace DranoZo.Droid.Services
                 StopForeground(true);
                 StopSelf();
                 isStarted = false;
-                // Id 10000 matches the StartForeground id; _notificationManager is never assigned
+                // The id matches the StartForeground id; _notificationManager is never assigned
                 // in this class, so this call has no effect as shown.
-                Dissmissnotification(10000);
+                Dissmissnotification(AppConfig.SERVICE_RUNNING_NOTIFICATION_ID);
             }
 
             return StartCommandResult.Sticky;
@@ -133,7 +133,7 @@ namespace DranoZo.Droid.Services
                 // Remove pending ticks before the service goes away so the runnable does not run
                 // on a destroyed service.
                 handler.RemoveCallbacks(runnable);
-                Dissmissnotification(10000);
+                Dissmissnotification(AppConfig.SERVICE_RUNNING_NOTIFICATION_ID);
                 isStarted = false;
                 base.OnDestroy();
             }
@@ -217,7 +217,7 @@ namespace DranoZo.Droid.Services
                 }
 
                 // Enlist this instance of the service as a foreground service
-                StartForeground(10000, notification);
+                StartForeground(AppConfig.SERVICE_RUNNING_NOTIFICATION_ID, notification);
             }
             catch (Exception ex)
             {
