@@ -375,13 +375,13 @@ namespace DranoZo.View
                         {
                             // A 417 is reported as the server being unreachable. A 401 means the
                             // token expired and forces a sign-out.
-                            if (response.StatusCode == 417)
+                            if (response.StatusCode == AppConfig.Statuscode_ExpectationFailed)
                             {
                                 UserDialogs.Instance.HideLoading();
                                 Common.Instance.SendEventToFirebase("server_timeout", "ChangeDriverWorkingStatus");
                                 await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.ServerUnreachableMessage, AppResources.Ok);
                             }
-                            else if (response.StatusCode == 401)
+                            else if (response.StatusCode == AppConfig.Statuscode_UnauthorizedUser)
                             {
                                 UserDialogs.Instance.HideLoading();
                                 await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.TokenExpiredMessage, AppResources.Ok);
