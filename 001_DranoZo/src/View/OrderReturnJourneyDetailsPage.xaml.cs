@@ -465,7 +465,7 @@ namespace DranoZo.View
                         _viewModel.CountDownTimeValue = countDownTimeValue;
                         // Every StartCountDown message makes this call, each time with the newly
                         // formatted value and the view model's current order.
-                        await _jobViewModel.MoveToReturnReasonPage(countDownTimeValue , _jobViewModel, (Orders)_viewModel.CurrentOrder, true);
+                        await _jobViewModel.MoveToReturnReasonPage(countDownTimeValue , _jobViewModel, _viewModel.CurrentOrder, true);
                     });
                 });
 
