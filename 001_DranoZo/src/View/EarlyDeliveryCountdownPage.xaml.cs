@@ -270,6 +270,8 @@ namespace DranoZo.View
                     {
                         orderDel_utcDateTime = DateTime.UtcNow;
                     }
+                    // The timer stops after this attempt, so the retry button is shown.
+                    this.ButtonStack.IsVisible = true;
                     if (IsApponForground)
                     {
                         UserDialogs.Instance.HideLoading();
@@ -599,10 +601,6 @@ namespace DranoZo.View
                         {
                             CountDownText.Text = hms;
                             await OrderAutoDeliveredAction(IsApponForeground, false);
-                            if (!EssentialHelper.Instance.IsNetworkAvailable())
-                            {
-                                this.ButtonStack.IsVisible = true;
-                            }
                             StopDeliveryWindowTimer();
                             // The busy flag is cleared after the action returns, so a later tick,
                             // resume or button press can retry. This matters because the offline
@@ -616,10 +614,6 @@ namespace DranoZo.View
                         // The start time passed between ticks, so delivery is triggered without
                         // waiting for the display to reach zero.
                         await OrderAutoDeliveredAction(IsApponForeground, false);
-                        if (!EssentialHelper.Instance.IsNetworkAvailable())
-                        {
-                            this.ButtonStack.IsVisible = true;
-                        }
                         StopDeliveryWindowTimer();
                         _isBusy = false;
                     }
