@@ -36,7 +36,7 @@ namespace DranoZo.Droid
 
         /// <summary>
         /// Returns the base folder (not the full file path), or null when byteArray is null, even
-        /// when a sourcePath copy was requested.
+        /// when a sourcePath copy was requested, or when the write or copy fails.
         /// </summary>
         public async Task<string> SaveFile(byte[] byteArray, string destinationPath, string filename, string sourcePath = "", bool isPrivateLocation = false)
         {
@@ -77,13 +77,9 @@ namespace DranoZo.Droid
                 }
                 else
                 {
-                    // Writes the given bytes followed by one extra trailing byte 0xD9, so the file
-                    // is one byte longer than byteArray.
-                    File.WriteAllBytes(destinationPath2, byteArray.Concat(new byte[] { 0xD9 }).ToArray());
+                    File.WriteAllBytes(destinationPath2, byteArray);
                 }
 
-                // On any exception the catch swallows it and the base folder is still returned, so
-                // callers cannot tell a failed write from success.
                 return destinationLocation;
             }
             catch (System.Exception ex)
@@ -91,7 +87,8 @@ namespace DranoZo.Droid
 
             }
 
-            return destinationLocation;
+            // A failed write or copy returns null, as a missing byteArray does.
+            return null;
         }
 
         #endregion

@@ -2,6 +2,9 @@ namespace DranoZo.EventHandlers
 {
   //https://docs.microsoft.com/en-us/dotnet/standard/events/how-to-raise-and-consume-events
 
+  /// <summary>
+  /// Event arguments that carry only a text message.
+  /// </summary>
   public interface IMessageEventArgs
   {
     string Message { get; }

@@ -174,7 +174,7 @@ namespace DranoZo.View
                 var result = await DisplayAlert(AppResources.TitleAlert, AppResources.MyDashboardAlertAreYouSureToExit, AppResources.FlagYes, AppResources.FlagNo);
                 if (result)
                 {
-                    System.Diagnostics.Process.GetCurrentProcess().CloseMainWindow();
+                    DependencyService.Get<ICloseApplication>().CloseApp();
                 }
             });
             return true;

@@ -102,6 +102,7 @@ namespace DranoZo.View
             {
                 base.OnAppearing();
                 (Application.Current as App).OnResumeHandler += Handle_OnResumeHandler;
+                (Application.Current as App).OnSleepHandler += Handle_OnSleepHandler;
                 _foregroundState = true;
 
                 if (Device.RuntimePlatform == Device.Android && IsConstructorCall && App.IsLoginActionDone)
@@ -328,7 +329,7 @@ namespace DranoZo.View
                 {
                     // The page answers back presses itself: it returns true to stop the default
                     // back navigation and closes only after the driver confirms.
-                    System.Diagnostics.Process.GetCurrentProcess().CloseMainWindow();
+                    DependencyService.Get<ICloseApplication>().CloseApp();
                 }
             });
 
@@ -340,7 +341,8 @@ namespace DranoZo.View
             try
             {
                 base.OnDisappearing();
-                (Application.Current as App).OnSleepHandler += Handle_OnSleepHandler;
+                (Application.Current as App).OnResumeHandler -= Handle_OnResumeHandler;
+                (Application.Current as App).OnSleepHandler -= Handle_OnSleepHandler;
 
                 _foregroundState = false;
                 // IsSyncJobList makes the next OnAppearing reload deliveries when the driver is
@@ -784,6 +786,7 @@ namespace DranoZo.View
 
             catch (Exception)
             {
+                UserDialogs.Instance.HideLoading();
             }
 
         }
@@ -2180,10 +2183,10 @@ namespace DranoZo.View
         {
             try
             {
-                // The sync time is stamped before the timer restarts, so the shown time and the
-                // next tick are measured from the same moment.
-                _viewModel.SyncDeliveriesTime = DateTime.Now;
+                // The sync time is stamped after the stop, which clears it, and before the timer
+                // restarts, so the shown time and the next tick are measured from the same moment.
                 StopAutoRefreshDeliveryTimer();
+                _viewModel.SyncDeliveriesTime = DateTime.Now;
                 StartAutoRefreshDeliveryTimer(NewTenure);
             }
             catch (Exception er)

@@ -92,11 +92,13 @@ namespace DranoZo.View
         protected async override void OnAppearing()
         {
             base.OnAppearing();
+            // OnDisappearing unsubscribes, so the countdown's ticks are listened to again on every
+            // appearance.
+            SubscribeMessage();
             // The setup runs once per instance: OnAppearing fires again when the popup reappears,
             // and restarting the countdown then would reset the time left.
             if (_isConstructorCall)
             {
-                SubscribeMessage();
                 // The offer expires NotifyTenure seconds after it was prompted, so the remaining
                 // time is that deadline minus now; e.g. prompted 10:00:00 with a tenure of 30 s,
                 // opened at 10:00:12, gives 18 s left.

@@ -358,27 +358,35 @@ namespace DranoZo.View
         /// </summary>
         private async void TxtTodays_Tapped(object sender, EventArgs e)
         {
-            if (Helper.EssentialHelper.Instance.IsNetworkAvailable())
+            try
             {
-                Label txtTodays = sender as Label;
-                // Only the colours of the strip cells change here. DateBgColor and
-                // CurrentSelectedDay keep their old values.
-                SelectTodaysDate(txtTodays);
-                UserDialogs.Instance.ShowLoading(AppResources.MsgPbLoading);
-                if( _viewModel.BookingDays.Count>0)
+                if (Helper.EssentialHelper.Instance.IsNetworkAvailable())
                 {
-                    await LoadBookingDaySlots(_viewModel.BookingDays[0]);
+                    Label txtTodays = sender as Label;
+                    // Only the colours of the strip cells change here. DateBgColor and
+                    // CurrentSelectedDay keep their old values.
+                    SelectTodaysDate(txtTodays);
+                    UserDialogs.Instance.ShowLoading(AppResources.MsgPbLoading);
+                    if( _viewModel.BookingDays.Count>0)
+                    {
+                        await LoadBookingDaySlots(_viewModel.BookingDays[0]);
+                    }
+                    else
+                    {
+                        await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.SlotNotAvailable, AppResources.Ok);
+                    }
+                    UserDialogs.Instance.HideLoading();
+                
                 }
                 else
                 {
-                    await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.SlotNotAvailable, AppResources.Ok);
+                    await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.InterneterrorMsg, AppResources.Ok);
                 }
-                UserDialogs.Instance.HideLoading();
-                
             }
-            else
+            catch (Exception ex)
             {
-                await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, AppResources.InterneterrorMsg, AppResources.Ok);
+                UserDialogs.Instance.HideLoading();
+                Helper.Common.Instance.SendExceptionMail(_strModuleName, ex);
             }
         }
 
@@ -455,9 +463,8 @@ namespace DranoZo.View
                 if (_viewModel == null)
                     return;
 
-                // When BookingDays is null, the ?. check makes the comparison false, so nothing is
-                // fetched and BookingDays stays null.
-                if (_viewModel.BookingDays?.Count < 1)
+                // A null BookingDays is fetched as well as an empty one.
+                if (_viewModel.BookingDays == null || _viewModel.BookingDays.Count < 1)
                 {
                     var bookingDays = await _viewModel.FetchBookingDays();
                     if (bookingDays != null && bookingDays.Count > 0)
@@ -665,6 +672,7 @@ namespace DranoZo.View
             }
             catch (Exception ex)
             {
+                UserDialogs.Instance.HideLoading();
                 Helper.Common.Instance.SendExceptionMail(_strModuleName, ex);
             }
         }

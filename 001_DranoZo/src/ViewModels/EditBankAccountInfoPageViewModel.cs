@@ -211,6 +211,7 @@ namespace DranoZo.ViewModels
                                     {
                                         if (responseViewModel.Status == true)
                                         {
+                                            UserDialogs.Instance.HideLoading();
                                             await App.Current.MainPage.DisplayAlert(AppResources.TitleAlert, responseViewModel.Message, AppResources.Ok);
                                       
                                             // The old overview page is removed before the new one

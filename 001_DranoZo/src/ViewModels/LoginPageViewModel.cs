@@ -191,8 +191,8 @@ namespace DranoZo.ViewModels
         }
 
         /// <summary>
-        /// Full interactive sign-in. Every branch should end with the loading dialog hidden, except
-        /// the exception path, which only mails the error.
+        /// Full interactive sign-in. Every branch ends with the loading dialog hidden, the exception
+        /// path included.
         /// </summary>
         public async Task LoginSubmit(bool isNetworkAvailable = false)
         {
@@ -225,7 +225,7 @@ namespace DranoZo.ViewModels
                         var result = await RestService.Instance.LoginAsync(parameters);
                         if (result != null)
                         {
-                            Common.Instance.WriteDriverActionLog(_strModuleName, "LoginSubmit", "baseUrl/Auth/Authenticate", "response:" + JsonConvert.SerializeObject(result), false);
+                            Common.Instance.WriteDriverActionLog(_strModuleName, "LoginSubmit", "baseUrl/Auth/Authenticate", "response:" + "Status:" + result.Status + ":: " + "Message:" + result.Message, false);
                             if (result.Status)
                             {
                                 if (result.Result != null)
@@ -479,7 +479,9 @@ namespace DranoZo.ViewModels
             }
             catch (Exception ex)
             {
-                // All failures end here. Nothing is rethrown and no alert is shown.
+                // All failures end here. Nothing is rethrown and no alert is shown, but the
+                // loading dialog is hidden.
+                UserDialogs.Instance.HideLoading();
                 Common.Instance.SendExceptionMail(_strModuleName, ex);
             }
         }
@@ -505,7 +507,7 @@ namespace DranoZo.ViewModels
                 var result = await RestService.Instance.LoginAsync(loginData);
                 if (result != null)
                 {
-                    Common.Instance.WriteDriverActionLog(_strModuleName, "LoginAndGetDriverDetails", "baseUrl/Auth/Authenticate", "response:" + JsonConvert.SerializeObject(result), false);
+                    Common.Instance.WriteDriverActionLog(_strModuleName, "LoginAndGetDriverDetails", "baseUrl/Auth/Authenticate", "response:" + "Status:" + result.Status + ":: " + "Message:" + result.Message, false);
                     if (result.Status && result.Result != null)
                     {
                         string strGetAuthResponseLog = "Status:" + result.Status + ":: " + "Result:" + result.Result;

@@ -56,9 +56,9 @@ namespace DranoZo.ViewModels
                         }
                         else
                         {
+                            UserDialogs.Instance.HideLoading();
                             if (!string.IsNullOrEmpty(result.Errors[0].Message))
                             {
-                                UserDialogs.Instance.HideLoading();
                                 await App.Current.MainPage.DisplayAlert(AppResources.TitleError, Common.Instance.GetValueFromKeyError(result.Errors), AppResources.Ok);
                             }
                         }

@@ -166,10 +166,10 @@ namespace DranoZo.ViewModels
                                         await Application.Current.MainPage.DisplayAlert(AppResources.TitleError, Common.Instance.GetValueFromKeyError(sendCodeResponse.Errors), AppResources.Ok);
                                     }
                                     await Application.Current.MainPage.DisplayAlert(AppResources.TitleAlert, strMessage, AppResources.Ok);
-                                    // Reached only when sendCodeResponse is non-null; a null
-                                    // response leaves the user on this page with no alert.
-                                    await Application.Current.MainPage.Navigation.PushAsync(new View.VerifyPhoneNumberPage(driver, false, null, null));
                                 }
+                                // The driver is registered either way, so a null response also
+                                // goes on to verification, where the code can be sent again.
+                                await Application.Current.MainPage.Navigation.PushAsync(new View.VerifyPhoneNumberPage(driver, false, null, null));
                                 string logDesc = "Status:" + sendCodeResponse?.Status.ToString() + ":: " + "Result:" + sendCodeResponse?.Result + "Message:" + sendCodeResponse?.Message;
                                 Common.Instance.WriteDriverActionLog(_strModuleName, "SignupSubmit", "baseUrl/Driver/SendVerificationCode", logDesc);
                                 UserDialogs.Instance.HideLoading();

@@ -286,9 +286,7 @@ namespace DranoZo.Helper.Geolocalisation
       bool result = false;
       try
       {
-        // Despite the method name this checks the when-in-use permission, not the always
-        // permission.
-        Plugin.Permissions.Abstractions.PermissionStatus status = await CrossPermissions.Current.CheckPermissionStatusAsync<LocationWhenInUsePermission>();
+        Plugin.Permissions.Abstractions.PermissionStatus status = await CrossPermissions.Current.CheckPermissionStatusAsync<LocationAlwaysPermission>();
         if(status == Plugin.Permissions.Abstractions.PermissionStatus.Granted)
         {
           result = true;
