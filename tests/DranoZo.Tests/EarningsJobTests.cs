@@ -88,7 +88,8 @@ namespace DranoZo.Tests
             Tap(page.FindByName<Image>("leftArrow"));
             Looper.RunUntil(() => Text(page, "lblWeekTotalAmount") == "$12.00", TimeSpan.FromSeconds(5));
             Assert.Equal("$12.00", Text(page, "lblWeekTotalAmount"));
-            Assert.Contains(DateTime.Today.AddDays(-7).ToString("MMM dd", System.Globalization.CultureInfo.InvariantCulture), Text(page, "lblWeekTitle"));
+            var lastMonday = DateTime.Today.AddDays(-7 - ((int)DateTime.Today.DayOfWeek + 6) % 7);   // weeks start on Monday
+            Assert.StartsWith(lastMonday.ToString("MMM dd", System.Globalization.CultureInfo.InvariantCulture), Text(page, "lblWeekTitle"));
             Tap(page.FindByName<Image>("RightArrow"));
             Looper.RunUntil(() => Text(page, "lblWeekTotalAmount") == "$18.00", TimeSpan.FromSeconds(5));
 
@@ -164,8 +165,11 @@ namespace DranoZo.Tests
             editBank.FindByName<Entry>("entAccountHolder").Text = "Xavier Reyes";   // a name with a capital X
             editBank.FindByName<Entry>("entAccountNumber").Text = "000999888777";
             editBank.FindByName<Entry>("entCnfrmAccountNumber").Text = "000999888777";
+            var maskedAlerts = new List<string>();   // alerts shown under the loading mask
+            MessagingCenter.Subscribe<Page, AlertArguments>(maskedAlerts, Page.AlertSignalName, (_, alert) => { if (Phone.Loading) maskedAlerts.Add(alert.Message); });
             editBank.FindByName<Button>("btnSubmit").SendClicked();
             account = Shown<AccountInfo>();
+            Assert.Empty(maskedAlerts);
             Assert.DoesNotContain(Application.Current.MainPage.Navigation.NavigationStack, p => p is EditYourInfo || p is EditBankAccountInfo);
             Assert.Equal("Round Rock", payout.City);
             Assert.Equal("6789", payout.SSNLast4);   // the edit left the SSN as it was

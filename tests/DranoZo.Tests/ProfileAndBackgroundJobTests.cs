@@ -183,6 +183,7 @@ namespace DranoZo.Tests
             SignIn(phone);
             var server = phone.Server.Data;
             Assert.True(Android.OS.Looper.RunUntil(() => server.MobileLogs.Any(l => l.Contains("LoginPageViewModel")), TimeSpan.FromSeconds(5)));
+            Assert.DoesNotContain(App.Database.DriverActionLog.GetDataAsync().Result, l => (l.Message + l.ExtraInfo).Contains(App.CurrentDriver.DriverToken));   // the sign-in's token stays out of the log
 
             // A push whose order list is not JSON.
             Firebase.Messaging.FirebaseMessaging.Deliver(new Firebase.Messaging.RemoteMessage(new Dictionary<string, string>
@@ -261,6 +262,19 @@ namespace DranoZo.Tests
                 ["title"] = "News", ["message"] = "Hello drivers", ["ncd"] = "BulkSMS",
             }));
             Assert.True(Android.OS.Looper.RunUntil(() => Android.Media.MediaPlayer.Played.Any(x => x.EndsWith("spring.mp3")), TimeSpan.FromSeconds(3)));
+        }
+
+        [Fact]
+        public void TheFileSaverWritesTheBytesAsGivenAndAFailedWriteReturnsNoFolder()
+        {
+            using var phone = new Phone();
+            var saver = new DranoZo.Droid.CopyDocuments();
+            var bytes = new byte[] { 0xFF, 0xD8, 1, 2, 3 };
+            var folder = saver.SaveFile(bytes, "Docs", "a.bin", "", true).Result;
+            Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(folder, "Docs", "a.bin")));
+
+            Directory.CreateDirectory(Path.Combine(folder, "Docs", "taken"));   // the name is a folder already
+            Assert.Null(saver.SaveFile(bytes, "Docs", "taken", "", true).Result);
         }
 
         [Fact]
